@@ -689,12 +689,12 @@ namespace Brimerel.MIP.Reader.Reporting
         #endregion // Shared Method: DELETE USELESS EMPTY LAST PAGE
 
         /// <summary>
-        /// True when the step itself or one of its ancestors is a Kinetic step; the true argument
+        /// True when the step itself or one of its ancestors is a kinetic loop; the true argument
         /// includes the step itself in the search.
         /// </summary>
         public static bool IsKineticSource(Step step)
         {
-            return step != null && step.GetAncestor(StepType.Kinetic, true) != null;
+            return step != null && step.GetAncestor(StepType.KineticLoop, true) != null;
         }
 
         /// <summary>
@@ -865,10 +865,10 @@ namespace Brimerel.MIP.Reader.Reporting
                 }
             }
 
-            if (!allowSpacesInBeginning)
+            if (!allowSpacesInBeginning && sb.Length > 0 && sb[0] == ' ')
             {
-                // Removes the leading space added before the first word. This assumes sb is not
-                // empty, which holds for any input that is not whitespace-only.
+                // Removes the leading space added before the first word; a first word as long as
+                // the limit is appended without one.
                 sb = sb.Remove(0, 1);
             }
 

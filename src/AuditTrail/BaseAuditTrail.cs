@@ -1,5 +1,4 @@
 using C1.C1Preview;
-using C1.WPF.C1Report;
 using C1.WPF.Excel;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using System.Linq;
 using System.Resources;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain.Resources;
-using Brimerel.MIP.Reader.Reporting.Design;
 
 namespace Brimerel.MIP.Reader.Reporting.AuditTrail
 {

@@ -4,7 +4,6 @@ using C1.C1Preview;
 using C1.WPF.Excel;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain.Resources;
-using Brimerel.MIP.Reader.Reporting.Resources;
 
 namespace Brimerel.MIP.Reader.Reporting.AuditTrail
 {

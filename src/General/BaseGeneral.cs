@@ -6,8 +6,6 @@ using Brimerel.MIP.Platform.Domain;
 
 namespace Brimerel.MIP.Reader.Reporting.General
 {
-    using Brimerel.MIP.Reader.Resources.lang;
-
     /// <summary>
     /// This class provides set of methods for general info export.
     /// </summary>

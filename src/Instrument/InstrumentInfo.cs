@@ -1,5 +1,4 @@
 using C1.C1Preview;
-using C1.WPF.C1Report;
 using C1.WPF.Excel;
 using System;
 using System.Collections.Generic;
@@ -9,10 +8,11 @@ using System.Text;
 using System.Xml;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain.Resources;
-using Brimerel.MIP.Reader.Reporting.Design;
 
 namespace Brimerel.MIP.Reader.Reporting.Instrument
 {
+  using Session = Brimerel.MIP.Platform.Domain.Session;
+
   #region Inner Classes
   /// <summary>
   /// This class defines the methods for reporting Instrument Information.

@@ -5,6 +5,8 @@ using Brimerel.MIP.Platform.Domain;
 
 namespace Brimerel.MIP.Reader.Reporting.Layout
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// Writes each plate of a session onto an Excel sheet as a grid of wells, each well taking
     /// three stacked rows.

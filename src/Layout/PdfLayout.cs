@@ -8,6 +8,8 @@ using System.Windows.Media;
 
 namespace Brimerel.MIP.Reader.Reporting.Layout
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     internal static class PdfLayout
     {
         public static void CreateLayoutExport(Session session, C1PrintDocument doc)

@@ -5,6 +5,8 @@ using System.Xml;
 
 namespace Brimerel.MIP.Reader.Reporting.Layout
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// static helper class to Export Plate Layout to XML
     /// </summary>
@@ -66,7 +68,7 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
 
                     // The template type comes from the layout's default template, not from each
                     // plate's own template.
-                    if (session.PlateLayout.DefaultPlateTemplate.Type == PlateTemplateType.Cuvette_01)
+                    if (session.PlateLayout.DefaultPlateTemplate.Type == PlateTemplateType.Cuvette)
                         {
                         // special case the wells are organized not in rows for cuvette plates
                         // the information is in the row loop so we do not need to loop again

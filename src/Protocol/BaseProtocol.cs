@@ -7,6 +7,8 @@ using Brimerel.MIP.Reader.Domain.Resources;
 
 namespace Brimerel.MIP.Reader.Reporting.Protocol
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// Base Protocol.
     /// </summary>

@@ -7,6 +7,8 @@ using Resources = Brimerel.MIP.Reader.Domain.Resources;
 
 namespace Brimerel.MIP.Reader.Reporting.Protocol
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// static helper class to Export Typical Well Protocol  to C1XLSheet 
     /// </summary>

@@ -8,6 +8,8 @@ using Resources = Brimerel.MIP.Reader.Domain.Resources;
 
 namespace Brimerel.MIP.Reader.Reporting.Protocol
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// static helper class to Export Typical Well Protocol  to PDf
     /// </summary>
@@ -81,9 +83,9 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                     !string.IsNullOrEmpty(protocol.Value.Item1.Item1) &&
                     string.IsNullOrEmpty(protocol.Value.Item1.Item2))
                     {
-                    // The step type must be a key in ProtocolStepTypeToIconSourceMap, otherwise
-                    // the dictionary lookup throws.
-                    object resImage = Resources.Reader_Domain.ResourceManager.GetObject(ExportHelper.ProtocolStepTypeToIconSourceMap[protocol.Key.Item2]);
+                    // A step type without an entry in ProtocolStepTypeToIconSourceMap gets no icon.
+                    string iconName;
+                    object resImage = ExportHelper.ProtocolStepTypeToIconSourceMap.TryGetValue(protocol.Key.Item2, out iconName) ? Resources.Reader_Domain.ResourceManager.GetObject(iconName) : null;
 
                     table.Cells[currentRow, currentCol].Image = (Image)resImage;
                     table.Cells[currentRow, currentCol + 1].Style.FontSize = 11;

@@ -6,6 +6,8 @@ using System.Xml;
 
 namespace Brimerel.MIP.Reader.Reporting.Protocol
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// static helper class to Export Typical Well Protocol  to XML
     /// </summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brimerel.MIP.Platform.Domain;
-using Brimerel.MIP.Reader.Reporting.Resources;
 using Brimerel.MIP.Reader.Domain.Resources;
 
 namespace Brimerel.MIP.Reader.Reporting.Signatures
