@@ -561,7 +561,7 @@ namespace Brimerel.MIP.Reader.Reporting
         /// </summary>
         /// <param name="value">The value.</param>
         /// <param name="maxLength">Maximum length.</param>
-        public static string Truncate(string value, int maxLength)
+        public static string Truncate(this string value, int maxLength)
         {
             // Throws NullReferenceException on a null value. The "..." suffix makes the result up
             // to maxLength + 3 characters long, or shorter after the trim.

@@ -200,7 +200,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             row++;
             WriteExport(row, tab, Reporting.ResultGroup, calcStyle);
             tab++;
-            var edValues = Calculation.EDValues.OrderBy(x => x.Value).ToList();
+            var edValues = ((DoseResponse)Calculation).EDValues.OrderBy(x => x.Value).ToList();
 
             foreach (var edvalue in edValues)
             {
@@ -230,7 +230,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         // group with no entry, or with no row at that level, leaves temp null and
                         // the cell shows NaN, so every row keeps one cell per ED column.
                         var otherGroup =
-                            Calculation.TargetRows.Where(x => x.Key == fgValue.Id)
+                            ((DoseResponse)Calculation).TargetRows.Where(x => x.Key == fgValue.Id)
                                 .Select(y => y.Value.Where(z => z.EDLevel == ed.Value)).FirstOrDefault();
                         if (otherGroup != null)
                         {
@@ -360,16 +360,16 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             string wellname = string.Empty;
                             if (temp2.Well != null)
                             {
-                                wellname = temp2.Plate.PlateTemplate.WellCountY
-                                    .GetWellName(temp2.Well);
+                                wellname = ResultsCommon.GetWellName(temp2.Plate.PlateTemplate.WellCountY,
+                                    temp2.Well);
                             }
                             else
                             {
                                 // Rows without a single well are named after the sample's top-left
                                 // well on the plate layout.
                                 var well = temp2.Sample.GetTopLeftWell(Calculation.PlateLayout, out Plate tempPlate);
-                                wellname = temp2.Plate.PlateTemplate.WellCountY
-                                    .GetWellName(well);
+                                wellname = ResultsCommon.GetWellName(temp2.Plate.PlateTemplate.WellCountY,
+                                    well);
                             }
 
                             InsertValue(row, ref tab,
@@ -527,13 +527,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             dxDiagram2D.Series.Add(actualRow);
                         }
 
-                        var sampleValues = Calculation.EDValues.OrderBy(x => x.Value).ToList();
+                        var sampleValues = ((DoseResponse)Calculation).EDValues.OrderBy(x => x.Value).ToList();
                         var edRows = new List<Point>();
 
                         // ED markers are gathered from the target rows of every group, not only
                         // the group being drawn. SingleOrDefault throws if a group holds more than
                         // one row for the same ED level.
-                        foreach (var groups in Calculation.TargetRows)
+                        foreach (var groups in ((DoseResponse)Calculation).TargetRows)
                         {
                             foreach (var ed in sampleValues)
                             {

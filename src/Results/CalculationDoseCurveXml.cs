@@ -12,7 +12,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
     class CalculationDoseCurveXml : CurveModelBase
     {
         public CalculationDoseCurveXml()
-            : base(null, ControlId.txtbxCurveXml)
+            : base(null)
         {
         }
         public void ExtractCurveData(XmlWriter writer, ResultTreeNode resultNode, List<Reader.Reporting.Results.Results> measurementResults)

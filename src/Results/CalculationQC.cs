@@ -4,12 +4,9 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Brimerel.MIP.Platform.Domain;
-using Brimerel.MIP.Platform.Domain.Extensions;
 using Brimerel.MIP.Reader.Domain;
-using Brimerel.MIP.Reader.Domain.Extensions;
 using Brimerel.MIP.Reader.Domain.Resources;
 using Brimerel.MIP.Reader.ResultDataStructures;
-using Brimerel.MIP.Reader.ResultDataStructures.Extensions;
 
 namespace Brimerel.MIP.Reader.Reporting.Results
 {

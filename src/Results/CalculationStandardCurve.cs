@@ -15,6 +15,8 @@ using ScaleType = Brimerel.MIP.Reader.Domain.ScaleType;
 
 namespace Brimerel.MIP.Reader.Reporting.Results
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// Model for standard curve calculation file pdf export 
     /// </summary>
@@ -33,7 +35,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         /// <param name="target"></param>
         /// <param name="session"></param>
         public CalculationStandardCurve(object target, Session session)
-            : base(target, StepType.StandardCurve)
+            : base(target)
         {
             _session = session;
         }
@@ -190,7 +192,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             #endregion
 
             /*Sample Group Name*/
-            WriteExport(row, tab, string.Format(Brimerel.MIP.Reader.Reporting.Results.Reporting.SampleGroup, sampleGroup.Name),
+            WriteExport(row, tab, string.Format(Reporting.SampleGroup, sampleGroup.Name),
                 null, true, false, 5, false);
 
             row += 2;
@@ -235,7 +237,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
             // The y unit found above, or an empty string, is handed to Initialize together with
             // the axis captions.
-            Initialize(yUnit, Brimerel.MIP.Reader.Reporting.Results.Reporting.Concentration, Brimerel.MIP.Reader.Reporting.Results.Reporting.Signal, string.Empty);
+            Initialize(yUnit, Reporting.Concentration, Reporting.Signal, string.Empty);
 
             /*Initialize graph setting*/
             var step = _resultNode.Step as StandardCurveStep;
@@ -377,7 +379,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         WriteExport(row, tab, eq, null, true, false, 6, false);
                         row++;
 
-                        WriteSummaryExport(row, tab, Brimerel.MIP.Reader.Reporting.Results.Reporting.GenericFormulaWhere);
+                        WriteSummaryExport(row, tab, Reporting.GenericFormulaWhere);
                         row++;
 
                         // Coefficients are sorted by name ignoring case, so keys "b", "A", "c"
@@ -385,7 +387,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         // column to the right.
                         foreach (KeyValuePair<string, string> coefficient in curve.Value.GenericEquationCoefficients.OrderBy(o => o.Key, StringComparer.InvariantCultureIgnoreCase))
                         {
-                            WriteSummaryExport(row, tab, string.Format(Brimerel.MIP.Reader.Reporting.Results.Reporting.GenericFormulaCoefficientIs, coefficient.Key));
+                            WriteSummaryExport(row, tab, string.Format(Reporting.GenericFormulaCoefficientIs, coefficient.Key));
                             WriteSummaryExport(row, tab + 1, coefficient.Value);
                             row++;
                         }
@@ -401,7 +403,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 if (listCurveFits.Count > 0)
                 {
                     WriteExport(row, tab,
-                        string.Format(Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationRSquared,
+                        string.Format(Reporting.CalculationRSquared,
                             Calculation.CurveFits.Single(x => x.Key == sampleGroup.Id).Value.RSquared.ToString("G3")), null,
                         true, false, 6, false);
                 }
@@ -465,7 +467,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // no-results note two rows down.
                 WriteExport(row, tab, " ", null, true);
                 row += 2;
-                WriteExport(row, tab, Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationNoResults, null, true);
+                WriteExport(row, tab, Reporting.CalculationNoResults, null, true);
 
                 if (Table != null)
                 {
@@ -743,10 +745,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             // is returned advanced past the last line, and tab is reset to tabStart.
             var tableStyle = new StyleData {Bold = true};
 
-            WriteExport(row, tab, Brimerel.MIP.Reader.Reporting.Results.Reporting.ResultWell, tableStyle);
+            WriteExport(row, tab, Reporting.ResultWell, tableStyle);
             tab++;
 
-            WriteExport(row, tab, Brimerel.MIP.Reader.Reporting.Results.Reporting.ResultSample, tableStyle);
+            WriteExport(row, tab, Reporting.ResultSample, tableStyle);
             tab++;
 
             // The unit is appended in brackets when known. With a unit of "ng/ml", the header
@@ -754,20 +756,20 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             if (string.IsNullOrEmpty(Unit))
             {
                 WriteExport(row, tab,
-                Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationConcentration,
+                Reporting.CalculationConcentration,
                 tableStyle);
             }
             else
             {
                 WriteExport(row, tab,
-                string.Format("{0} [{1}]", Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationConcentration, Unit),
+                string.Format("{0} [{1}]", Reporting.CalculationConcentration, Unit),
                 tableStyle);
             }
 
             tab++;
 
             WriteExport(row, tab,
-                Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationOriginal,
+                Reporting.CalculationOriginal,
                 tableStyle);
             tab++;
 
@@ -775,11 +777,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             tab++;
 
             WriteExport(row, tab,
-                Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationFitted,
+                Reporting.CalculationFitted,
                 tableStyle);
             tab++;
             WriteExport(row, tab,
-                Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationResidual,
+                Reporting.CalculationResidual,
                 tableStyle);
 
             //Tab back to start point
@@ -795,26 +797,26 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 /*Replicate Summary*/
                 if (averageRow != null && averageRow.Replicate != null)
                 {
-                    InsertValue(row, ref tab, Brimerel.MIP.Reader.Reporting.Results.Reporting.AverageType,
+                    InsertValue(row, ref tab, Reporting.AverageType,
                         averageRow);
                     InsertValue(row, ref tab, resultsTotal[i].Sample.Name, averageRow);
                     InsertValue(row, ref tab,
-                        resultsTotal[i].Concentration.GetFormattedValue(Calculation.Item, true).ToString(),
+                        ResultsCommon.GetFormattedValue(resultsTotal[i].Concentration, Calculation.Item, true).ToString(),
                         averageRow, ResultsCommon.GetNumberFormat(Calculation.Item, true));
                     InsertValue(row, ref tab,
-                        averageRow.AVG.GetFormattedValue(Calculation.Item, true).ToString(),
+                        ResultsCommon.GetFormattedValue(averageRow.AVG, Calculation.Item, true).ToString(),
                         averageRow);
 
                     // A NaN CV prints the localized NaN text instead of a formatted number.
                     if (double.IsNaN(averageRow.CV))
                     {
-                        InsertValue(row, ref tab, Brimerel.MIP.Reader.Reporting.Results.Reporting.NaN,
+                        InsertValue(row, ref tab, Reporting.NaN,
                             averageRow);
                     }
                     else
                     {
                         InsertValue(row, ref tab,
-                            averageRow.CV.ToString().GetFormattedValue(Calculation.Item, true).ToString(),
+                            ResultsCommon.GetFormattedValue(averageRow.CV.ToString(), Calculation.Item, true).ToString(),
                             averageRow);
                     }
 
@@ -825,10 +827,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             ? averageRow.FittedSignal
                             : averageRow.FittedConcentration;
 
-                    InsertValue(row, ref tab, fit.GetFormattedValue(Calculation.Item, true).ToString(), averageRow);
+                    InsertValue(row, ref tab, ResultsCommon.GetFormattedValue(fit, Calculation.Item, true).ToString(), averageRow);
 
                     InsertValue(row, ref tab,
-                        averageRow.Residual.GetFormattedValue(Calculation.Item, true).ToString(),
+                        ResultsCommon.GetFormattedValue(averageRow.Residual, Calculation.Item, true).ToString(),
                         averageRow);
 
                     row++;
@@ -842,17 +844,17 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     // well cell.
                     if (row2.Plate != null && row2.Well != null)
                     {
-                        wellName = row2.Plate.PlateTemplate.WellCountY.GetWellName(row2.Well);
+                        wellName = ResultsCommon.GetWellName(row2.Plate.PlateTemplate.WellCountY, row2.Well);
                     }
                     InsertValue(row, ref tab, wellName, row2);
                     InsertValue(row, ref tab, row2.Sample.Name, row2);
 
                     InsertValue(row, ref tab,
-                        row2.Concentration.GetFormattedValue(Calculation.Item, true).ToString(),
+                        ResultsCommon.GetFormattedValue(row2.Concentration, Calculation.Item, true).ToString(),
                         row2,
                         ResultsCommon.GetNumberFormat(Calculation.Item, true));
                     InsertValue(row, ref tab,
-                        row2.ParentValue.GetFormattedValue(Calculation.Item, true).ToString(),
+                        ResultsCommon.GetFormattedValue(row2.ParentValue, Calculation.Item, true).ToString(),
                             row2);
                     // Non-average rows have no CV. Skipping one column keeps fitted and residual
                     // under their headers.
@@ -863,10 +865,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             : row2.FittedConcentration;
 
                     InsertValue(row, ref tab,
-                        fit.GetFormattedValue(Calculation.Item, true)
+                        ResultsCommon.GetFormattedValue(fit, Calculation.Item, true)
                             .ToString(), row2);
                     InsertValue(row, ref tab,
-                        row2.Residual.GetFormattedValue(Calculation.Item, true).ToString(), row2);
+                        ResultsCommon.GetFormattedValue(row2.Residual, Calculation.Item, true).ToString(), row2);
                     row++;
                 }
 
@@ -908,22 +910,22 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             tempTab = _uiColInfo.FirstOrDefault(x => x.Name.CompareTo(CalculationDataType.Well.ToString()) == 0);
 
             if (_defaultOrder || tempTab.Visible)
-                WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column), Brimerel.MIP.Reader.Reporting.Results.Reporting.ResultWell, tableStyle);
+                WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column), Reporting.ResultWell, tableStyle);
 
             tempTab = _uiColInfo.FirstOrDefault(x => x.Name.CompareTo(CalculationDataType.Type.ToString()) == 0);
 
             if (_defaultOrder || tempTab.Visible)
-                WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column), Brimerel.MIP.Reader.Reporting.Results.Reporting.Type, tableStyle);
+                WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column), Reporting.Type, tableStyle);
 
             tempTab = _uiColInfo.FirstOrDefault(x => x.Name.CompareTo(CalculationDataType.Sample.ToString()) == 0);
 
             if (_defaultOrder || tempTab.Visible)
-                WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column), Brimerel.MIP.Reader.Reporting.Results.Reporting.ResultSample, tableStyle);
+                WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column), Reporting.ResultSample, tableStyle);
 
             tempTab = _uiColInfo.FirstOrDefault(x => x.Name.CompareTo(CalculationDataType.Signal.ToString()) == 0);
 
             if (_defaultOrder || tempTab.Visible)
-                WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column), Brimerel.MIP.Reader.Reporting.Results.Reporting.Signal, tableStyle);
+                WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column), Reporting.Signal, tableStyle);
 
             tempTab = _uiColInfo.FirstOrDefault(x => x.Name.CompareTo(CalculationDataType.Concentration.ToString()) == 0);
 
@@ -932,13 +934,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 if (string.IsNullOrEmpty(Unit))
                 {
                     WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column),
-                    Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationConcentration,
+                    Reporting.CalculationConcentration,
                     tableStyle);
                 }
                 else
                 {
                     WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column),
-                    string.Format("{0} [{1}]", Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationConcentration, Unit),
+                    string.Format("{0} [{1}]", Reporting.CalculationConcentration, Unit),
                     tableStyle);
                 }
 
@@ -981,7 +983,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     // ResultData. Formatting takes its reference row from the first entry of
                     // _resultsList.
                     InsertValue(row, ref columnSignal,
-                        resultsData.Data[0].Item2.GetFormattedValue(Calculation.Item, true).ToString(),
+                        ResultsCommon.GetFormattedValue(resultsData.Data[0].Item2, Calculation.Item, true).ToString(),
                         _resultsList.First(), 0);
                 }
 
@@ -1002,7 +1004,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
                     else
                     {
-                        output = Brimerel.MIP.Reader.Reporting.Results.Reporting.NaN;
+                        output = Reporting.NaN;
                     }
 
                     WriteExport(row, GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column), output);
@@ -1011,7 +1013,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     int columnConc = GetFixedColumn(tempTab, tab, fixedCounter, _defaultOrder, ref column);
                     InsertValue(row, ref columnConc,
-                        resultsData.Data[1].Item2.GetFormattedValue(Calculation.Item, true).ToString(),
+                        ResultsCommon.GetFormattedValue(resultsData.Data[1].Item2, Calculation.Item, true).ToString(),
                         _resultsList.First(), 0);
                 }
 
@@ -1048,11 +1050,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
             if (string.IsNullOrEmpty(Unit))
             {
-                labelValue = Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationConcentration;
+                labelValue = Reporting.CalculationConcentration;
             }
             else
             {
-                labelValue = string.Format("{0} [{1}]", Brimerel.MIP.Reader.Reporting.Results.Reporting.CalculationConcentration, Unit);
+                labelValue = string.Format("{0} [{1}]", Reporting.CalculationConcentration, Unit);
             }
 
             // Rows are placed by plate number, then well row, then well column, which is the
@@ -1098,7 +1100,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         Calculation = true
                     };
 
-                    addItem.Data.Add(new Tuple<string, object>(Brimerel.MIP.Reader.Reporting.Results.Reporting.Signal, curveFitResultRow.ParentValue.GetFormattedValue(Calculation.Item, true).ToString()));
+                    addItem.Data.Add(new Tuple<string, object>(Reporting.Signal, ResultsCommon.GetFormattedValue(curveFitResultRow.ParentValue, Calculation.Item, true).ToString()));
                     string tmpValue = string.Empty;
 
                     // The concentration text depends on FittedConcentration when the value is not
@@ -1116,12 +1118,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         }
                         else
                         {
-                            tmpValue = Brimerel.MIP.Reader.Reporting.Results.Reporting.NaN;
+                            tmpValue = Reporting.NaN;
                         }
                     }
                     else
                     {
-                        tmpValue = curveFitResultRow.Value.Value.GetFormattedValue(Calculation.Item, true).ToString();
+                        tmpValue = ResultsCommon.GetFormattedValue(curveFitResultRow.Value.Value, Calculation.Item, true).ToString();
                     }
 
                     addItem.Data.Add(new Tuple<string, object>(labelValue, tmpValue));
@@ -1192,11 +1194,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     {
                                         string labelText = string.Empty;
                                         if (f == 0)
-                                            labelText = Brimerel.MIP.Reader.Reporting.Results.Reporting.Signal;
+                                            labelText = Reporting.Signal;
                                         else if (f == 1)
                                             labelText = labelValue;
                                         else if (f == 2)
-                                            labelText = Brimerel.MIP.Reader.Reporting.Results.Reporting.ResultSample;
+                                            labelText = Reporting.ResultSample;
 
                                         // Grid cells are written at row offsets relative to
                                         // plateLastRow. The same grid layout therefore lands below
@@ -1217,7 +1219,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     // The first column of each well row holds the row letters for
                                     // that row index, as produced by the template's well naming.
                                     int wellRow = rowCounter - 1 - plateLastRow;
-                                    string wellName = plateTemplate.WellCountY.GetWellNameChars(wellRow);
+                                    string wellName = ResultsCommon.GetWellNameChars(plateTemplate.WellCountY, wellRow);
                                     WriteExport(rowCounter + row - plateLastRow, tab, wellName);
                                 }
                                 else
@@ -1230,7 +1232,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                                         if (f == 0)
                                         {
-                                            value = row2.ParentValue.GetFormattedValue(Calculation.Item, true).ToString();
+                                            value = ResultsCommon.GetFormattedValue(row2.ParentValue, Calculation.Item, true).ToString();
                                         }
                                         else if (f == 1)
                                         {
@@ -1246,12 +1248,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                 }
                                                 else
                                                 {
-                                                    value = Brimerel.MIP.Reader.Reporting.Results.Reporting.NaN;
+                                                    value = Reporting.NaN;
                                                 }
                                             }
                                             else
                                             {
-                                                value = row2.Value.Value.GetFormattedValue(Calculation.Item, true).ToString();
+                                                value = ResultsCommon.GetFormattedValue(row2.Value.Value, Calculation.Item, true).ToString();
                                             }
                                         }
                                         else if (f == 2)

@@ -16,7 +16,6 @@ using OfficeOpenXml.Drawing;
 using Color = System.Windows.Media.Color;
 using Image = System.Drawing.Image;
 using Brimerel.MIP.Platform.Common;
-using Brimerel.MIP.Reader.Resources.ReaderReporting.Properties;
 using Brimerel.MIP.Platform.Domain;
 
 namespace Brimerel.MIP.Reader.Reporting.Results

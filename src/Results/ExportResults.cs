@@ -11,7 +11,6 @@ namespace Brimerel.MIP.Reader.Reporting.Results
     using Brimerel.MIP.Reader.Calculations;
     using Brimerel.MIP.Reader.Domain;
     using Brimerel.MIP.Reader.ResultDataStructures;
-    using Brimerel.MIP.Reader.Reporting.Properties;
     using System.Xml;
     using OfficeOpenXml;
 

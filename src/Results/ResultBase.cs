@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Windows.Media;
+using System.Xml.Linq;
 
 using C1.WPF.Excel;
 
@@ -16,7 +17,6 @@ using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Calculations;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.Domain.Resources;
-using Brimerel.MIP.Reader.Interface;
 using Brimerel.MIP.Reader.ResultDataStructures;
 
 using Color = System.Windows.Media.Color;
@@ -658,9 +658,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // right.
                 if (pdfStepTypeToIcon != StepType.None)
                 {
-                    // The step type must have an entry in ProtocolStepTypeToIconSourceMap;
-                    // otherwise the dictionary lookup throws.
-                    var iconImageFromResource = Reader_Domain.ResourceManager.GetObject(ExportHelper.ProtocolStepTypeToIconSourceMap[pdfStepTypeToIcon]);
+                    // A step type without an entry in ProtocolStepTypeToIconSourceMap gets an
+                    // empty icon cell.
+                    string iconName;
+                    var iconImageFromResource = ExportHelper.ProtocolStepTypeToIconSourceMap.TryGetValue(pdfStepTypeToIcon, out iconName) ? Reader_Domain.ResourceManager.GetObject(iconName) : null;
                     Table.Cells[actualRow, actualCol].Image = (Image)iconImageFromResource;
                     ++actualCol;
                 }
@@ -841,7 +842,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                 if (pdfStepTypeToIcon != StepType.None)
                 {
-                    var iconImageFromResource = Reader_Domain.ResourceManager.GetObject(ExportHelper.ProtocolStepTypeToIconSourceMap[pdfStepTypeToIcon]);
+                    string iconName;
+                    var iconImageFromResource = ExportHelper.ProtocolStepTypeToIconSourceMap.TryGetValue(pdfStepTypeToIcon, out iconName) ? Reader_Domain.ResourceManager.GetObject(iconName) : null;
                     Table.Cells[actualRow, actualCol].Image = (Image)iconImageFromResource;
                     ++actualCol;
                 }
@@ -1279,7 +1281,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 }
                 if (well.Sample != null)
                 {
-                    data.Type = ReaderCommonHelpers.GetLocalizedSampleType(well.Sample.SampleType);
+                    data.Type = CommonHelpers.GetLocalizedSampleType(well.Sample.SampleType);
                     data.Sample = well.Sample.Name;
                 }
                 //none kinetic and fitting
@@ -1319,7 +1321,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 ResultData data = new ResultData();
 
                 data.Plate = well.Plate.Name;
-                data.Type = ReaderCommonHelpers.GetLocalizedSampleType(well.Sample.SampleType);
+                data.Type = CommonHelpers.GetLocalizedSampleType(well.Sample.SampleType);
                 data.Sample = well.Sample.Name;
                 data.MeasurementTime = ResultFormatter.FormatTime(well.MeasurementTime);
                 data.Disabled = well.Disabled;

@@ -413,7 +413,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             // layout stands in for it so the row can still be placed.
             if (results.Well == null && results.Sample != null)
             {
-                Well topLeft;
+                Plate topLeft;
                 results.Well = row.Sample.GetTopLeftWell(resultNode.Calculation.PlateLayout, out topLeft);
             }
 

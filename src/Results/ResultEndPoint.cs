@@ -1,16 +1,16 @@
 using C1.WPF.Excel;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Calculations;
-using Brimerel.MIP.Reader.Calculations.Info.Utils;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.ResultDataStructures;
-using Brimerel.MIP.Reader.Schemas.Workflow.V4;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace Brimerel.MIP.Reader.Reporting.Results
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// Extracts and writes endpoint data
     /// </summary>

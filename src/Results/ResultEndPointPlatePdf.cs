@@ -4,12 +4,13 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
 using Brimerel.MIP.Platform.Domain;
-using Brimerel.MIP.Platform.Reporting;
 using Brimerel.MIP.Reader.ResultDataStructures;
 using Brimerel.MIP.Reader.Domain;
 
 namespace Brimerel.MIP.Reader.Reporting.Results
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     public partial class ResultEndPointPlatePdf
     {
         private const int CELLHEIGHT = 2;
@@ -439,7 +440,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                     var data = string.Empty;
 
-                    Color backColor = plateToTable.GetBackColor(out data);
+                    Color backColor = ResultsCommon.GetBackColor(plateToTable, out data);
 
                     // new Color() is all zero, so it acts as the "no custom colour" marker. Any
                     // returned colour other than that overrides the sample-type colour.

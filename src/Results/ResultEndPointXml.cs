@@ -8,6 +8,8 @@ using Brimerel.MIP.Reader.ResultDataStructures;
 
 namespace Brimerel.MIP.Reader.Reporting.Results
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// This class is responsible to create XML result for Endpoint Experiments, like Absorbance and Intesnity.
     /// </summary>

@@ -9,6 +9,8 @@ using Brimerel.MIP.Reader.ResultDataStructures;
 
 namespace Brimerel.MIP.Reader.Reporting.Results
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// Extract Reader KineticEndPoint Results
     /// </summary>

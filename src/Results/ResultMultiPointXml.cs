@@ -8,6 +8,8 @@ using Brimerel.MIP.Reader.ResultDataStructures;
 
 namespace Brimerel.MIP.Reader.Reporting.Results
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     internal static class ResultMultiPointXml
     {
         public static void ExtractMultiPointData(Session session, XmlWriter writer,

@@ -8,6 +8,8 @@ using Brimerel.MIP.Reader.ResultDataStructures;
 
 namespace Brimerel.MIP.Reader.Reporting.Results
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     public class ResultSpectral : ResultBase
     {
         private ResultsCommon _resultsCommon;

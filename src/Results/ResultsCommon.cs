@@ -13,6 +13,8 @@ using Brimerel.MIP.Reader.ResultDataStructures;
 
 namespace Brimerel.MIP.Reader.Reporting.Results
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     public class ResultsCommon : ResultBase
     {
         private const int HEADERCOLUMNCOUNT = 20;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows.Media;
-using DevExpress.Xpf.Charts;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Reporting.Results;
 using Brimerel.MIP.Reader.ResultDataStructures;
@@ -11,6 +10,8 @@ using Brimerel.MIP.Reader.ResultDataStructures;
 
 namespace Brimerel.MIP.Reader.Reporting.Summary
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     internal class Summary : ResultBase
     {
         private int _row;

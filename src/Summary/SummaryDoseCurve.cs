@@ -47,12 +47,12 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
             // The concentration unit goes on the axis only when exactly one unit is given. With
             // zero or several units the label gets an empty unit.
-            Initialize(unit.Count == 1 ? unit.First().Item2 : string.Empty, Summary.Reporting.Concentration, Summary.Reporting.ActivityPcent);
+            Initialize(unit.Count == 1 ? unit.First().Item2 : string.Empty, Reporting.Concentration, Reporting.ActivityPcent);
             // The legend and chart are written only when there is graph data. The per-group
             // equation section below is written in either case.
             if (fit.GraphData.Count > 0)
             {
-                WriteSummaryExport(row, col, Summary.Reporting.CalculationSampleGroups);
+                WriteSummaryExport(row, col, Reporting.CalculationSampleGroups);
                 col++;
 
                 int colorIndex = 0;
@@ -97,7 +97,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                 var cfValue = Calculation.CurveFits.Where(x => x.Key == fgValue.Id).FirstOrDefault();
                 if (cfValue.Value != null)
                 {
-                    WriteSummaryExport(row, col, string.Format(Summary.Reporting.SampleGroup, fit.GetSampleGroupName(cfValue.Key)));
+                    WriteSummaryExport(row, col, string.Format(Reporting.SampleGroup, fit.GetSampleGroupName(cfValue.Key)));
                     row++;
                     var equationString = cfValue.Value.EquationString;
                     WriteSummaryExport(row, col, equationString);
@@ -108,13 +108,13 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                     var sampleEquationString = cfValue.Value.GenericEquationString;
                     WriteSummaryExport(row, col, sampleEquationString);
                     row++;
-                    WriteSummaryExport(row, 0, Summary.Reporting.GenericFormulaWhere);
+                    WriteSummaryExport(row, 0, Reporting.GenericFormulaWhere);
                     row++;
                     // Sorting case-insensitively with the invariant culture makes the coefficient
                     // order independent of the machine's culture and letter case.
                     foreach (var coeff in cfValue.Value.GenericEquationCoefficients.OrderBy(o => o.Key, StringComparer.InvariantCultureIgnoreCase))
                     {
-                        WriteSummaryExport(row, 0, string.Format(Summary.Reporting.GenericFormulaCoefficientIs, coeff.Key));
+                        WriteSummaryExport(row, 0, string.Format(Reporting.GenericFormulaCoefficientIs, coeff.Key));
                         // The coefficient label sits in column 0 and its value sits next to it in
                         // column 1.
                         WriteSummaryExport(row, 1, coeff.Value);
@@ -125,7 +125,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                     WriteSummaryExport(row, 0, " ");
                     row++;
                     // "G3" keeps three significant digits, so 0.98765 prints as "0.988".
-                    var rSqrTemp = string.Format(Summary.Reporting.CalculationRSquared, cfValue.Value.RSquared.ToString("G3"));
+                    var rSqrTemp = string.Format(Reporting.CalculationRSquared, cfValue.Value.RSquared.ToString("G3"));
                     WriteSummaryExport(row, col, rSqrTemp);
                     WriteSummaryExport(row + 1, 0, " ");
 
@@ -152,10 +152,10 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
             if (graph != null)
                 GraphSetting = graph;
 
-            Initialize(unit.Count == 1 ? unit.First().Item2 : string.Empty, Summary.Reporting.Concentration, Summary.Reporting.ActivityPcent);
+            Initialize(unit.Count == 1 ? unit.First().Item2 : string.Empty, Reporting.Concentration, Reporting.ActivityPcent);
             if (fit.GraphData.Count > 0)
             {
-                ra.Children.Add(new RenderText(Summary.Reporting.CalculationSampleGroups,
+                ra.Children.Add(new RenderText(Reporting.CalculationSampleGroups,
                    new Font("arial", 10, System.Drawing.FontStyle.Bold)));
 
                 int colorIndex = 0;
@@ -189,14 +189,14 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                 var cfValue = Calculation.CurveFits.Where(x => x.Key == fgValue.Id).FirstOrDefault();
                 if (cfValue.Value != null)
                 {
-                    ra.Children.Add(new RenderText(string.Format(Summary.Reporting.SampleGroup, fit.GetSampleGroupName(cfValue.Key)),
+                    ra.Children.Add(new RenderText(string.Format(Reporting.SampleGroup, fit.GetSampleGroupName(cfValue.Key)),
                         new Font("arial", 8, System.Drawing.FontStyle.Regular)));
 
                     var equationString = cfValue.Value.EquationString;
                     ra.Children.Add(new RenderText(equationString,
                             new Font("arial", 8, System.Drawing.FontStyle.Regular)));
 
-                    var rSqrTemp = string.Format(Summary.Reporting.CalculationRSquared, cfValue.Value.RSquared.ToString("G3"));
+                    var rSqrTemp = string.Format(Reporting.CalculationRSquared, cfValue.Value.RSquared.ToString("G3"));
                     ra.Children.Add(new RenderText(rSqrTemp,
                            new Font("arial", 8, System.Drawing.FontStyle.Regular)));
 

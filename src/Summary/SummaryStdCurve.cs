@@ -9,8 +9,6 @@ using C1.C1Preview;
 using Brimerel.MIP.Reader.Calculations;
 using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.Reporting.Results;
-using Brimerel.MIP.ReportingPlatform.Xl;
-using XlHAlign = Brimerel.MIP.ReportingPlatform.Xl.XlHAlign;
 using Brimerel.MIP.Reader.ResultDataStructures;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
@@ -41,7 +39,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
             var param = unit.Where(x => x.Item1 == item.SampleGroupId).FirstOrDefault();
             if (param != null)
             {
-                Initialize(param.Item2, S.Reporting.Concentration, S.Reporting.Signal, "");
+                Initialize(param.Item2, Reporting.Concentration, Reporting.Signal, "");
             }
 
             var curveFitStep = item.StandardCurve.Step as StandardCurveStep;
@@ -91,13 +89,13 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
             string genericEquationString = genericEquation.Value.GenericEquationString;
             WriteSummaryExport(row, col, genericEquationString);
             row++;
-            WriteSummaryExport(row, 0, S.Reporting.GenericFormulaWhere);
+            WriteSummaryExport(row, 0, Reporting.GenericFormulaWhere);
             row++;
             // Coefficients are sorted by name, ignoring case under the invariant culture, so their
             // order does not depend on the dictionary or the machine's culture.
             foreach (KeyValuePair<string, string> pair in genericEquation.Value.GenericEquationCoefficients.OrderBy(o => o.Key, StringComparer.InvariantCultureIgnoreCase))
             {
-                WriteSummaryExport(row, 0, string.Format(S.Reporting.GenericFormulaCoefficientIs, pair.Key));
+                WriteSummaryExport(row, 0, string.Format(Reporting.GenericFormulaCoefficientIs, pair.Key));
                 WriteSummaryExport(row, 1, pair.Value);
                 row++;
             }
@@ -105,7 +103,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
             row++;
 
             // Insert RSquared.
-            var rSquared = string.Format(S.Reporting.CalculationRSquared,
+            var rSquared = string.Format(Reporting.CalculationRSquared,
                 calculation.CurveFits.Single(x => x.Key == item.SampleGroupId).Value.RSquared.ToString("G3"));
             WriteSummaryExport(row, col, rSquared);
             WriteSummaryExport(row + 1, 0, " ");
@@ -129,7 +127,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
             var param = unit.Where(x => x.Item1 == item.SampleGroupId).FirstOrDefault();
             if (param != null)
             {
-                Initialize(param.Item2, S.Reporting.Concentration, S.Reporting.Signal, "");
+                Initialize(param.Item2, Reporting.Concentration, Reporting.Signal, "");
             }
 
 
@@ -162,7 +160,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
             ra.Children.Add(new RenderText(equationString, new Font("arial", 8)));
 
             // Insert RSquared.
-            var rSquared = string.Format(S.Reporting.CalculationRSquared,
+            var rSquared = string.Format(Reporting.CalculationRSquared,
                 calculation.CurveFits.Where(x => x.Key == item.SampleGroupId).Single().Value.RSquared.ToString("G3"));
             ra.Children.Add(new RenderText(rSquared, new Font("arial", 8)));
             ra.Children.Add(new RenderText(" ", new Font("arial", 8)));

@@ -3,16 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
 using Brimerel.MIP.Platform.Domain;
-using Brimerel.MIP.Platform.Foundation;
 using Brimerel.MIP.Reader.Calculations;
-using Brimerel.MIP.Reader.Domain.Common;
-using Brimerel.MIP.Reader.Domain.Summary;
 using Brimerel.MIP.Reader.ResultDataStructures;
 using Brimerel.MIP.Reader.Reporting.Results;
 using Brimerel.MIP.Platform.Domain.Resources;
 
 namespace Brimerel.MIP.Reader.Reporting.Summary
 {
+    using Session = Brimerel.MIP.Platform.Domain.Session;
+
     /// <summary>
     /// Writes the summary response as one ResultsSummary element. Replicate tables come first, then
     /// curve fits and parameter rules.

@@ -143,6 +143,11 @@ namespace Brimerel.MIP.Platform.Domain
         public string Name { get; set; }
 
         public int Number { get; set; }
+
+        /// <summary>
+        /// Height of the adapter's tray in millimetres.
+        /// </summary>
+        public decimal TrayZHeight { get; set; }
     }
 
     public class FilterContainer

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Brimerel.MIP.Platform.Domain
 {
@@ -50,6 +51,21 @@ namespace Brimerel.MIP.Platform.Domain
 
         public int WellCountY { get; set; }
 
+        /// <summary>
+        /// Height of the plate in millimetres.
+        /// </summary>
+        public decimal PhysicalSizeZ { get; set; }
+
+        /// <summary>
+        /// Depth of a well in millimetres.
+        /// </summary>
+        public decimal WellDepth { get; set; }
+
+        /// <summary>
+        /// Diameter of a well's bottom in millimetres.
+        /// </summary>
+        public decimal WellBottomDiameter { get; set; }
+
         public int GetWellCount()
         {
             return WellCountX * WellCountY;
@@ -97,18 +113,32 @@ namespace Brimerel.MIP.Platform.Domain
         public string Name { get; set; }
 
         public Sample Sample { get; set; }
+
+        /// <summary>
+        /// The well of the layout that holds this replicate; null when none does.
+        /// </summary>
+        public Well GetWell(PlateLayout plateLayout)
+        {
+            return plateLayout.Plates.SelectMany(x => x.Wells).FirstOrDefault(x => ReferenceEquals(x.Replicate, this));
+        }
+    }
+
+    /// <summary>
+    /// What a replicate holds.
+    /// </summary>
+    public abstract class ReplicateContent
+    {
+        public Guid Id { get; set; } = Guid.NewGuid();
+
+        public string Name { get; set; }
     }
 
     /// <summary>
     /// A sample with its dilution (1:Dilution) or concentration in Unit, and the groups it
     /// belongs to.
     /// </summary>
-    public class Sample
+    public class Sample : ReplicateContent
     {
-        public Guid Id { get; set; } = Guid.NewGuid();
-
-        public string Name { get; set; }
-
         public SampleType SampleType { get; set; }
 
         public decimal Dilution { get; set; } = 1;
@@ -118,6 +148,31 @@ namespace Brimerel.MIP.Platform.Domain
         public string Unit { get; set; }
 
         public List<SampleGroup> Groups { get; set; } = new List<SampleGroup>();
+
+        /// <summary>
+        /// The first well holding a replicate of this sample, taking plates by number, then rows
+        /// from the top and columns from the left; plate is that well's plate. Both are null when
+        /// the sample is in no well.
+        /// </summary>
+        public Well GetTopLeftWell(PlateLayout plateLayout, out Plate plate)
+        {
+            plate = null;
+            foreach (Plate candidate in plateLayout.Plates.OrderBy(x => x.PlateNumber))
+            {
+                Well well = candidate.Wells
+                    .Where(x => x.Replicate != null && ReferenceEquals(x.Replicate.Sample, this))
+                    .OrderBy(x => x.WellLocationY)
+                    .ThenBy(x => x.WellLocationX)
+                    .FirstOrDefault();
+                if (well != null)
+                {
+                    plate = candidate;
+                    return well;
+                }
+            }
+
+            return null;
+        }
     }
 
     public class SampleGroup

@@ -119,6 +119,11 @@ namespace Brimerel.MIP.Reader.Domain
         public bool PathLenghtCorrection { get; set; }
 
         /// <summary>
+        /// True to report transmittance beside absorbance.
+        /// </summary>
+        public bool UseTransmittance { get; set; }
+
+        /// <summary>
         /// True for the fast mode that reads while the plate moves.
         /// </summary>
         public bool ContinuousMode { get; set; }
@@ -149,8 +154,6 @@ namespace Brimerel.MIP.Reader.Domain
         public override StepType Type => StepType.PhotometricMultipleChromatic;
 
         public List<PhotometricWavelength> Wavelengths { get; set; } = new List<PhotometricWavelength>();
-
-        public bool UseTransmittance { get; set; }
     }
 
     /// <summary>
@@ -165,11 +168,11 @@ namespace Brimerel.MIP.Reader.Domain
     {
         public override StepType Type => StepType.PhotometricSpectrumMeasurement;
 
-        public int StartWavelength { get; set; }
+        public int? StartWavelength { get; set; }
 
-        public int EndWavelength { get; set; }
+        public int? EndWavelength { get; set; }
 
-        public int StepSize { get; set; }
+        public int? StepSize { get; set; }
     }
 
     public abstract class FluorometricMeasurementStep : MeasurementStep
@@ -215,11 +218,11 @@ namespace Brimerel.MIP.Reader.Domain
 
         public int FixedWavelength { get; set; }
 
-        public int StartWavelength { get; set; }
+        public int? StartWavelength { get; set; }
 
-        public int EndWavelength { get; set; }
+        public int? EndWavelength { get; set; }
 
-        public int StepSize { get; set; }
+        public int? StepSize { get; set; }
     }
 
     /// <summary>
@@ -284,11 +287,11 @@ namespace Brimerel.MIP.Reader.Domain
 
         public int FixedWavelength { get; set; }
 
-        public int StartWavelength { get; set; }
+        public int? StartWavelength { get; set; }
 
-        public int EndWavelength { get; set; }
+        public int? EndWavelength { get; set; }
 
-        public int StepSize { get; set; }
+        public int? StepSize { get; set; }
 
         public int Delay { get; set; }
 
