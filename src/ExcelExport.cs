@@ -27,7 +27,7 @@ namespace Brimerel.MIP.Reader.Reporting
   /// export type, or fills measurement results into a user template at the areas listed on its
   /// index sheet.
   /// </summary>
-  public class ExcelExport : Platform.Reporting.ExcelExport, IExcelProvider
+  public class ExcelExport : Platform.Reporting.ExcelExport, Brimerel.MIP.Reader.Domain.IExcelProvider
     {
         /// <summary>
         /// Sections are written in the order of exportTypes. Session-based sections read only the

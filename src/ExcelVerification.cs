@@ -29,7 +29,7 @@ namespace Brimerel.MIP.Reader.Reporting
         /// <param name="verificationFileStream">The verification file stream.</param>
         /// <returns>The verification value</returns>
         /// <exception cref="System.Exception">Thrown if no metadata sheet was found for verification</exception>
-        public bool VerifyExcelFile(List<Session> sessions, byte[] verificationFileStream)
+        public bool VerifyExcelFile(List<Platform.Domain.Session> sessions, byte[] verificationFileStream)
         {
             bool verified = false;
 
@@ -63,7 +63,7 @@ namespace Brimerel.MIP.Reader.Reporting
         /// <param name="verificationFileStream">The verification file stream.</param>
         /// <param name="isDde">if set to <c>true</c> Export method was called in DDE Export Protocol</param>
         /// <returns>The filled workbook as bytes.</returns>
-        public byte[] ExportResults(List<Session> sessions, IResultTree calcResults, ReportExportUiData uiData, byte[] verificationFileStream, bool isDde)
+        public byte[] ExportResults(List<Platform.Domain.Session> sessions, IResultTree calcResults, ReportExportUiData uiData, byte[] verificationFileStream, bool isDde)
         {
             ExportHelper.SaveUIData(uiData, isDde);
 
@@ -76,8 +76,8 @@ namespace Brimerel.MIP.Reader.Reporting
             // row that names it.
             foreach (SheetData sheetData in this.ReadTemplate(book))
             {
-                Session session = null;
-                foreach (Session s in sessions)
+                Platform.Domain.Session session = null;
+                foreach (Platform.Domain.Session s in sessions)
                 {
                     // The match is a substring test on the session name and the first session that
                     // matches wins. A short or empty SessionName can therefore match a session it
@@ -211,7 +211,7 @@ namespace Brimerel.MIP.Reader.Reporting
         /// incomplete mapping row. It throws when a session, a step or a target sheet cannot be
         /// found, so the two kinds of failure reach callers differently.
         /// </summary>
-        private bool VerifySheet(List<Session> sessions, XLSheet sheet)
+        private bool VerifySheet(List<Platform.Domain.Session> sessions, XLSheet sheet)
         {
             if (sheet != null && sheet.Book != null)
             {
@@ -219,7 +219,7 @@ namespace Brimerel.MIP.Reader.Reporting
 
                 if (sheets.Count > 0)
                 {
-                    foreach (Session session in sessions)
+                    foreach (Platform.Domain.Session session in sessions)
                     {
                         List<SheetData> result = new List<SheetData>();
                         foreach (SheetData sd in sheets)

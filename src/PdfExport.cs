@@ -9,7 +9,7 @@ using Brimerel.MIP.Reader.ResultDataStructures;
 
 namespace Brimerel.MIP.Reader.Reporting
 {
-    public class PdfExport : Platform.Reporting.PdfExport, IPdfProvider
+    public class PdfExport : Platform.Reporting.PdfExport, Brimerel.MIP.Reader.Domain.IPdfProvider
     {
         /// <summary>
         /// This overload passes no export types, so it always returns an empty array after

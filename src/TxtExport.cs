@@ -3,7 +3,6 @@ using Brimerel.MIP.Reader.Domain;
 using System.Collections.Generic;
 using Brimerel.MIP.Platform.Domain;
 using System.IO;
-using Brimerel.MIP.Reader.Domain.Summary;
 
 namespace Brimerel.MIP.Reader.Reporting
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 using Brimerel.MIP.Platform.Domain;
-using Brimerel.MIP.Platform.Domain.SessionFramework;
 using Brimerel.MIP.Reader.Domain;
-using Brimerel.MIP.Reader.Domain.Summary;
 using Brimerel.MIP.Reader.Reporting.Results;
 using Brimerel.MIP.Reader.ResultDataStructures;
 using ExportResults = Brimerel.MIP.Reader.Reporting.Results.ExportResults;
@@ -70,7 +68,7 @@ namespace Brimerel.MIP.Reader.Reporting
                                 switch (exportTypes[i].Type)
                                 {
                                     case ExportReportType.GeneralInfo:
-                                        Reporting.General.ExportGeneral.CreateGeneralExport(writer, uiData);
+                                        General.ExportGeneral.CreateGeneralExport(writer, uiData);
                                         break;
                                     case ExportReportType.SessionInfo:
                                         Session.ExportSession.CreateSessionExport(sessions[0], writer,uiData);

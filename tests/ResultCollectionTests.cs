@@ -7,6 +7,7 @@ using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.Reporting;
 using Brimerel.MIP.Reader.Reporting.Results;
 using Brimerel.MIP.Reader.ResultDataStructures;
+using Example;
 using Xunit;
 
 namespace ReportingTests
@@ -16,7 +17,7 @@ namespace ReportingTests
     /// </summary>
     public class ResultCollectionTests
     {
-        private readonly Session session = SampleSession.Create();
+        private readonly Session session = HostSession.Create();
         private readonly ResultTree tree = new ResultTree();
         private readonly ResultTreeNode measurement;
         private readonly ResultTreeNode blank;
@@ -25,7 +26,7 @@ namespace ReportingTests
 
         public ResultCollectionTests()
         {
-            var ui = SampleSession.UiData();
+            var ui = HostSession.UiData();
             ui.CalculatedDataNumberFormatType = "Rounded";
             ExportHelper.SaveUIData(ui, false);
             plate = session.PlateLayout.Plates[0];

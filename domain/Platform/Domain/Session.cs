@@ -39,6 +39,21 @@ namespace Brimerel.MIP.Platform.Domain
         /// </summary>
         public ProtocolStep GetProtocolStep(Guid stepId)
         {
+            return FindStep(stepId) as ProtocolStep;
+        }
+
+        /// <summary>
+        /// The calculation step with the given id, or null when there is none. Calculations hang
+        /// below the steps whose results they use.
+        /// </summary>
+        public Step GetResultStep(Guid stepId)
+        {
+            Step step = FindStep(stepId);
+            return step is ProtocolStep ? null : step;
+        }
+
+        private Step FindStep(Guid stepId)
+        {
             if (Protocol == null)
             {
                 return null;
@@ -46,7 +61,7 @@ namespace Brimerel.MIP.Platform.Domain
 
             var steps = new List<Step>();
             Protocol.GetChildren(null, steps, false, true, false);
-            return steps.OfType<ProtocolStep>().FirstOrDefault(x => x.Id == stepId);
+            return steps.FirstOrDefault(x => x.Id == stepId);
         }
     }
 

@@ -1,27 +1,16 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Text;
-using System.Xml;
 using Brimerel.MIP.Platform.Domain;
 using Brimerel.MIP.Reader.Domain;
-using Brimerel.MIP.Reader.Reporting;
-using C1.C1Preview;
-using C1.WPF.Excel;
-using OfficeOpenXml;
-using UglyToad.PdfPig;
-using Xunit;
 
-// The report builders keep their settings in static fields, so tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-namespace ReportingTests
+namespace Example
 {
     /// <summary>
-    /// A small session as the host builds it, and helpers that render one section into XML, an
-    /// Excel workbook or a PDF and read the result back.
+    /// One small session as the host application hands it to the exporters: a protocol with a
+    /// measurement in a kinetic loop, a 96-well plate with standards, samples and a blank, the
+    /// instrument, the run log, the audit trail and a signature.
     /// </summary>
-    internal static class SampleSession
+    public static class HostSession
     {
         public static readonly DateTime Start = new DateTime(2026, 3, 4, 8, 30, 0, DateTimeKind.Utc);
 
@@ -82,9 +71,12 @@ namespace ReportingTests
             var plate = new Plate { Name = "Plate 1", PlateNumber = 1, PlateTemplate = template };
             var standard = new Sample { Name = "Std1", SampleType = SampleType.Standard, Concentration = 2.5m, Unit = "mg/l", Groups = { new SampleGroup { Name = "Curve" } } };
             var blank = new Sample { Name = "Blank", SampleType = SampleType.Blank, Dilution = 10m };
+            var unknown = new Sample { Name = "Sample 1", SampleType = SampleType.Unknown, Dilution = 2m };
             plate.Wells.Add(new Well { WellLocationX = 1, WellLocationY = 0, Replicate = new Replicate { Name = "Std1_2", Sample = standard } });
             plate.Wells.Add(new Well { WellLocationX = 0, WellLocationY = 0, Replicate = new Replicate { Name = "Std1_1", Sample = standard } });
             plate.Wells.Add(new Well { WellLocationX = 0, WellLocationY = 1, Replicate = new Replicate { Name = "Blank_1", Sample = blank } });
+            plate.Wells.Add(new Well { WellLocationX = 3, WellLocationY = 1, Replicate = new Replicate { Name = "Sample 1_2", Sample = unknown } });
+            plate.Wells.Add(new Well { WellLocationX = 2, WellLocationY = 1, Replicate = new Replicate { Name = "Sample 1_1", Sample = unknown } });
             plate.Wells.Add(new Well { WellLocationX = 5, WellLocationY = 7 });
             session.PlateLayout.Plates.Add(plate);
             return session;
@@ -134,80 +126,6 @@ namespace ReportingTests
             {
                 return new ProtocolRules { InstrumentCapability = new InstrumentCapability() };
             }
-        }
-
-        /// <summary>
-        /// Runs a section writer inside a Report element and returns the parsed document.
-        /// </summary>
-        public static XmlDocument Xml(Action<XmlWriter> write)
-        {
-            var text = new StringBuilder();
-            using (var writer = XmlWriter.Create(text))
-            {
-                writer.WriteStartElement("Report");
-                write(writer);
-                writer.WriteEndElement();
-            }
-
-            var document = new XmlDocument();
-            document.LoadXml(text.ToString());
-            return document;
-        }
-
-        /// <summary>
-        /// Runs a section writer on the first sheet of a new book, saves it as .xlsx and returns
-        /// the sheet's cells as EPPlus reads them back, one line a row with tab-separated values.
-        /// </summary>
-        public static List<string> Excel(Action<XLSheet> write)
-        {
-            var book = new C1XLBook();
-            write(book.Sheets[0]);
-            using (var stream = ExportHelper.SaveAndReadTempExcelFile(book))
-            using (var package = new ExcelPackage(new MemoryStream(stream.ToArray())))
-            {
-                var sheet = package.Workbook.Worksheets[1];
-                var lines = new List<string>();
-                for (int row = 1; row <= sheet.Dimension.End.Row; row++)
-                {
-                    var cells = new List<string>();
-                    for (int col = 1; col <= sheet.Dimension.End.Column; col++)
-                    {
-                        cells.Add(Convert.ToString(sheet.Cells[row, col].Value));
-                    }
-
-                    lines.Add(string.Join("\t", cells).TrimEnd('\t'));
-                }
-
-                return lines;
-            }
-        }
-
-        /// <summary>
-        /// Runs a section writer on a new document, exports it to PDF and returns the text of each
-        /// page.
-        /// </summary>
-        public static List<string> Pdf(Action<C1PrintDocument> write)
-        {
-            var doc = new C1PrintDocument();
-            write(doc);
-            using (var stream = ExportHelper.SaveAndReadTempPdfFile(doc))
-            {
-                return PdfText(stream.ToArray());
-            }
-        }
-
-        public static List<string> PdfText(byte[] pdf)
-        {
-            var pages = new List<string>();
-            using (var document = PdfDocument.Open(pdf))
-            {
-                foreach (var page in document.GetPages())
-                {
-                    pages.Add(string.Join(" ", page.GetWords()));
-                }
-            }
-
-            return pages;
         }
     }
 }
