@@ -27,6 +27,11 @@ namespace ReportingTests
         private readonly List<Session> sessions = new List<Session> { HostSession.Create() };
         private readonly HostSession.SessionService service = new HostSession.SessionService();
 
+        public ExportTests()
+        {
+            Render.WaitForDisplay();
+        }
+
         private static List<ReportExportType> Sections(params ExportReportType[] types)
         {
             return types.Select(x => new ReportExportType { Type = x }).ToList();

@@ -21,6 +21,28 @@ namespace ReportingTests
     /// </summary>
     internal static class Render
     {
+        private static bool displayOpen;
+
+        /// <summary>
+        /// Waits up to ten seconds for the X display that the Excel sections measure text on: a
+        /// display that has just been started may refuse the first connection.
+        /// </summary>
+        public static void WaitForDisplay()
+        {
+            for (int attempt = 0; !displayOpen; attempt++)
+            {
+                try
+                {
+                    System.Drawing.Graphics.FromHwnd(IntPtr.Zero).Dispose();
+                    displayOpen = true;
+                }
+                catch (NotSupportedException) when (attempt < 100)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
+        }
+
         /// <summary>
         /// Runs a section writer inside a Report element and returns the parsed document.
         /// </summary>

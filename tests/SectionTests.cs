@@ -28,6 +28,7 @@ namespace ReportingTests
 
         public SectionTests()
         {
+            Render.WaitForDisplay();
             ExportHelper.SaveUIData(HostSession.UiData(), false);
             ExportHelper.ProtocolStepTypeToIconSourceMap = new Dictionary<StepType, string> { { StepType.KineticLoop, "Kinetic_loop_16" } };
         }
