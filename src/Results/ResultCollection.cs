@@ -635,7 +635,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     if (measurementStep != null)
                     {
                         results.Data.Add(new Tuple<string, object>(
-                            ResultsCommon.MeasurementStepTypeCalculation(measurementStep.Type, true),
+                            ResultsCommon.MeasurementStepTypeCalculation(measurementStep.Type, _translation),
                             ResultsCommon.GetFormattedValue(row.Value.Value, resultItem, true)));
                     }
                     else
@@ -689,7 +689,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     // label of the step type.
                     if (string.IsNullOrEmpty(valueType))
                     {
-                        valueType = ResultsCommon.MeasurementStepTypeCalculation(step.Type, true);
+                        valueType = ResultsCommon.MeasurementStepTypeCalculation(step.Type, _translation);
                     }
 
                     // An Avg calculation writes avg, SD and CV columns in place of the single
@@ -728,7 +728,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     // Multipoint and spectral reductions read measurementStep.Type, so they need a
                     // measurement step above them in the tree.
                     results.Data.Add(new Tuple<string, object>(
-                        ResultsCommon.MeasurementStepTypeCalculation(measurementStep.Type, true),
+                        ResultsCommon.MeasurementStepTypeCalculation(measurementStep.Type, _translation),
                         ResultsCommon.GetFormattedValue(row.Value.Value, resultItem, true)));
 
                     results.CustomCalculationData.Add(new Tuple<string, object>("CalculationType", multiRedCalc.CalculationType));
@@ -804,7 +804,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
 
                     results.Data.Add(new Tuple<string, object>(
-                        ResultsCommon.MeasurementStepTypeCalculation(measurementStep.Type, true),
+                        ResultsCommon.MeasurementStepTypeCalculation(measurementStep.Type, _translation),
                         ResultsCommon.GetFormattedValue(row.Value.Value, resultItem, true)));
 
                     results.CustomCalculationData.Add(new Tuple<string, object>("CalculationType", spectralScanRedCalc.CalculationType));

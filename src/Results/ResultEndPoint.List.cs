@@ -162,16 +162,6 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 }
             }
 
-            // Values past the header's last value column are written after the last column, so
-            // none is lost.
-            var valueCount = columns.Count(x => x.Item2 >= 0);
-            for (var i = valueCount; i < replicate.Data.Count; i++)
-            {
-                var entry = replicate.Data[i];
-                var col = startCol + columns.Count + (i - valueCount);
-                WriteExport(row, col, entry.Item2, ResultFormatter.CountDecimalDigits(entry.Item2, 0), GetListValueStyle(replicate, entry.Item3), true, false, 0);
-                colCount = Math.Max(colCount, col - startCol + 1);
-            }
             row++;
         }
 

@@ -47,14 +47,14 @@ namespace Brimerel.MIP.Platform.Common
         }
 
         /// <summary>
-        /// The Excel name of a one-based column number: 1 is "A", 27 is "AA".
+        /// The Excel name of a zero-based column index: 0 is "A", 26 is "AA".
         /// </summary>
         public static string GetColumnName(int column)
         {
             var name = new StringBuilder();
-            for (; column > 0; column = (column - 1) / 26)
+            for (int number = column + 1; number > 0; number = (number - 1) / 26)
             {
-                name.Insert(0, (char)('A' + ((column - 1) % 26)));
+                name.Insert(0, (char)('A' + ((number - 1) % 26)));
             }
 
             return name.ToString();

@@ -35,6 +35,6 @@ namespace Brimerel.MIP.Platform.Domain
         /// <summary>
         /// How calculated data is formatted, as a CalculatedDataNumberFormatType name.
         /// </summary>
-        public string CalculatedDataNumberFormatType { get; set; }
+        public string CalculatedDataNumberFormatType { get; set; } = "Rounded";
     }
 }

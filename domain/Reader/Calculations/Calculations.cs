@@ -76,17 +76,17 @@ namespace Brimerel.MIP.Reader.Calculations
     public class Classification : CalculationBase
     {
         /// <summary>
-        /// The number of values in each category.
+        /// The limit value each category's formula gave, keyed by the step's limits.
         /// </summary>
-        public Dictionary<CutoffLimit, int> CutoffLimitValues { get; set; } = new Dictionary<CutoffLimit, int>();
+        public Dictionary<CutoffLimit, double> CutoffLimitValues { get; set; } = new Dictionary<CutoffLimit, double>();
     }
 
     /// <summary>
-    /// Values normalised to the reference level B0 of the target groups.
+    /// Values of the target groups normalised to the reference sample B0.
     /// </summary>
     public class Normalization : CalculationBase
     {
-        public double B0 { get; set; }
+        public Replicate B0 { get; set; }
 
         public List<SampleGroup> TargetGroups { get; set; } = new List<SampleGroup>();
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brimerel.MIP.Platform.Domain;
+using Brimerel.MIP.Reader.Domain;
 using Brimerel.MIP.Reader.ResultDataStructures;
 
 namespace Brimerel.MIP.Reader.Calculations
@@ -84,9 +85,10 @@ namespace Brimerel.MIP.Reader.Calculations
         public Dictionary<Guid, IGraphData> GraphData { get; set; } = new Dictionary<Guid, IGraphData>();
 
         /// <summary>
-        /// True when values outside the standards' range are read off the extrapolated curve.
+        /// True when values outside the standards' range are read off the extrapolated curve, as
+        /// the standard curve step sets it.
         /// </summary>
-        public bool Extrapolate { get; set; }
+        public bool Extrapolate => (Step as StandardCurveStep)?.Extrapolate ?? false;
 
         public int ExcitationWavelength { get; set; }
 

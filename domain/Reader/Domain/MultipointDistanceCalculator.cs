@@ -55,13 +55,27 @@ namespace Brimerel.MIP.Reader.Domain
         }
 
         /// <summary>
-        /// The number of reading points across the well of a multipoint measurement step: the
-        /// columns of its point grid; 0 for a step that is not a multipoint measurement.
+        /// The number of reading points across the well of the measurement a step (or the
+        /// calculation below it) belongs to: the columns of its point grid; 0 without one.
         /// </summary>
         public static int GetWellDiameterPointCount(this Session session, Guid stepId)
         {
-            var step = session.GetProtocolStep(stepId) as MeasurementStep;
-            return step == null ? 0 : step.WellPoints.Select(x => x.X).Distinct().Count();
+            Step step = (Step)session.GetProtocolStep(stepId) ?? session.GetResultStep(stepId);
+            var measurement = step?.GetAncestorOrSelf<MeasurementStep>();
+            return measurement == null ? 0 : measurement.WellPoints.Select(x => x.X).Distinct().Count();
+        }
+
+        private static T GetAncestorOrSelf<T>(this Step step) where T : Step
+        {
+            for (; step != null; step = step.Parent)
+            {
+                if (step is T found)
+                {
+                    return found;
+                }
+            }
+
+            return null;
         }
     }
 }

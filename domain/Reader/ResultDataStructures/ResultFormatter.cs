@@ -38,11 +38,11 @@ namespace Brimerel.MIP.Reader.ResultDataStructures
         }
 
         /// <summary>
-        /// A time in seconds as hours, minutes and seconds with tenths, e.g. "00:01:30.5".
+        /// A time in seconds, to hundredths, in the current culture.
         /// </summary>
         public static string FormatTime(double seconds)
         {
-            return TimeSpan.FromSeconds(Math.Round(seconds, 1)).ToString(@"hh\:mm\:ss\.f", CultureInfo.InvariantCulture);
+            return Math.Round(seconds, 2).ToString(CultureInfo.CurrentCulture);
         }
 
         /// <summary>

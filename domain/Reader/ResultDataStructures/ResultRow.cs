@@ -36,7 +36,7 @@ namespace Brimerel.MIP.Reader.ResultDataStructures
         public int Iteration { get; set; }
 
         /// <summary>
-        /// Point of a multipoint reading inside the well.
+        /// Point of a multipoint reading: its offset from the well centre in instrument units.
         /// </summary>
         public int WellPointX { get; set; }
 
@@ -101,6 +101,11 @@ namespace Brimerel.MIP.Reader.ResultDataStructures
     /// </summary>
     public class CurveFitAverageRow : CurveFitResultRow
     {
+        public CurveFitAverageRow()
+        {
+            RowType = CurveFitRowType.Average;
+        }
+
         public Replicate Replicate { get; set; }
 
         public double AVG { get; set; }
