@@ -228,13 +228,8 @@ namespace Brimerel.MIP.Reader.Domain
     /// <summary>
     /// Time-resolved fluorescence; delays and integration times in microseconds.
     /// </summary>
-    public abstract class TRFMeasurementStep : MeasurementStep
+    public abstract class TRFMeasurementStep : FluorometricMeasurementStep
     {
-        public ReadingType Reading { get; set; }
-
-        public BandwidthSelection ExcitationBandwidth { get; set; }
-
-        public DynamicRangeType DynamicRange { get; set; }
     }
 
     public class TrfFilterPair
