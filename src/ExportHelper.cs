@@ -213,6 +213,16 @@ namespace Brimerel.MIP.Reader.Reporting
         }
 
         /// <summary>
+        /// The icon of a step type in PDF reports; null for a type without an entry in
+        /// ProtocolStepTypeToIconSourceMap.
+        /// </summary>
+        public static object GetStepIcon(StepType stepType)
+        {
+            string iconName;
+            return ProtocolStepTypeToIconSourceMap.TryGetValue(stepType, out iconName) ? Reader.Domain.Resources.Reader_Domain.ResourceManager.GetObject(iconName) : null;
+        }
+
+        /// <summary>
         /// Gets the number format.
         /// </summary>
         /// <value>

@@ -83,9 +83,8 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                     !string.IsNullOrEmpty(protocol.Value.Item1.Item1) &&
                     string.IsNullOrEmpty(protocol.Value.Item1.Item2))
                     {
-                    // A step type without an entry in ProtocolStepTypeToIconSourceMap gets no icon.
-                    string iconName;
-                    object resImage = ExportHelper.ProtocolStepTypeToIconSourceMap.TryGetValue(protocol.Key.Item2, out iconName) ? Resources.Reader_Domain.ResourceManager.GetObject(iconName) : null;
+                    // A step type without an icon gets none.
+                    object resImage = ExportHelper.GetStepIcon(protocol.Key.Item2);
 
                     table.Cells[currentRow, currentCol].Image = (Image)resImage;
                     table.Cells[currentRow, currentCol + 1].Style.FontSize = 11;

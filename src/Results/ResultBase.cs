@@ -658,10 +658,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // right.
                 if (pdfStepTypeToIcon != StepType.None)
                 {
-                    // A step type without an entry in ProtocolStepTypeToIconSourceMap gets an
-                    // empty icon cell.
-                    string iconName;
-                    var iconImageFromResource = ExportHelper.ProtocolStepTypeToIconSourceMap.TryGetValue(pdfStepTypeToIcon, out iconName) ? Reader_Domain.ResourceManager.GetObject(iconName) : null;
+                    // A step type without an icon gets an empty icon cell.
+                    var iconImageFromResource = ExportHelper.GetStepIcon(pdfStepTypeToIcon);
                     Table.Cells[actualRow, actualCol].Image = (Image)iconImageFromResource;
                     ++actualCol;
                 }
@@ -842,8 +840,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                 if (pdfStepTypeToIcon != StepType.None)
                 {
-                    string iconName;
-                    var iconImageFromResource = ExportHelper.ProtocolStepTypeToIconSourceMap.TryGetValue(pdfStepTypeToIcon, out iconName) ? Reader_Domain.ResourceManager.GetObject(iconName) : null;
+                    var iconImageFromResource = ExportHelper.GetStepIcon(pdfStepTypeToIcon);
                     Table.Cells[actualRow, actualCol].Image = (Image)iconImageFromResource;
                     ++actualCol;
                 }
