@@ -41,7 +41,6 @@ namespace Brimerel.MIP.Platform.Domain
         CellOccupancyMeasurement,
         FluorometricMeasurement,
         FluorometricFilterMeasurement,
-        FluorometricMultiWavelengthMeasurement,
         FluorometricSpectrumMeasurement,
         FluorescenceMeasurement,
         FluorescenceMeasurementKinetic,
@@ -115,6 +114,7 @@ namespace Brimerel.MIP.Platform.Domain
         // Names under which the report code reads the steps above; each is the
         // same value as the step it names.
         DoseResponse = DoseCurve,
+        FluorometricMultiWavelengthMeasurement = FluorometricMeasurement,
         DoseResponseCalculationStep = SpectralReduction,
         FluorometricMultiWavelengthSelectionStep = DoseCurve,
         SpectralScanReduction = SpectralReduction,

@@ -5,8 +5,9 @@ using System.Windows.Media;
 namespace Brimerel.MIP.Platform.Domain
 {
     /// <summary>
-    /// The kind of a summary table. The XML report names the curve tables by a second name; each
-    /// pair is one kind with one value.
+    /// The kind of a summary table. The XML report names the curve tables by a second name, and
+    /// the PDF and XML reports name the general table Distribution and Parameter; each such name
+    /// is one kind with one value.
     /// </summary>
     public enum SummaryItemType
     {
@@ -14,10 +15,10 @@ namespace Brimerel.MIP.Platform.Domain
         General,
         StandardCurve,
         DoseResponse,
-        Distribution,
-        Parameter,
 
         StandardCurveFit = StandardCurve,
+        Distribution = General,
+        Parameter = General,
         DoseResponseFit = DoseResponse
     }
 

@@ -121,7 +121,7 @@ namespace Brimerel.MIP.Reader.ResultDataStructures
 
         public bool IsMultipoint { get; set; }
 
-        public bool IsSpectral => WavelengthInfo.WavelengthFormat == WavelengthFormat.SpectralScan;
+        public bool IsSpectral { get; set; }
 
         public bool IsSingleWavelength => !IsSpectral && WavelengthInfo.IsSingleWavelength;
 
