@@ -132,7 +132,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             row += 2;
 
             /*Export Result Data into table*/
-            InsertCurveFitRows(ref row, ref tab, 0, orderedResults);
+            InsertCurveFitRows(ref row, ref tab, tab, orderedResults);
 
             // The table is attached to the document body only once it has been filled. With no
             // table there is nothing to attach.

@@ -33,7 +33,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 plates = measurementResults.Select(x =>
                     {
                         return x.Plate != null ? x.Plate : null;
-                    }).Distinct().OrderBy(x => x != null ? x.Name : string.Empty).ToList();
+                    }).Distinct().OrderBy(x => x != null ? x.PlateNumber : 0).ToList();
 
                 // The later OrderBy is the primary key, so results sort by excitation and then by
                 // emission. This order is used as is when the first result has no plate.

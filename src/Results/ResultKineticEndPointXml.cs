@@ -395,13 +395,14 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             // any result has none, or no group is given, all results are kept.
             if (sampleGroup == Guid.Empty || measurementResults.Where(x => x.SampleGroups.Count() == 0).Count() > 0)
             {
-                // Order is iteration, then column, row, emission, excitation and finally plate
-                // number. Changing it changes which entry index reaches next.
-                ret = measurementResults.OrderBy(x => x.Iteration).ThenBy(x => x.Well.WellLocationX).ThenBy(x => x.Well.WellLocationY).ThenBy(x => x.EmissionWavelength).ThenBy(x => x.ExcitationWavelength).ThenBy(x => x.Plate.PlateNumber).ToList();
+                // Order is plate number, then excitation, emission, column, row and finally
+                // iteration: the order in which the writer walks plates, wavelengths, wells and
+                // iterations. Changing it changes which entry index reaches next.
+                ret = measurementResults.OrderBy(x => x.Plate.PlateNumber).ThenBy(x => x.ExcitationWavelength).ThenBy(x => x.EmissionWavelength).ThenBy(x => x.Well.WellLocationX).ThenBy(x => x.Well.WellLocationY).ThenBy(x => x.Iteration).ToList();
             }
             else
             {
-                ret = measurementResults.Where(x => x.SampleGroups.Where(y => y.Id == sampleGroup).FirstOrDefault() != null).OrderBy(x => x.Iteration).ThenBy(x => x.Well.WellLocationX).ThenBy(x => x.Well.WellLocationY).ThenBy(x => x.EmissionWavelength).ThenBy(x => x.ExcitationWavelength).ThenBy(x => x.Plate.PlateNumber).ToList();
+                ret = measurementResults.Where(x => x.SampleGroups.Where(y => y.Id == sampleGroup).FirstOrDefault() != null).OrderBy(x => x.Plate.PlateNumber).ThenBy(x => x.ExcitationWavelength).ThenBy(x => x.EmissionWavelength).ThenBy(x => x.Well.WellLocationX).ThenBy(x => x.Well.WellLocationY).ThenBy(x => x.Iteration).ToList();
             }
 
             return ret;

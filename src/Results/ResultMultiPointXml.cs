@@ -197,10 +197,16 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                         writer.WriteEndElement();
                     }
+
+                    // Closes Wells, then the Wavelength element of this pair.
+                    writer.WriteEndElement();
+                    if (wavelengthInfo.WavelengthPairs is not null && wavelengthInfo.WavelengthPairs.Count > 0)
+                    {
+                        writer.WriteEndElement();
+                    }
                 }
 
                 plateIndex = plateIndex + wellCount;
-                writer.WriteEndElement();
                 writer.WriteEndElement();
             }
         }

@@ -390,7 +390,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             else
             {
                 Step currentMeasurementStep = null;
-                var calculationStep = resultNode.Calculation.Step.GetAncestor(StepType.CalculationStep, true) as SpectralReductionStep;
+                var calculationStep = resultNode.Calculation.Step.GetAncestor(StepType.SpectralReduction, true) as SpectralReductionStep;
 
                 if (results.First().MeasurementStep is FluorometricSpectrumMeasurementStep)
                 {

@@ -431,6 +431,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
                 }
 
+                writer.WriteEndElement();
             }
         }
     }
