@@ -181,6 +181,18 @@ namespace ReportingTests
         }
 
         [Fact]
+        public void AuditTrailXmlWritesAnEmptyUserNameAsAnItem()
+        {
+            var audit = HostSession.AuditTrail(session);
+            audit[0].UserFullName = null;
+            audit.AddRange(HostSession.AuditTrail(HostSession.Create()));
+
+            var xml = Render.Xml(writer => ExportAuditTrail.CreateSessionExport(audit, writer));
+            Assert.Equal(2, xml.SelectNodes("/Report/AuditTrails/Session").Count);
+            Assert.Equal(string.Empty, xml.SelectSingleNode("/Report/AuditTrails/Session/ModifiedBy").InnerText);
+        }
+
+        [Fact]
         public void EmptyAuditTrailGivesOnlyTheHeading()
         {
             var none = new List<AuditTrailSession>();

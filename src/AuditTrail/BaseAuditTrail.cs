@@ -246,7 +246,7 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
       Tuple<int, int> tabs = new Tuple<int, int>(_tab + value1TabAdds, _tab + _valueTab + value2TabAdds);
 
       // Set into the dictionary.
-      _auditTrailInfo[(UInt16)Convert.ToUInt16(_auditTrailInfo.Count)] = new Tuple<Tuple<String, String>, Tuple<int, int>>(values, tabs);
+      _auditTrailInfo[_auditTrailInfo.Count] = new Tuple<Tuple<String, String>, Tuple<int, int>>(values, tabs);
     }
   }
   #endregion

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml;
 using C1.C1Preview;
 using C1.WPF.Excel;
@@ -99,6 +100,7 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
     public static void CreateSessionExport(IList<AuditTrailSession> auditTrailSessions, XmlWriter writer)
     {
       int startTabs = 0;
+      string[] headings = { "AddedItems", "ModifiedItems", "DeletedItems" };
       ExportAuditTrail.ItemModificationType itemModificationType = ExportAuditTrail.ItemModificationType.None;
 
       // The XML export turns translations off, so element names stay as untranslated keys and can
@@ -109,9 +111,13 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
 
       foreach (KeyValuePair<int, System.Tuple<System.Tuple<string, string>, System.Tuple<int, int>>> keyValuePair in values)
       {
+        // Only the section label in column 0 and the three modification labels are headings; any
+        // other label is written even when its value is empty, such as a missing user name.
+        bool isHeading = string.IsNullOrEmpty(keyValuePair.Value.Item1.Item2) && (keyValuePair.Value.Item2.Item1 == 0 || headings.Contains(keyValuePair.Value.Item1.Item1));
+
         // Entries with label column 0 are never written here; they only open sections or set the
         // modification type in the branch below.
-        if (keyValuePair.Value.Item2.Item1 != 0 && !string.IsNullOrEmpty(keyValuePair.Value.Item1.Item1) && !string.IsNullOrEmpty(keyValuePair.Value.Item1.Item2))
+        if (keyValuePair.Value.Item2.Item1 != 0 && !string.IsNullOrEmpty(keyValuePair.Value.Item1.Item1) && !isHeading)
         {
           // double values come as valuecountstring.
           double doubleValue;
@@ -145,10 +151,10 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
             writer.WriteEndElement();
           }
         }
-        else if (!string.IsNullOrEmpty(keyValuePair.Value.Item1.Item1) && string.IsNullOrEmpty(keyValuePair.Value.Item1.Item2))
+        else if (!string.IsNullOrEmpty(keyValuePair.Value.Item1.Item1) && isHeading)
         {
-          // A label with no value is a section heading. The three modification headings only
-          // switch the current type, while any other heading opens a new nesting element.
+          // The three modification headings only switch the current type, while the section
+          // heading opens a new nesting element.
           if (keyValuePair.Value.Item1.Item1.CompareTo("AddedItems") == 0)
           {
             itemModificationType = ExportAuditTrail.ItemModificationType.Add;
