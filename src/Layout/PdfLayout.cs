@@ -172,7 +172,7 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
 
             if (!_bigLayout)
             {
-                table.Cells[row, col + 3].Text = string.Format("{0}: {1}", Reporting.PlateTemplate, plates.First().PlateTemplate.Name);
+                table.Cells[row, col + 3].Text = string.Format("{0}: {1}", Reporting.PlateTemplate, plates[plateIndex].PlateTemplate.Name);
                 SetFontSize(table, TextType.Title, row, col + 3);
 
                 if (_plateWellCount > 48)
@@ -190,7 +190,7 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
             }
             else
             {
-                table.Cells[row, col + 6].Text = string.Format("{0}: {1}", Reporting.PlateTemplate, plates.First().PlateTemplate.Name);
+                table.Cells[row, col + 6].Text = string.Format("{0}: {1}", Reporting.PlateTemplate, plates[plateIndex].PlateTemplate.Name);
                 SetFontSize(table, TextType.Title, row, col + 6);
             }
 

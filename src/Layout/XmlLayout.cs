@@ -150,7 +150,7 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
 
                 switch (well.GetFirstSample().SampleType)
                     {
-                    case SampleType.Blank:
+                    case SampleType.Unknown:
                     writer.WriteStartElement("Dilution");
                     // The G29 format prints the decimal without trailing zeros, so a dilution of
                     // 10.0 is written as "1:10".
@@ -159,10 +159,11 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
                     break;
 
                     case SampleType.Control:
-                    case SampleType.Unknown:
+                    case SampleType.Standard:
 
-                    // Controls and unknowns record a concentration, with a unit only when one is
-                    // set. Any other sample type writes neither a dilution nor a concentration.
+                    // Controls and standards record a concentration, with a unit only when one is
+                    // set. Any other sample type, blanks included, writes neither a dilution nor a
+                    // concentration.
                     writer.WriteStartElement("Concentration");
                     writer.WriteElementString("value", well.GetFirstSample().Concentration.ToString("G29"));
 
