@@ -122,6 +122,33 @@ namespace ReportingTests
         }
 
         [Fact]
+        public void ProtocolHeaderShowsTheGasAtmosphereWhenTheGasModuleIsInstalled()
+        {
+            session.Instrument.ExtraSettings.IsGasControlModuleInstalled = true;
+            session.Protocol.CheckGasAtmosphere = true;
+
+            var xml = Render.Xml(writer => XmlProtocol.CreateProtocolExport(session, writer));
+            Assert.Equal("True", xml.SelectSingleNode("/Report/ProtocolSteps/CheckGasAtmosphere").InnerText);
+        }
+
+        [Fact]
+        public void ProtocolXmlClosesEveryOpenGroupBeforeTheNextStep()
+        {
+            session.Protocol.AddChild(new PhotometricFilterMeasurementStep { Name = "Spots", IsMultipoint = true });
+            session.Protocol.AddChild(new AreaDefinitionStep { WellLocations = { new WellLocation { Plate = session.PlateLayout.Plates[0], Coordinate = new WellCoordinate(0, 0) } } });
+            session.Protocol.AddChild(new PauseStep { Name = "Pause 2" });
+
+            var xml = Render.Xml(writer =>
+            {
+                XmlProtocol.CreateProtocolExport(session, writer);
+                writer.WriteElementString("Next", string.Empty);
+            });
+            Assert.Equal(1, xml.SelectNodes("//ProtocolStep[@name='Spots']/MultiplePointsPerWell/Selection").Count);
+            Assert.NotNull(xml.SelectSingleNode("//ProtocolStep[@name='ELISA protocol']/ProtocolStep[@name='Pause 2']"));
+            Assert.NotNull(xml.SelectSingleNode("/Report/Next"));
+        }
+
+        [Fact]
         public void ProtocolStepsFollowTheTreeWithTheirDepth()
         {
             BaseProtocol.Initialize(session, false, 3);
@@ -229,7 +256,9 @@ namespace ReportingTests
 
             Assert.Equal(new[] { "A1:Std1_1", "A2:Std1_2", "B1:Blank_1", "B3:Sample 1_1", "B4:Sample 1_2" }, wells);
             Assert.Equal("Curve", xml.SelectSingleNode("//Sample[@name='Std1_1']/Groups/SampleGroup/@name").Value);
-            Assert.Equal("1:10", xml.SelectSingleNode("//Sample[@name='Blank_1']/Dilution/value").InnerText);
+            Assert.Equal("1:2", xml.SelectSingleNode("//Sample[@name='Sample 1_1']/Dilution/value").InnerText);
+            Assert.Equal("2.5", xml.SelectSingleNode("//Sample[@name='Std1_1']/Concentration/value").InnerText);
+            Assert.Equal(1, xml.SelectSingleNode("//Sample[@name='Blank_1']").ChildNodes.Count);
         }
     }
 }

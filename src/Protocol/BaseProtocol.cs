@@ -140,12 +140,11 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
             {
                 // No value is given. 
                 AddHeaderData(_translations ? Reporting.ProtocolCheckTemperature : "CheckTemperature",
-                    Reporting.False);
+                    _translations ? Reporting.False : "False");
             }
 
-            // Both operands test the same ID, so only product 3020 reaches the gas atmosphere
-            // check.
-            if (_instrumentProductId == 3020 || _instrumentProductId == 3020)
+            // Products 3001 and 3020 can hold the gas control module.
+            if (_instrumentProductId == 3001 || _instrumentProductId == 3020)
             {
                 // Gas atmosphere is only supported with the Gas Control Module.
                 if (settings.IsGasControlModuleInstalled)

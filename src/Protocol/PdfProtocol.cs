@@ -114,10 +114,10 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                 }
 
             // pre night current cell
-            table.Cells[currentRow, 0].Text = " ";
+            table.Cells[++currentRow, 0].Text = " ";
 
             // add spacing to break parts
-            table.Cells[currentRow++, 0].Text = " ";
+            table.Cells[++currentRow, 0].Text = " ";
             doc.Body.Children.Add(table);
             }
 

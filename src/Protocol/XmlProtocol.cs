@@ -75,10 +75,10 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                     {
                     // check exiting xml contenxt. If we have unclosed content while changing
                     // the protocol group we have to close it first
-                    if (stepIterator > 0)
+                    while (stepIterator > 0)
                         {
-                        // An open selection-type group has to be closed before step elements,
-                        // because it was opened after them and XmlWriter closes in reverse order.
+                        // Open selection-type groups have to be closed before step elements,
+                        // because they were opened after them and XmlWriter closes in reverse order.
                         writer.WriteEndElement();
                         stepIterator--;
                         }
@@ -342,9 +342,9 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                     }
                 }
 
-            // Only one group can still be open, because each new group closes the previous one
-            // first.
-            if (stepIterator > 0)
+            // A Selection group may still be open inside an empty-value group, so every open group
+            // is closed.
+            while (stepIterator > 0)
                 {
                 writer.WriteEndElement();
                 stepIterator--;
