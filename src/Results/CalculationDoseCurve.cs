@@ -88,13 +88,14 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     {
                         var dataKey = key.Key;
                         // Only groups that have graph data are listed, each in the next palette
-                        // colour, matching the order in which the chart series are drawn.
+                        // colour, matching the order in which the chart series are drawn. Past the
+                        // last colour the palette starts again, as it does for the chart.
                         if (dataKey.Equals(group.Id))
                         {
                             var color = new ResultBase.StyleData
                             {
                                 IsFontColor = true,
-                                FontColor = GroupColors[colorIndex].Color
+                                FontColor = GroupColors[colorIndex % GroupColors.Count].Color
                             };
                             WriteExport(row, tab, group.Name, color);
                             colorIndex++;

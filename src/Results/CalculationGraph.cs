@@ -135,8 +135,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 			headerItemCounter++;
 			colorCounter++;
 
-			if (colorCounter > ChartControl.Palette.Count)
-				colorCounter = 1;
+			if (colorCounter >= ChartControl.Palette.Count)
+				colorCounter = 0;
 		}
 	}
 }

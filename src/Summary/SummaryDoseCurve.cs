@@ -68,7 +68,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                             var dseries = new StyleData
                             {
                                 IsFontColor = true,
-                                FontColor = GroupColors[colorIndex].Color
+                                FontColor = GroupColors[colorIndex % GroupColors.Count].Color
                             };
                             // The group name is written in its series colour, so the text list
                             // acts as the chart legend.
@@ -169,7 +169,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                             var dseries = new StyleData
                             {
                                 IsFontColor = true,
-                                FontColor = GroupColors[colorIndex].Color
+                                FontColor = GroupColors[colorIndex % GroupColors.Count].Color
                             };
                             // Each group name is drawn in its series colour, matching the chart.
                             ra.Children.Add(new RenderText(sampleGroup.Name, new Font("arial", 10, System.Drawing.FontStyle.Regular), dseries.FontColor));
