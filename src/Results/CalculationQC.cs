@@ -118,9 +118,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 				row ++;
                 // Add one more tab for the results
                 tab++;
-                // From here tempTab points at the sample column, so later rules also start one
-                // column further right each time round.
-                tempTab = tab;
+                // The samples of this rule start in the sample column; the next rule starts
+                // again in the rule column.
+                var sampleTab = tab;
 
                 var ruleResults = resultNode.Calculation.Item.ResultData.Select(x => x as QualityControlResultRow).
                     Where(x => x.Rule.CompareTo(rule) == 0).ToList();
@@ -139,7 +139,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                 foreach (var result in ruleResults)
 				{
-					tab = tempTab;
+					tab = sampleTab;
 
                     #region Write qc result
                     // Despite its name, passed is true when at least one sample failed the rule.
