@@ -1306,10 +1306,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         // valueCounter is rewound by the number of values placed in this pass. The
                         // next pass therefore walks the same results again for the next quantity.
                         valueCounter = valueCounter - counter;
-                        WriteExport(row + 1, tab, " ", null, true);
+                        WriteExport(row + 1 + plateTemplate.WellCountY, tab, " ", null, true);
 
-                        // The next pass starts below the grid just written: the spacer row, one
-                        // more row, and WellCountY rows.
+                        // The next pass starts below the grid just written: its header row,
+                        // WellCountY well rows, and the spacer row.
                         row = row + 2 + plateTemplate.WellCountY;
                     }
 
