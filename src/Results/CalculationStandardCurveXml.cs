@@ -40,8 +40,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             }
 
             // Takes the unit stored for this sample group and stops at the first non-empty match.
-            // With no match, fitUnit stays empty and an empty unit element is still written.
-            foreach (Tuple<string, object> data in measurementResults.First().CustomCalculationData)
+            // With no results or no match, fitUnit stays empty and an empty unit element is still
+            // written.
+            foreach (Tuple<string, object> data in measurementResults.Take(1).SelectMany(x => x.CustomCalculationData))
             {
                 if (data.Item1.CompareTo("unit") == 0 && data.Item2 != null)
                 {
