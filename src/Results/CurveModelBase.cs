@@ -51,7 +51,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 Brushes.Gold,
                 Brushes.Gray,
                 Brushes.Black,
-                Brushes.DarkOrange,
+                Brushes.Olive,
                 Brushes.DarkCyan,
                 Brushes.MediumPurple
             };
@@ -209,7 +209,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             vb.Arrange(new Rect(new Size(700, 400)));
             vb.UpdateLayout();
 
-            var viewBox = new RenderTargetBitmap(900, 400, 120, 96, PixelFormats.Pbgra32);
+            var viewBox = new RenderTargetBitmap(700, 400, 96, 96, PixelFormats.Pbgra32);
             viewBox.Render(vb);
             ChartControl = null;
             return viewBox;
