@@ -266,10 +266,10 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
 
                                         writer.WriteEndElement();
-                                        // Closes Equations, after RSquared has been closed.
-                                        writer.WriteEndElement();
                                     }
                                 }
+                                // Closes Equations.
+                                writer.WriteEndElement();
                                 // Closes Item.
                                 writer.WriteEndElement();
                             }
@@ -385,11 +385,10 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                                                 writer.WriteEndElement();
 
                                             }
-
-                                            // Closes Equations.
-                                            writer.WriteEndElement();
                                         }
                                     }
+                                    // Closes Equations.
+                                    writer.WriteEndElement();
                                 }
 
                                 // Closes Item.
