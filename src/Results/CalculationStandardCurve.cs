@@ -489,9 +489,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         {
             #region Create Extrapolation curve
 
-            // The extrapolation curve is read from _graphData.Value without a null check.
-            // Extrapolate is expected only together with graph data.
-            if (Calculation.Extrapolate)
+            // The extrapolation curve is drawn only when this group has graph data.
+            if (Calculation.Extrapolate && _graphData.Value != null)
             {
                 var pointList = ToPointList(_graphData.Value.ExtrapolationCurve);
                 var color = new SolidColorBrush {Color = Colors.DarkOrange};

@@ -171,7 +171,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
         protected override void CreateChartModels(XYDiagram2D dxDiagram2D)
         {
-            if (Calculation.Extrapolate)
+            if (Calculation.Extrapolate && _graphData.Value != null)
             {
                 List<Point> extraPoints = ToPointList(_graphData.Value.ExtrapolationCurve);
 
