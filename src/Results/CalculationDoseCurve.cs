@@ -531,10 +531,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         var sampleValues = ((DoseResponse)Calculation).EDValues.OrderBy(x => x.Value).ToList();
                         var edRows = new List<Point>();
 
-                        // ED markers are gathered from the target rows of every group, not only
-                        // the group being drawn. SingleOrDefault throws if a group holds more than
-                        // one row for the same ED level.
-                        foreach (var groups in ((DoseResponse)Calculation).TargetRows)
+                        // ED markers are gathered from the target rows of the group being drawn.
+                        // SingleOrDefault throws if the group holds more than one row for the same
+                        // ED level.
+                        foreach (var groups in ((DoseResponse)Calculation).TargetRows.Where(x => x.Key == graph.Key))
                         {
                             foreach (var ed in sampleValues)
                             {

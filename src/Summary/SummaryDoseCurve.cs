@@ -74,6 +74,8 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                             // acts as the chart legend.
                             WriteSummaryExport(row, col, sampleGroup.Name, new Color(), false, 0, dseries);
                             colorIndex++;
+                            // Wraps as the chart does, so each name keeps its series colour.
+                            if (colorIndex >= GroupColors.Count) colorIndex = 0;
                             row++;
                         }
                     }
@@ -174,6 +176,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                             // Each group name is drawn in its series colour, matching the chart.
                             ra.Children.Add(new RenderText(sampleGroup.Name, new Font("arial", 10, System.Drawing.FontStyle.Regular), dseries.FontColor));
                             colorIndex++;
+                            if (colorIndex >= GroupColors.Count) colorIndex = 0;
                         }
                     }
                 }
@@ -288,7 +291,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                         var edValues = ((Calculations.DoseResponse)Calculation).EDValues.OrderBy(x => x.Value).ToList();
 
                         var fitPath = new List<Point>();
-                        foreach (var row in ((Calculations.DoseResponse)Calculation).TargetRows)
+                        foreach (var row in ((Calculations.DoseResponse)Calculation).TargetRows.Where(x => x.Key == graph1.Key))
                         {
                             foreach (var item in edValues)
                             {
