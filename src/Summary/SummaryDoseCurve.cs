@@ -74,8 +74,6 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                             // acts as the chart legend.
                             WriteSummaryExport(row, col, sampleGroup.Name, new Color(), false, 0, dseries);
                             colorIndex++;
-                            // Wraps as the chart does, so each name keeps its series colour.
-                            if (colorIndex >= GroupColors.Count) colorIndex = 0;
                             row++;
                         }
                     }
@@ -176,7 +174,6 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                             // Each group name is drawn in its series colour, matching the chart.
                             ra.Children.Add(new RenderText(sampleGroup.Name, new Font("arial", 10, System.Drawing.FontStyle.Regular), dseries.FontColor));
                             colorIndex++;
-                            if (colorIndex >= GroupColors.Count) colorIndex = 0;
                         }
                     }
                 }
