@@ -113,5 +113,16 @@ namespace ReportingTests
             Assert.Same(measurement.Step, collection.ResultsList[0].MeasurementStep);
             Assert.Same(plate.Wells[1], collection.ResultsList[1].Well);
         }
+
+        [Fact]
+        public void StandardCurveNodeBuiltTwiceGivesTheSameRowsAndKeepsItsData()
+        {
+            new ResultCollection(false).InitializeCollections(curve);
+            var collection = new ResultCollection(false);
+            collection.InitializeCollections(curve);
+
+            Assert.Equal(2, collection.ResultsList.Count);
+            Assert.Empty(curve.Calculation.Item.ResultData);
+        }
     }
 }

@@ -73,10 +73,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 measurementStep = FindCalculationsMeasurementStepName(resultNode);
             }
 
-            // The curve rows below are appended to the calculation item's own ResultData list, not
-            // to a copy, so the item keeps the added rows after this call, and a second call on
-            // the same node adds them again.
-            List<ResultRow> resultRows = resultNode.Calculation.Item.ResultData;
+            // The curve rows below are appended to a copy, so the calculation item's own
+            // ResultData stays as it was.
+            List<ResultRow> resultRows = new List<ResultRow>(resultNode.Calculation.Item.ResultData);
             // Dose response, standard curve and graph nodes each add one summary row with the step
             // settings before the per-row results, so report readers see the settings first.
             if (resultNode.Step.Type == StepType.DoseResponse)
