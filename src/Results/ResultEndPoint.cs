@@ -75,9 +75,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     // ordered by plate and then by time.
                     var wellsTotal = measurementResults.OrderBy(x => x.Plate != null ? x.Plate.PlateNumber : 0).ThenBy(x => x.MeasurementTime).ToList();
                     _endpointCollection = ExtractResults(wellsTotal);
-                    // This reads the plate of the first result with no null check, so list export
-                    // needs results with a plate.
-                    var isCuvette = wellsTotal.First().Plate.PlateTemplate.Type == PlateTemplateType.Cuvette;
+                    // The plate type is read from the first result that has a plate.
+                    var isCuvette = wellsTotal.Where(x => x.Plate != null).Select(x => x.Plate.PlateTemplate.Type).FirstOrDefault() == PlateTemplateType.Cuvette;
 
                     // A custom sort is applied only when the stored sorting XML gives column info;
                     // otherwise the extraction order is kept.
@@ -345,7 +344,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 //therefore ResultWavelength should be used for other formats and adding of relevant information depending on the type of the experiment
                                 if (waveInfo.WavelengthFormat != WavelengthFormat.WavelengthsPairsEmCross)
                                 {
-                                    if (wellsTotal.First().EmissionWavelength != 0 || wellsTotal.First().ExcitationWavelength != 0 || waveInfo.WavelengthFormat == WavelengthFormat.BiologyPCR || waveInfo.WavelengthFormat != WavelengthFormat.NonUvVis)
+                                    if (wellsTotal.First().EmissionWavelength != 0 || wellsTotal.First().ExcitationWavelength != 0 || waveInfo.WavelengthFormat == WavelengthFormat.BiologyPCR || waveInfo.WavelengthFormat == WavelengthFormat.NonUvVis)
                                     {
                                         var wavelengthHeader = string.Empty;
                                         if (distinctWavelengthsPairs.Count > 0)
