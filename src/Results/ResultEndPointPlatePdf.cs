@@ -279,9 +279,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         tableHeader.Cells[row, tab].Text = " " + wavelengthHeader;
                     }
                     SetFontSize(tableHeader, TextType.Title, row, tab);
-                    // SpanCell works on the outer _table, not on tableHeader, so this span is
-                    // applied to the shared table's cell.
-                    SpanCell(row, tab);
+                    SpanCell(tableHeader, row, tab);
 
                     if (!_cuvette && (wavelengths.Count > 0 || wavelengthPairs.Count > 0))
                     {
@@ -340,7 +338,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 }
 
                 tableHeader.Cells[row, tab].Text = nameDataset;
-                SpanCell(row, tab);
+                SpanCell(tableHeader, row, tab);
                 SetFontSize(tableHeader, TextType.Title, row, tab);
                 row = row + 1;
 
@@ -406,7 +404,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // value. The +1 leaves room for the spacer row.
                 int vertical = well.WellLocationY * 2 + y + 1;
 
-                DrawWellCuvette(table, plates, i, well, ref horizontal, ref vertical, ref resultIndex, visible);
+                DrawWellCuvette(table, plates, plateToWorkIndex, well, ref horizontal, ref vertical, ref resultIndex, visible);
 
                 // After every fourth cuvette, x returns to column 0 and y moves down eight rows to
                 // the next band. Within a band, each cuvette moves two columns to the right.
@@ -832,17 +830,17 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             return labelWidth;
         }
 
-        private void SpanCell(int row, int tab)
+        private void SpanCell(RenderTable table, int row, int tab)
         {
             // A 6-well plate is left unspanned. 1536-well quarters span five columns, and every
             // other count spans three.
             if (_plateWellCount > 6 && !_bigLayout)
             {
-                _table.Cells[row, tab].SpanCols = 3;
+                table.Cells[row, tab].SpanCols = 3;
             }
             else if (_bigLayout)
             {
-                _table.Cells[row, tab].SpanCols = 5;
+                table.Cells[row, tab].SpanCols = 5;
             }
         }
 
