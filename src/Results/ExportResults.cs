@@ -508,13 +508,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             // insert some empty lines temporary - pagebreak better - but only for PDF and XPS not for print 
                             table.Cells[table.Rows.Count + 1, tab].Text = " ";
                             table.Cells[table.Rows.Count + 1, tab].Text = " ";
+                        }
 
-                            // The table is added to the body only if it is not yet attached to a
-                            // document, so no table is added twice.
-                            if (table.Document == null)
-                            {
-                                doc.Body.Children.Add(table);
-                            }
+                        // Every group's table, the last too, is added to the body once.
+                        if (!doc.Body.Children.Contains(table))
+                        {
+                            doc.Body.Children.Add(table);
                         }
                     }
                 }
