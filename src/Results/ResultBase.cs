@@ -1044,12 +1044,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     Table.Cells[actualRow, actualCol].SpanCols = spanColumns;
                 }
-                if (Table.Cells[actualRow, 0].Style.FontBold)
+                if (header || Table.Cells[actualRow, 0].Style.FontBold)
                 {
                     Table.Cells[actualRow, actualCol].Style.FontBold = true;
                 }
-                Table.Cells[actualRow, actualCol].Style.FontBold = Table.Cells[row, col].Style.FontBold;
-                Table.Cells[actualRow, actualCol].Style.FontSize = Table.Cells[row, col].Style.FontSize;
                 if (style != null)
                 {
                     SetStyle(actualRow, actualCol, style);
@@ -1149,16 +1147,16 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         sgDocument.LoadXml(sgNodes[0].InnerXml);
                         foreach (System.Xml.XmlElement list in sgDocument.GetElementsByTagName("d2p1:Key"))
                         {
+                            // The index is counted from -1 and raised for every key, so on a match
+                            // it is the key's position. It then selects among the XmlData
+                            // elements below.
+                            ++sgIdbasedIndex;
                             if (list.InnerText.CompareTo(sgId.ToString()) == 0)
                             {
                                 sgFound = true;
                                 xmlData = sgNodes[0].InnerXml;
                                 break;
                             }
-                            // The index is counted from -1, so it equals the number of keys passed
-                            // before the match minus one. It then selects among the XmlData
-                            // elements below.
-                            ++sgIdbasedIndex;
                         }
                     }
                     if (!sgFound)
@@ -1177,8 +1175,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         return true;
                     }
                 }
-                // -1 (no step grid id, or a match on the first key) selects the second XmlData
-                // element.
+                // -1 (no step grid id) selects the second XmlData element.
                 if (sgIdbasedIndex == -1)
                 {
                     sgIdbasedIndex = 1;
