@@ -199,7 +199,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                                 if (well.StepType != StepType.MeasureAllWells)
                                 {
-                                    writer.WriteAttributeString("time", ResultFormatter.FormatTime(wellsTotal[actualWell + j].MeasurementTime));
+                                    writer.WriteAttributeString("time", ResultFormatter.FormatTime(wellsTotal[actualWell + j].MeasurementTime - timeSubstraction));
                                 }
 
                                 if (!isCalculation)
