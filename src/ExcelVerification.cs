@@ -79,10 +79,8 @@ namespace Brimerel.MIP.Reader.Reporting
                 Platform.Domain.Session session = null;
                 foreach (Platform.Domain.Session s in sessions)
                 {
-                    // The match is a substring test on the session name and the first session that
-                    // matches wins. A short or empty SessionName can therefore match a session it
-                    // was not meant for.
-                    if (s.Name.Contains(sheetData.SessionName))
+                    // The row names its session by the whole session name.
+                    if (s.Name == sheetData.SessionName)
                     {
                         session = s;
                         break;
@@ -224,7 +222,7 @@ namespace Brimerel.MIP.Reader.Reporting
                         List<SheetData> result = new List<SheetData>();
                         foreach (SheetData sd in sheets)
                         {
-                            if (session.Name.Contains(sd.SessionName))
+                            if (session.Name == sd.SessionName)
                             {
                                 result.Add(sd);
                             }
@@ -243,15 +241,17 @@ namespace Brimerel.MIP.Reader.Reporting
                                     // mapping rows for this session name the same step. SheetData
                                     // is a struct, so "not found" shows up as a null StepName and
                                     // not as a null s.
-                                    var s = result.SingleOrDefault(x => x.StepName.CompareTo(step.Name) == 0);
+                                    var s = result.SingleOrDefault(x => string.Compare(x.StepName, step.Name) == 0);
                                     if (s.StepName == null)
                                     {
                                         throw new Exception(Reporting.VerificationErrorNoStepFound);
                                     }
 
-                                    foreach (SheetData sData in result.Where(x => session.Name.Contains(x.SessionName)).ToList())
+                                    foreach (SheetData sData in result.Where(x => session.Name == x.SessionName).ToList())
                                     {
-                                        if (sheet.Book.Sheets.IndexOf(sData.SheetName) == -1)
+                                        // A row without a sheet name is left to the check for
+                                        // incomplete rows below.
+                                        if (sData.SheetName != null && sheet.Book.Sheets.IndexOf(sData.SheetName) == -1)
                                         {
                                             throw new Exception(string.Format(Reporting.VerificationErrorNoSheetFound, sData.SheetName));
                                         }
@@ -274,9 +274,8 @@ namespace Brimerel.MIP.Reader.Reporting
                     // check, if anything unused still present in sheets info storage
                     foreach (SheetData sd in sheets)
                     {
-                        // Incomplete rows make verification fail quietly. ReadTemplate, though,
-                        // fails earlier with NullReferenceException when columns 1 to 3 are empty
-                        // and column 0 is not.
+                        // Incomplete rows make verification fail quietly: ReadTemplate keeps an
+                        // empty cell of columns 1 to 3 as null.
                         if (sd.SessionName == null
                             || sd.StepName == null
                             || sd.SheetName == null
@@ -305,8 +304,8 @@ namespace Brimerel.MIP.Reader.Reporting
 
         /// <summary>
         /// Each row of the metadata sheet whose first cell is non-empty becomes one mapping:
-        /// session, step, target sheet and start cell in columns 0 to 3. Other rows are ignored,
-        /// and a book without the sheet gives an empty list.
+        /// session, step, target sheet and start cell in columns 0 to 3, an empty cell giving null.
+        /// Other rows are ignored, and a book without the sheet gives an empty list.
         /// </summary>
         private List<SheetData> ReadTemplate(C1XLBook book)
         {
@@ -324,9 +323,9 @@ namespace Brimerel.MIP.Reader.Reporting
                         SheetData data = new SheetData
                         {
                             SessionName = sheet[k, 0].Value.ToString(),
-                            StepName = sheet[k, 1].Value.ToString(),
-                            SheetName = sheet[k, 2].Value.ToString(),
-                            StartCell = sheet[k, 3].Value.ToString()
+                            StepName = sheet[k, 1].Value?.ToString(),
+                            SheetName = sheet[k, 2].Value?.ToString(),
+                            StartCell = sheet[k, 3].Value?.ToString()
                         };
                         resultTemplates.Add(data);
                     }

@@ -169,6 +169,34 @@ namespace ReportingTests
             Assert.Contains("\t\tPrint name\t\tAnn Analyst", lines);
         }
 
+        private bool Verify(params object[][] rows)
+        {
+            using (var package = new ExcelPackage())
+            {
+                var metadata = package.Workbook.Worksheets.Add("EB4B52EA-E629-4529");
+                package.Workbook.Worksheets.Add("Results");
+                metadata.Cells["A1"].LoadFromArrays(rows);
+                return creator.Create<IExcelVerificationProvider>().VerifyExcelFile(sessions, package.GetAsByteArray());
+            }
+        }
+
+        [Fact]
+        public void VerificationMatchesWholeSessionNames()
+        {
+            sessions[0].Name = "Assay 10";
+            sessions.Add(HostSession.Create());
+            sessions[1].Name = "Assay 1";
+
+            Assert.True(Verify(new object[] { "Assay 10", "Absorbance 1", "Results", "B2" }, new object[] { "Assay 1", "Absorbance 1", "Results", "C2" }));
+        }
+
+        [Fact]
+        public void VerificationOfAnIncompleteRowIsFalse()
+        {
+            Assert.False(Verify(new object[] { "Assay 7", "Absorbance 1", "Results", "B2" }, new object[] { "Assay 7", null, "Results", "B2" }));
+            Assert.False(Verify(new object[] { "Assay 7", "Absorbance 1", null, "B2" }));
+        }
+
         [Fact]
         public void VerificationWorkbookNeedsItsMetadataSheet()
         {
