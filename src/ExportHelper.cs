@@ -618,6 +618,13 @@ namespace Brimerel.MIP.Reader.Reporting
             // follows the thread's culture at this moment.
             NumberFormat = CultureInfo.CurrentCulture.NumberFormat;
 
+            // The short export overloads pass no UI data; the other settings then stay as they are.
+            if (uiData == null)
+            {
+                IsDde = isDde;
+                return;
+            }
+
             PhotometricDataNumberFormat = uiData.PhotometricDataNumberFormat;
             AlphaScreenDataNumberFormat = uiData.AlphaScreenDataNumberFormat;
             FluorometricDataNumberFormat = uiData.FluorometricDataNumberFormat;

@@ -9,8 +9,8 @@ namespace Brimerel.MIP.Reader.Reporting
     public class TxtExport : Brimerel.MIP.Reader.Domain.ITxtProvider
     {
         /// <summary>
-        /// Short overload: with no export types the temporary xlsx is never written, yet Excel is
-        /// still asked to open that path.
+        /// Short overload: with no export types there is nothing to write, and an empty array is
+        /// returned.
         /// </summary>
         public byte[] GetSessionsAsByteArray(IDomainTypeCatalog catalog, List<Platform.Domain.Session> sessions, IList<AuditTrailSession> auditTrailSessions, IList<SessionSignature> sessionSignatures, ISessionService platformSessionService)
         {
@@ -61,20 +61,30 @@ namespace Brimerel.MIP.Reader.Reporting
                 newBook.Save(newDir);
 
             }
+            else
+            {
+                return new byte[0];
+            }
 
             // Export as .txt 
             
             NetOffice.ExcelApi.Application excelApplic = new NetOffice.ExcelApi.Application();
-            NetOffice.ExcelApi.Workbook workBook = excelApplic.Workbooks.Open(newDir);
-            // xlCurrentPlatformText writes the active sheet as text.
-            workBook.SaveAs(pathToSave, NetOffice.ExcelApi.Enums.XlFileFormat.xlCurrentPlatformText);
-            // Closing without saving keeps Excel from writing the workbook back over the text
-            // file.
-            workBook.Close(false, pathToSave);
-            // Quit and Dispose release the COM instance; skipping them leaves an Excel process
-            // running.
-            excelApplic.Quit();
-            excelApplic.Dispose();
+            try
+            {
+                NetOffice.ExcelApi.Workbook workBook = excelApplic.Workbooks.Open(newDir);
+                // xlCurrentPlatformText writes the active sheet as text.
+                workBook.SaveAs(pathToSave, NetOffice.ExcelApi.Enums.XlFileFormat.xlCurrentPlatformText);
+                // Closing without saving keeps Excel from writing the workbook back over the text
+                // file.
+                workBook.Close(false, pathToSave);
+            }
+            finally
+            {
+                // Quit and Dispose release the COM instance, also when opening or saving throws;
+                // skipping them leaves an Excel process running.
+                excelApplic.Quit();
+                excelApplic.Dispose();
+            }
             
             
             // Get Byte Array

@@ -169,6 +169,12 @@ namespace ReportingTests
             Assert.Contains("\t\tPrint name\t\tAnn Analyst", lines);
         }
 
+        [Fact]
+        public void TextReportWithoutSectionsIsEmpty()
+        {
+            Assert.Empty(creator.Create<ITxtProvider>().GetSessionsAsByteArray(null, sessions, null, HostSession.Signatures(), service));
+        }
+
         private bool Verify(params object[][] rows)
         {
             using (var package = new ExcelPackage())
