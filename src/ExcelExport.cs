@@ -64,12 +64,12 @@ namespace Brimerel.MIP.Reader.Reporting
                 }
 
                 // A new book already holds one sheet, so the first section reuses and renames it,
-                // and each later section adds a new sheet.
-                if (k > 0)
+                // and each later section adds a new sheet, unless saveRows writes all into sheet 0.
+                if (k > 0 && !saveRows)
                 {
                     book.Sheets.Add(sheetName);
                 }
-                else
+                else if (k == 0)
                 {
                     book.Sheets[k].Name = sheetName;
                 }
@@ -456,7 +456,7 @@ namespace Brimerel.MIP.Reader.Reporting
                         var targetTL = sheet.Cells[row, 3];
                         var targetBR = sheet.Cells[row, 4];
 
-                        if (step is not null && targetWS is not null && targetTL is not null && targetBR is not null)
+                        if (step.Value is not null && targetWS.Value is not null && targetTL.Value is not null && targetBR.Value is not null)
                         {
                             // false asks for 1-based row and column numbers, to match EPPlus cell
                             // indexing.

@@ -447,11 +447,12 @@ namespace Brimerel.MIP.Reader.Reporting
                                 }
 
                                 // A new System.Drawing font is created for every measured cell and
-                                // is never disposed.
+                                // is disposed once the cell is measured.
                                 System.Drawing.Font flowFont = new System.Drawing.Font(font.FontName, font.SizeInPoints);
                                 // The added "X" gives one character of padding so the text is not
                                 // flush with the column edge.
                                 System.Drawing.Size sz = System.Drawing.Size.Ceiling(gfx.MeasureString(cstr + "X", flowFont));
+                                flowFont.Dispose();
 
                                 if (sz.Width > wid)
                                 {
@@ -856,9 +857,9 @@ namespace Brimerel.MIP.Reader.Reporting
                 }
                 else
                 {
-                    // Compares by content, so a later word equal to the first word is also
-                    // appended with no break and no space.
-                    if (w.CompareTo(parsedLines[0]) == 0)
+                    // Only the first word, while nothing is written yet, is appended with no
+                    // break and no space.
+                    if (sb.Length == 0)
                     {
                         sb.Append(cW);
                         subLineSb.Append(cW);
