@@ -108,8 +108,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
             List<Plate> plates;
             // Fills the iteration range and the plate list from the results themselves;
-            // iterationCount comes back as the number of distinct reads plus the lowest read
-            // number, so it works as an exclusive upper bound for the read loop.
+            // iterationCount comes back as the highest read number plus one, so it works as an
+            // exclusive upper bound for the read loop.
             InitializeValues(session, resultNode, ref wellCountMeasurments, ref wellCountY, ref iterationStart, ref iterationCount, out plates, measurementResults);
 
             // get results from session based on selected well from the results tree
@@ -391,14 +391,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     row += 2;
                                 }
 
+                                // Well headers start right of the read-number column, which
+                                // the value rows fill even with a single read.
+                                tab = hTab + 1;
                                 if (iterationCount > 1)
                                 {
                                     // add measurement time option
-                                    WriteExport(row, tab, Reporting.ResultKineticReading, bold);
-                                    // tab is not reset between channels or plates here; each data
-                                    // block shifts the header further right until the read loop
-                                    // resets it to hTab + 1.
-                                    tab++;
+                                    WriteExport(row, hTab, Reporting.ResultKineticReading, bold);
 
                                     if (!individualTime.Value)
                                     {
@@ -619,8 +618,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                                                         // Compares Well references, not ids, unlike the
                                                         // averaged branch; a different instance for the same
-                                                        // well is treated as a gap.
-                                                        if (currentResult.Well == wells[n])
+                                                        // well is treated as a gap, and so is a read number
+                                                        // missing from the results.
+                                                        if (currentResult.Iteration == m && currentResult.Well == wells[n])
                                                         {
                                                             haveWell = true;
                                                             readNumber = currentResult.Iteration;
@@ -1273,7 +1273,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         /// <param name="measurementCountPerWell">The number of results in a single plate well.</param>
         /// <param name="wellCountY">The number of rows to display.</param>
         /// <param name="iterationStart">The minumum read number (title index).</param>
-        /// <param name="iterationCount">The minimum + number of reads (title index).</param>
+        /// <param name="iterationCount">The highest read number + 1 (title index).</param>
         /// <param name="plates">The plates in the results.</param>
         /// <param name="results">The results to use.</param>
         private void InitializeValues(
@@ -1291,10 +1291,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             // and wavelength for that well.
             measurementCountPerWell = results.Where(x => x.Well == someWell).Count();
             plates = results.Select(x => x.Plate).Distinct().OrderBy(x => x.PlateNumber).ToList();
-            // Read numbers may not start at 0; the read loop starts at this minimum. Gaps between
-            // read numbers still shrink the range, so the highest reads can fall outside it.
+            // Read numbers may not start at 0; the read loop starts at this minimum and runs
+            // through the highest read, so gaps between read numbers lose no reads.
             iterationStart = results.Select(x => x.Iteration).Distinct().Min();
-            iterationCount = results.Select(x => x.Iteration).Distinct().Count() + iterationStart;
+            iterationCount = results.Select(x => x.Iteration).Distinct().Max() + 1;
             wellCountY = results.First().Plate.PlateTemplate.WellCountY;
         }
     }
