@@ -155,7 +155,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
                     else if (info.WavelengthPairs != null && info.WavelengthPairs.Count > 0)
                     {
-                        wavelengthsPairs = info.WavelengthPairs.OrderBy(x => x.Ex).ToList();
+                        wavelengthsPairs = info.WavelengthPairs.OrderBy(x => x.Ex).ThenBy(x => x.Em).ToList();
                         wavelengthAmount = wavelengthsPairs.Count;
                     }
                 }
@@ -191,9 +191,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         foreach (Guid well in measurementResults.Where(x => x.Plate.Id == plate.Id).Select(x => x.Well.Id).Distinct())
                         {
                             // Times are measured relative to each well's earliest measurement at
-                            // this wavelength pair. Note that this indexes wavelengthsPairs even
-                            // when only single wavelengths were loaded.
-                            var wellFirstTime = wellsTotal.Where(x => x.Well.Id == well && x.Plate.Id == plate.Id && x.EmissionWavelength == wavelengthsPairs[o].Em && x.ExcitationWavelength == wavelengthsPairs[o].Ex).OrderBy(x => x.MeasurementTime).FirstOrDefault();
+                            // this wavelength pair, or single wavelength, or of any result when
+                            // there is no wavelength.
+                            var wellFirstTime = wellsTotal.Where(x => x.Well.Id == well && x.Plate.Id == plate.Id && (wavelengthsPairs.Count > 0 ? x.EmissionWavelength == wavelengthsPairs[o].Em && x.ExcitationWavelength == wavelengthsPairs[o].Ex : wavelengths.Count == 0 || x.ExcitationWavelength == wavelengths[o] || x.EmissionWavelength == wavelengths[o])).OrderBy(x => x.MeasurementTime).FirstOrDefault();
                             if (wellFirstTime != null)
                             {
                                 wellTimes.Add(wellFirstTime);
@@ -427,7 +427,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
                     else if (wavelengthInfo.WavelengthPairs != null && wavelengthInfo.WavelengthPairs.Count > 0)
                     {
-                        wavelengthsPairs = wavelengthInfo.WavelengthPairs.OrderBy(x => x.Ex).ToList();
+                        wavelengthsPairs = wavelengthInfo.WavelengthPairs.OrderBy(x => x.Ex).ThenBy(x => x.Em).ToList();
                         wavelengthAmount = wavelengthsPairs.Count;
                     }
                 }
@@ -727,13 +727,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                     this.WriteExport(row + i, tab + j, data[t].Item2.ToString(), ResultFormatter.CountDecimalDigits(data[t].Item2.ToString(), 0), styleData);
                                                 }
 
-                                                // Index is not advanced past the last result, so the
-                                                // final cell can match only once. As a result, index
-                                                // - 1 at 689 points to the previous result when the
-                                                // list ends.
-                                                if (wellsTotal.Count > (index + 1))
+                                                // Index also moves past the last result, so index - 1
+                                                // below is always the result just written; the last
+                                                // result stays current and cannot match again.
+                                                index++;
+                                                if (wellsTotal.Count > index)
                                                 {
-                                                    index++;
                                                     currentWell = wellsTotal[index];
                                                 }
                                             }
