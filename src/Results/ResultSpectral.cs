@@ -420,7 +420,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 raise = true;
                                 if (manySGCalcsInWell.Value)
                                 {
-                                    _resultsAtWell = _wellsTotal.Where(x => x.SampleGroups.First().Id == availableSGroups[groupID])
+                                    _resultsAtWell = _wellsTotal.Where(x => x.SampleGroups.Any(y => y.Id == availableSGroups[groupID]))
                                         .Where(x => x.Plate.Id == currentPlate.Id && x.Iteration == _wellsTotal[totalIndex].Iteration && x.Well.Id == _wellsTotal[totalIndex].Well.Id)
                                         .OrderBy(x => isEmissionSpectrum ? x.EmissionWavelength : x.ExcitationWavelength).ToList();
                                 }
@@ -667,6 +667,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         ColToLeft = true;
                     }
                 }
+
+                // The next plate starts again from all results, not from the last group's.
+                _wellsTotal = OrderResults(iterationCount, measurementResults, exportTimes.Value, orderByRows.Value, isEmissionSpectrum);
             }
             #endregion
         }
@@ -1061,7 +1064,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         {
             WavelengthInfo wavelengthInfo = resultNode.Calculation.Item.WavelengthInfo;
             // The spectral reduction ancestor, if there is one, supplies the reduced wavelength
-            // range. The Table branch below reads it without a null check.
+            // range.
             SpectralReductionStep red = (resultNode.Calculation.Step.GetAncestor(StepType.SpectralReduction, true) as SpectralReductionStep);
             if (wavelengthInfo.WavelengthFormat != WavelengthFormat.Table)
             {
@@ -1111,7 +1114,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     {
                         stepSize = step.StepSize.Value;
                     }
-                    if (red.CalculationType == CalculationType.LinearCombination)
+                    if (red != null && red.CalculationType == CalculationType.LinearCombination)
                     {
                         realStartWavelength = step.StartWavelength.Value;
                     }
@@ -1124,7 +1127,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     {
                         stepSize = step.StepSize;
                     }
-                    if (red.CalculationType == CalculationType.LinearCombination)
+                    if (red != null && red.CalculationType == CalculationType.LinearCombination)
                     {
                         realStartWavelength = step.StartWavelength;
                     }
@@ -1136,7 +1139,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     {
                         stepSize = step.StepSize.Value;
                     }
-                    if (red.CalculationType == CalculationType.LinearCombination)
+                    if (red != null && red.CalculationType == CalculationType.LinearCombination)
                     {
                         realStartWavelength = step.StartWavelength.Value;
                     }
@@ -1148,7 +1151,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     {
                         stepSize = step.StepSize.Value;
                     }
-                    if (red.CalculationType == CalculationType.LinearCombination)
+                    if (red != null && red.CalculationType == CalculationType.LinearCombination)
                     {
                         realStartWavelength = step.StartWavelength.Value;
                     }
