@@ -93,6 +93,43 @@ namespace ReportingTests
         }
 
         [Fact]
+        public void KineticAndMultipointXmlLabelPairsSharingAnExcitationByTheirOwnEmission()
+        {
+            var pairs = new List<WavelengthPair> { new WavelengthPair(485, 590), new WavelengthPair(485, 520) };
+            var kinetic = new CalculationBase();
+            kinetic.Item.IsKinetic = true;
+            kinetic.Item.WavelengthInfo.WavelengthPairs = pairs;
+            var kineticNode = Node(absorbance, kinetic, pairs.SelectMany(pair => new[] { 0, 1 }.Select(i => new ResultRow
+            {
+                Plate = plate, Well = plate.Wells[1], ExcitationWavelength = pair.Ex, EmissionWavelength = pair.Em, Iteration = i, MeasurementTime = i, Value = pair.Em + i
+            })).ToArray());
+            var multipoint = new CalculationBase();
+            multipoint.Item.IsMultipoint = true;
+            multipoint.Item.WavelengthInfo.WavelengthPairs = pairs;
+            var multipointNode = Node(absorbance, multipoint, pairs.SelectMany(pair => new[] { 0, 1 }.Select(point => new ResultRow
+            {
+                Plate = plate, Well = plate.Wells[1], ExcitationWavelength = pair.Ex, EmissionWavelength = pair.Em, WellPointX = point, Value = pair.Em + point
+            })).ToArray());
+            var kineticRows = Rows(kineticNode);
+            var multipointRows = Rows(multipointNode);
+
+            var xml = Render.Xml(writer =>
+            {
+                ResultKineticEndPointXml.ExtractKineticEndPointData(session, writer, kineticNode, kineticRows, false);
+                ResultMultiPointXml.ExtractMultiPointData(session, writer, multipointNode, multipointRows);
+            });
+
+            var wavelengths = xml.SelectNodes("/Report/Plate/Wavelength").Cast<XmlElement>().ToList();
+            Assert.Equal(4, wavelengths.Count);
+            foreach (var wavelength in wavelengths)
+            {
+                var rows = wavelengths.IndexOf(wavelength) < 2 ? kineticRows : multipointRows;
+                Assert.Equal(rows.Where(x => x.EmissionWavelength.ToString() == wavelength.GetAttribute("em")).Select(x => x.Data.Single().Item2.ToString()),
+                    wavelength.SelectNodes(".//Result/@value").Cast<XmlAttribute>().Select(x => x.Value));
+            }
+        }
+
+        [Fact]
         public void SpectralXmlStartsTheGridOfABeadReductionAtTheMeasuredStart()
         {
             var scan = session.Protocol.AddChild(new PhotometricSpectrumMeasurementStep { Name = "Spectrum", StartWavelength = 405, EndWavelength = 445, StepSize = 10 });
@@ -108,6 +145,39 @@ namespace ReportingTests
             var xml = Render.Xml(writer => ResultSpectralXml.ExtractSpectrumData(session, writer, node, rows, false));
 
             Assert.Equal(new[] { "415", "425" }, xml.SelectNodes("/Report/Plate/Wells/Coordinate/Result/@wavelength_ex").Cast<XmlAttribute>().Select(x => x.Value));
+        }
+
+        [Fact]
+        public void SpectralXmlWritesEachIterationOnlyTheWavelengthsItMeasured()
+        {
+            var scan = session.Protocol.AddChild(new PhotometricSpectrumMeasurementStep { Name = "Spectrum", StartWavelength = 410, EndWavelength = 430, StepSize = 10 });
+            var calculation = new CalculationBase();
+            calculation.Item.WavelengthInfo.ExcitationSpectrum = new SpectrumInfo { StartWavelength = 410, EndWavelength = 430, StepSize = 10 };
+            var node = Node(scan, calculation, new[] { 410, 430, 410, 420, 430 }.Select((wavelength, i) => new ResultRow
+            {
+                Plate = plate, Well = plate.Wells[1], ExcitationWavelength = wavelength, Iteration = i < 2 ? 0 : 1, MeasurementTime = i, Value = i
+            }).ToArray());
+            var rows = Rows(node);
+
+            var xml = Render.Xml(writer => ResultSpectralXml.ExtractSpectrumData(session, writer, node, rows, false));
+
+            Assert.Equal(new[] { "410", "430", "410", "420", "430" }, xml.SelectNodes("/Report/Plate/Iteration/Wells/Coordinate/Result").Cast<XmlElement>().Select(x => x.GetAttribute("wavelength_ex")));
+        }
+
+        [Fact]
+        public void SpectralXmlWritesAFluorescenceRatioOfOneWavelengthWithoutAStepSize()
+        {
+            var scan = session.Protocol.AddChild(new PhotometricSpectrumMeasurementStep { Name = "Spectrum", StartWavelength = 480, EndWavelength = 480, StepSize = 10 });
+            var reductionStep = scan.AddChild(new SpectralReductionStep { Name = "Ratios", CalculationType = CalculationType.MultipleFluorescenceRatios });
+            var scanNode = Node(scan, new CalculationBase());
+            var reduction = new SpectralReduction { CalculationType = CalculationType.MultipleFluorescenceRatios, StartWavelength = 480, EndWavelength = 480 };
+            reduction.Item.WavelengthInfo.ExcitationSpectrum = new SpectrumInfo();
+            var node = scanNode.AddChild(Node(reductionStep, reduction, new ResultRow { Plate = plate, Well = plate.Wells[1], ExcitationWavelength = 480, Value = 1.5 }));
+            var rows = Rows(node);
+
+            var xml = Render.Xml(writer => ResultSpectralXml.ExtractSpectrumData(session, writer, node, rows, false));
+
+            Assert.Equal(new[] { "480" }, xml.SelectNodes("/Report/Plate/Wells/Coordinate/Result/@wavelength_ex").Cast<XmlAttribute>().Select(x => x.Value));
         }
     }
 }

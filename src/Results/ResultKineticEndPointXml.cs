@@ -83,9 +83,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
                     else if (wavelengths2.WavelengthPairs != null && wavelengths2.WavelengthPairs.Count > 0)
                     {
-                        // Pairs are ordered by excitation only. Pairs with the same excitation
-                        // keep their input order.
-                        wavelengthsPairs = wavelengths2.WavelengthPairs.OrderBy(x => x.Ex).ToList();
+                        // Pairs are ordered by excitation, then emission, as the results are.
+                        wavelengthsPairs = wavelengths2.WavelengthPairs.OrderBy(x => x.Ex).ThenBy(x => x.Em).ToList();
                         allWavelengths = wavelengthsPairs.Count;
                     }
                 }

@@ -51,10 +51,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             int wellCountY, List<Results> wellsTotal, List<Plate> plates, WavelengthInfo wavelengthInfo,
             List<Results> measurementResults)
         {
-            // The pairs are ordered by excitation, matching the ExcitationWavelength key in
+            // The pairs are ordered by excitation, then emission, matching the wavelength keys in
             // wellsTotal. This lets currentWellIndex walk wellsTotal in the same order as the
             // plate, wavelength, well and point loops.
-            var wavelengthsPairs = wavelengthInfo.WavelengthPairs.OrderBy(x => x.Ex).ToList();
+            var wavelengthsPairs = wavelengthInfo.WavelengthPairs.OrderBy(x => x.Ex).ThenBy(x => x.Em).ToList();
             var multiPointsSize = wavelengthsPairs.Count;
             // This index is never reset between plates or wavelengths. It relies on wellsTotal
             // holding exactly one entry per plate, pair, well and point, in loop order.

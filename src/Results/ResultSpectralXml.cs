@@ -151,14 +151,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             // have been opened, and that happens at the first matching wavelength.
                             // A well with no matching wavelength gets no element at all.
                             var headerDone = true;
-                            List<Results> orderedResults = wellsTotal;
-                            List<int> wavelengthsToInclude = orderedResults.Where(x => x.Plate.Id == currentPlate.Id && x.Well.Id == wellsAvailable[wellIndex].Id).Select(x => isEmissionSpectrum ? x.EmissionWavelength : x.ExcitationWavelength).Distinct().OrderBy(x => x).ToList();
                             var index2 = 0;
                             // resultsAtWell is sorted by the same wavelength that
-                            // wavelengthsToInclude lists in ascending order. So index2, which
-                            // advances once per written Result, stays paired with the grid
-                            // wavelength being written.
+                            // wavelengthsToInclude lists in ascending order, and both hold only
+                            // this iteration's results. So index2, moved on to the grid
+                            // wavelength being written, stays paired with it.
                             List<Results> resultsAtWell = OrderResults(totalIndex, isEmissionSpectrum, resultsThisSampleGroup, currentPlate, i, wellsAvailable[wellIndex]);
+                            List<int> wavelengthsToInclude = resultsAtWell.Select(x => isEmissionSpectrum ? x.EmissionWavelength : x.ExcitationWavelength).Distinct().OrderBy(x => x).ToList();
 
                             if (resultsAtWell.Count > 0)
                             {
@@ -166,12 +165,18 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 // realStartWavelength up to endWavelength, and writes a Result
                                 // only where the well really has that wavelength. Example:
                                 // realStart 400, step 10, end 450 tries 390, 400, …, 450. A
-                                // measured 405 is never written because it is off the grid.
-                                // stepSize must be positive or the loop never advances.
+                                // measured 405 is never written because it is off the grid, and
+                                // index2 is moved past it. stepSize must be positive or the loop
+                                // never advances.
                                 for (var wavelength = realStartWavelength - stepSize; wavelength <= endWavelength; wavelength += stepSize)
                                 {
                                     if (wavelengthsToInclude.Contains(wavelength))
                                     {
+                                        while ((isEmissionSpectrum ? resultsAtWell[index2].EmissionWavelength : resultsAtWell[index2].ExcitationWavelength) < wavelength)
+                                        {
+                                            index2++;
+                                        }
+
                                         if (headerDone)
                                         {
                                             // we always have results here so it's ok to print the sample group when having an well attribute
@@ -517,11 +522,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 switch (ratioCalculationType)
                 {
                     // Without a step, one step spans the whole range, so the grid visits only the
-                    // two ends. Example: 480 and 520 give step 40.
+                    // two ends. Example: 480 and 520 give step 40; a range of one wavelength
+                    // gives step 1, so the grid still advances.
                     case CalculationType.MultipleFluorescenceRatios:
                         if (stepSize == 0)
                         {
-                            stepSize = endWavelength - startWavelength;
+                            stepSize = Math.Max(endWavelength - startWavelength, 1);
                         }
 
                         break;
