@@ -213,13 +213,7 @@ namespace ReportingTests
                 Assert.Throws<Exception>(() => verification.VerifyExcelFile(sessions, package.GetAsByteArray()));
             }
 
-            using (var package = new ExcelPackage())
-            {
-                var metadata = package.Workbook.Worksheets.Add("EB4B52EA-E629-4529");
-                package.Workbook.Worksheets.Add("Results");
-                metadata.Cells["A1:D1"].LoadFromArrays(new[] { new object[] { "Assay 7", "Absorbance 1", "Results", "B2" } });
-                Assert.True(verification.VerifyExcelFile(sessions, package.GetAsByteArray()));
-            }
+            Assert.True(Verify(new object[] { "Assay 7", "Absorbance 1", "Results", "B2" }));
         }
     }
 }
