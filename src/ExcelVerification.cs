@@ -103,8 +103,8 @@ namespace Brimerel.MIP.Reader.Reporting
                     // other IResultTree implementation throws InvalidCastException here.
                     var resultNode = resultCollection.GetResultNode(sheetData.StepName, ((ResultDataStructures.ResultTree)calcResults).Children);
                     // A mapping row whose step has no result node is skipped without error, and
-                    // its sheet keeps the template content.
-                    if (resultNode != null)
+                    // its sheet keeps the template content. GetResultNode tells a miss by a null Step.
+                    if (resultNode.Step != null)
                     {
                         resultCollection.InitializeCollections(resultNode);
 

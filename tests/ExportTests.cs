@@ -204,6 +204,24 @@ namespace ReportingTests
         }
 
         [Fact]
+        public void VerificationFillSkipsAMappedStepWithoutResultsAndKeepsItsSheet()
+        {
+            var tree = new Brimerel.MIP.Reader.ResultDataStructures.ResultTree();
+            tree.Children.Add(new Brimerel.MIP.Reader.ResultDataStructures.ResultTreeNode { Step = sessions[0].Protocol.Steps.OfType<PhotometricFilterMeasurementStep>().Single() });
+            using (var package = new ExcelPackage())
+            {
+                package.Workbook.Worksheets.Add("EB4B52EA-E629-4529").Cells["A1"].LoadFromArrays(new[] { new object[] { "Assay 7", "Pause 1", "Results", "B2" } });
+                package.Workbook.Worksheets.Add("Results").Cells["B2"].Value = "Template text";
+                byte[] filled = creator.Create<IExcelVerificationProvider>().ExportResults(sessions, tree, HostSession.UiData(), package.GetAsByteArray(), false);
+
+                using (var result = new ExcelPackage(new MemoryStream(filled)))
+                {
+                    Assert.Equal("Template text", result.Workbook.Worksheets["Results"].Cells["B2"].Text);
+                }
+            }
+        }
+
+        [Fact]
         public void VerificationWorkbookNeedsItsMetadataSheet()
         {
             var verification = creator.Create<IExcelVerificationProvider>();
