@@ -73,7 +73,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             int wellCountY = 0;
             int iterationStart = 0;
             int iterationCount = 0;
-            int firstBlockRow = 1;
+            int columnsPerWell = 1;
             int hTab = tab;
             int measurementCounterCorrect = 0;
             List<Results> orderedResults;
@@ -202,7 +202,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     // In individual-time mode each well takes two columns (time, value), so the
                     // header loop runs twice as many slots. For example, 8 wells give 16 header
                     // cells.
-                    firstBlockRow = 2;
+                    columnsPerWell = 2;
                 }
 
                 List<Guid> availableSGroups = new List<Guid>();
@@ -223,7 +223,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     Plate plate = plates[p];
 
-                    IEnumerable<Well> wellNames = measurementResults.Where(x => x.Plate.Id == plate.Id)
+                    IEnumerable<Well> plateWells = measurementResults.Where(x => x.Plate.Id == plate.Id)
                         .Select(x => x.Well)
                         .Distinct();
 
@@ -232,11 +232,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     {
                         // Row-first ordering sorts by Y then X, which must agree with OrderResults
                         // so that wells[n] lines up with the result cursor.
-                        wells = wellNames.OrderBy(x => x.WellLocationY).ThenBy(x => x.WellLocationX).ToList();
+                        wells = plateWells.OrderBy(x => x.WellLocationY).ThenBy(x => x.WellLocationX).ToList();
                     }
                     else
                     {
-                        wells = wellNames.OrderBy(x => x.WellLocationX).ThenBy(x => x.WellLocationY).ToList();
+                        wells = plateWells.OrderBy(x => x.WellLocationX).ThenBy(x => x.WellLocationY).ToList();
                     }
 
                     currentWells = wells.Count();
@@ -455,7 +455,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 StartRowIndex = row;
                                 // Header slots: one per well, or two per well in individual-time
                                 // mode, where even slots are the time headers.
-                                int totalWells = currentWells * firstBlockRow;
+                                int totalWells = currentWells * columnsPerWell;
 
                                 // add title header for each measurement + plate combination
                                 for (int i = 0; i < totalWells; i++)
@@ -473,7 +473,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                         }
                                         else
                                         {
-                                            StyleData negativeBold = new StyleData()
+                                            StyleData centeredBold = new StyleData()
                                             {
                                                 StyleType = ResultBase.StyleType.AlignCenter,
                                                 Bold = true
@@ -481,18 +481,18 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                                             if (orderedResults.First().StepType == StepType.ReplicateMeasurement)
                                             {
-                                                // This cast assumes replicate measurements always
+                                                // This assumes replicate measurements always
                                                 // have a replicate sample on every well; a missing
                                                 // one throws here.
-                                                WriteExport(row, tab, ((ReplicateContent)currentWell.Replicate.Sample).Name, negativeBold);
+                                                WriteExport(row, tab, currentWell.Replicate.Sample.Name, centeredBold);
                                             }
                                             else if (currentWell.Replicate != null && currentWell.Replicate.Sample != null)
                                             {
-                                                WriteExport(row, tab, string.Format("{0} ({1})", ((ReplicateContent)currentWell.Replicate.Sample).Name, name), negativeBold);
+                                                WriteExport(row, tab, string.Format("{0} ({1})", currentWell.Replicate.Sample.Name, name), centeredBold);
                                             }
                                             else
                                             {
-                                                WriteExport(row, tab, name, negativeBold);
+                                                WriteExport(row, tab, name, centeredBold);
                                             }
 
                                             wellCounter++;
@@ -679,10 +679,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                                     row++;
                                     WriteExport(row, tab, Reporting.ResultKineticTimeBase);
-                                    // Runs once per well: i steps by firstBlockRow (2 here), so
+                                    // Runs once per well: i steps by columnsPerWell (2 here), so
                                     // each start time lands on a well's time column. For example,
                                     // with 3 wells i is 1, 3 and 5.
-                                    for (int i = 1; i <= currentWells * firstBlockRow; i += firstBlockRow)
+                                    for (int i = 1; i <= currentWells * columnsPerWell; i += columnsPerWell)
                                     {
                                         StyleData item = new StyleData
                                         {

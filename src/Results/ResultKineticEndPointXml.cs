@@ -43,7 +43,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 List<int> wavelengths = new List<int>();
                 List<WavelengthPair> wavelengthsPairs = new List<WavelengthPair>();
                 int allWavelengths = 1;
-                WavelengthInfo wavelengths2 = resultNode.Calculation.Item.WavelengthInfo;
+                WavelengthInfo wavelengthInfo = resultNode.Calculation.Item.WavelengthInfo;
 
                 List<Results> wellsTotal = OrderResults(measurementResults);
 
@@ -73,18 +73,18 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 else if (measurementResults.First().EmissionWavelength != 0 || measurementResults.First().ExcitationWavelength != 0)
                 {
                     // Use wavelengths from input if no wavelengths in calculation
-                    if (wavelengths2.Wavelengths != null)
+                    if (wavelengthInfo.Wavelengths != null)
                     {
-                        wavelengths = wavelengths2.Wavelengths;
+                        wavelengths = wavelengthInfo.Wavelengths;
                         // Sorts the list held by the WavelengthInfo in place, since the reference
                         // is shared.
                         wavelengths.Sort();
                         allWavelengths = wavelengths.Count;
                     }
-                    else if (wavelengths2.WavelengthPairs != null && wavelengths2.WavelengthPairs.Count > 0)
+                    else if (wavelengthInfo.WavelengthPairs != null && wavelengthInfo.WavelengthPairs.Count > 0)
                     {
                         // Pairs are ordered by excitation, then emission, as the results are.
-                        wavelengthsPairs = wavelengths2.WavelengthPairs.OrderBy(x => x.Ex).ThenBy(x => x.Em).ToList();
+                        wavelengthsPairs = wavelengthInfo.WavelengthPairs.OrderBy(x => x.Ex).ThenBy(x => x.Em).ToList();
                         allWavelengths = wavelengthsPairs.Count;
                     }
                 }
@@ -110,7 +110,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     if (type == CalculationType.k1Plus2 || type == CalculationType.k1Minus2)
                     {
                         // These calculation types give one combined value per well, so one
-                        // iteration is counted per well. This keeps the division for wellCount2
+                        // iteration is counted per well. This keeps the division for wellCount
                         // and the per-well loop consistent.
                         iterationsPerWell = 1;
                     }
@@ -123,7 +123,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     // wavelengths (or pairs). For example 960 results, 5 iterations and 2
                     // wavelengths give 96 wells. The OrderBy does not change the count. A zero
                     // iteration count or an empty wavelength list would divide by zero.
-                    int wellCount2 = wellsTotal.Where(x => x.Plate.Id == plate.Id).ToList().OrderBy(x => x.MeasurementTime).Count() / iterationsPerWell / (wavelengths2.HasNoWavelengths ? 1 : wavelengths2.HasWavelengthPairs ? wavelengths2.WavelengthPairs.Count : wavelengths2.Wavelengths.Count);
+                    int wellCount = wellsTotal.Where(x => x.Plate.Id == plate.Id).ToList().OrderBy(x => x.MeasurementTime).Count() / iterationsPerWell / (wavelengthInfo.HasNoWavelengths ? 1 : wavelengthInfo.HasWavelengthPairs ? wavelengthInfo.WavelengthPairs.Count : wavelengthInfo.Wavelengths.Count);
 
                     writer.WriteStartElement("Plate");
                     writer.WriteAttributeString("name", plate.Name);
@@ -167,7 +167,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 measurementInfos.Clear();
 
                                 // Single
-                                if (wavelengths2.Wavelengths != null)
+                                if (wavelengthInfo.Wavelengths != null)
                                 {
                                     // Emission is 0 so this is excitation read
                                     if (wellsTotal.First().EmissionWavelength == 0)
@@ -176,13 +176,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                         writer.WriteAttributeString("em", "0");
 
                                         // Get one value collection per well and pair wave lengths
-                                        foreach (Guid well2 in measurementResults.Where(x => x.Plate.Id == plate.Id).Select(x => x.Well.Id).Distinct())
+                                        foreach (Guid wellId in measurementResults.Where(x => x.Plate.Id == plate.Id).Select(x => x.Well.Id).Distinct())
                                         {
                                             // Base time for the well is its earliest reading at
                                             // this excitation wavelength with emission 0. Readings
                                             // with NaN time are ignored. Wells with no such
                                             // reading get no base time.
-                                            var find = measurementResults.Where(x => x.Plate.Id == plate.Id && x.Well.Id == well2 && x.ExcitationWavelength == wavelengths[j] && x.EmissionWavelength == 0 && !double.IsNaN(x.MeasurementTime)).OrderBy(x => x.MeasurementTime);
+                                            var find = measurementResults.Where(x => x.Plate.Id == plate.Id && x.Well.Id == wellId && x.ExcitationWavelength == wavelengths[j] && x.EmissionWavelength == 0 && !double.IsNaN(x.MeasurementTime)).OrderBy(x => x.MeasurementTime);
                                             Results tempResult = find.FirstOrDefault();
                                             if (tempResult != null)
                                             {
@@ -196,12 +196,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                         writer.WriteAttributeString("ex", "0");
 
                                         // Get one value collection per well and pair wave lengths
-                                        foreach (Guid well3 in measurementResults.Where(x => x.Plate.Id == plate.Id).Select(x => x.Well.Id).Distinct())
+                                        foreach (Guid wellId in measurementResults.Where(x => x.Plate.Id == plate.Id).Select(x => x.Well.Id).Distinct())
                                         {
                                             // Same rule for emission reads: the earliest non-NaN
                                             // reading at this emission wavelength with excitation
                                             // 0.
-                                            var find = measurementResults.Where(x => x.Plate.Id == plate.Id && x.Well.Id == well3 && x.EmissionWavelength == wavelengths[j] && x.ExcitationWavelength == 0 && !double.IsNaN(x.MeasurementTime)).OrderBy(x => x.MeasurementTime);
+                                            var find = measurementResults.Where(x => x.Plate.Id == plate.Id && x.Well.Id == wellId && x.EmissionWavelength == wavelengths[j] && x.ExcitationWavelength == 0 && !double.IsNaN(x.MeasurementTime)).OrderBy(x => x.MeasurementTime);
                                             Results tempResult = find.FirstOrDefault();
                                             if (tempResult != null)
                                             {
@@ -210,18 +210,18 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                         }
                                     }
                                 }
-                                else if (wavelengths2.WavelengthPairs != null && wavelengths2.WavelengthPairs.Count > 0)
+                                else if (wavelengthInfo.WavelengthPairs != null && wavelengthInfo.WavelengthPairs.Count > 0)
                                 {
                                     // Ratiometric
                                     writer.WriteAttributeString("ex", wavelengthsPairs[j].Ex.ToString());
                                     writer.WriteAttributeString("em", wavelengthsPairs[j].Em.ToString());
 
                                     // Get one value collection per well and pair wave lengths
-                                    foreach (Guid well4 in measurementResults.Where(x => x.Plate.Id == plate.Id).Select(x => x.Well.Id).Distinct())
+                                    foreach (Guid wellId in measurementResults.Where(x => x.Plate.Id == plate.Id).Select(x => x.Well.Id).Distinct())
                                     {
                                         // For ratiometric reads the base reading must match both
                                         // the excitation and the emission of the pair.
-                                        var find = measurementResults.Where(x => x.Plate.Id == plate.Id && x.Well.Id == well4 && x.ExcitationWavelength == wavelengthsPairs[j].Ex && x.EmissionWavelength == wavelengthsPairs[j].Em && !double.IsNaN(x.MeasurementTime)).OrderBy(x => x.MeasurementTime);
+                                        var find = measurementResults.Where(x => x.Plate.Id == plate.Id && x.Well.Id == wellId && x.ExcitationWavelength == wavelengthsPairs[j].Ex && x.EmissionWavelength == wavelengthsPairs[j].Em && !double.IsNaN(x.MeasurementTime)).OrderBy(x => x.MeasurementTime);
                                         Results tempResult = find.FirstOrDefault();
                                         if (tempResult != null)
                                         {
@@ -239,11 +239,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 writer.WriteStartElement(wellsTotal.First().Data.First().Item1);
 
                                 // Get one value collection per well
-                                foreach (Guid well5 in measurementResults.Where(x => x.Plate.Id == plate.Id).Select(x => x.Well.Id).Distinct())
+                                foreach (Guid wellId in measurementResults.Where(x => x.Plate.Id == plate.Id).Select(x => x.Well.Id).Distinct())
                                 {
                                     // Without wavelengths the base time is the earliest non-NaN
                                     // reading of the well, whatever its wavelength.
-                                    var find = measurementResults.Where(x => x.Plate.Id == plate.Id && x.Well.Id == well5 && !double.IsNaN(x.MeasurementTime)).OrderBy(x => x.MeasurementTime);
+                                    var find = measurementResults.Where(x => x.Plate.Id == plate.Id && x.Well.Id == wellId && !double.IsNaN(x.MeasurementTime)).OrderBy(x => x.MeasurementTime);
                                     Results tempResult = find.FirstOrDefault();
                                     if (tempResult != null)
                                     {
@@ -254,7 +254,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                             writer.WriteStartElement("Wells");
 
-                            for (int wellCoorX = 0; wellCoorX < wellCount2; wellCoorX++)
+                            for (int wellNumber = 0; wellNumber < wellCount; wellNumber++)
                             {
                                 if (wellsTotal.Count > index)
                                 {

@@ -130,7 +130,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             WavelengthInfo info = resultNode.Calculation.Item.WavelengthInfo;
             int indexTitle = 0;
             int index = 0;
-            int plateOffSet = 1;
+            int columnsPerWell = 1;
             int tabCoordinate = tab;
             List<int> wavelengths = new List<int>();
             List<WavelengthPair> wavelengthsPairs = new List<WavelengthPair>();
@@ -168,7 +168,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             if (exportTimes)
             {
                 // With times, each well uses two columns, which doubles the header loop width.
-                plateOffSet += 1;
+                columnsPerWell += 1;
             }
 
             for (int k = 0; k < plates.Count; k++)
@@ -181,7 +181,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // divided by the wavelength count. For example, 96 wells × 9 points × 2 pairs
                 // gives 1728 / 9 / 2 = 96. The point count is taken across all plates, not just
                 // this one.
-                int wellCountX = (resultsPerPlate.Count / measurementCountPerWellInPlate) / (info.HasNoWavelengths ? 1 : (info.HasWavelengthPairs ? info.WavelengthPairs.Count : info.Wavelengths.Count));
+                int wellCount = (resultsPerPlate.Count / measurementCountPerWellInPlate) / (info.HasNoWavelengths ? 1 : (info.HasWavelengthPairs ? info.WavelengthPairs.Count : info.Wavelengths.Count));
 
                 for (int o = 0; o < wavelengthAmount; o++)
                 {
@@ -206,9 +206,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                     if (wavelengthsPairs.Count > 0)
                     {
-                        string length = string.Empty;
-                        length = string.Format(Reporting.ResultWavelengthsFormat, wavelengthsPairs[o].Ex.ToString(), wavelengthsPairs[o].Em.ToString());
-                        this.WriteExport(row, tab, length, null, true, false, this.TabsPerRow, false);
+                        string wavelength = string.Empty;
+                        wavelength = string.Format(Reporting.ResultWavelengthsFormat, wavelengthsPairs[o].Ex.ToString(), wavelengthsPairs[o].Em.ToString());
+                        this.WriteExport(row, tab, wavelength, null, true, false, this.TabsPerRow, false);
                         this.WriteExport(row + 1, tab, " ", null);
                         row = row + 2;
                     }
@@ -238,14 +238,14 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         {
                             // indexTitle counts header cells, not results. Time columns do not
                             // advance it, so it rewinds by the same amount as index.
-                            indexTitle = indexTitle - (wellCountX * measurementCountPerWellInPlate);
-                            index = index - (wellCountX * measurementCountPerWellInPlate);
+                            indexTitle = indexTitle - (wellCount * measurementCountPerWellInPlate);
+                            index = index - (wellCount * measurementCountPerWellInPlate);
                         }
 
                         // With times, every well takes two columns, a time column and then a value
                         // column, so the header loop runs twice per well. Even values of a are the
                         // time headers.
-                        for (int a = 0; a < (wellCountX * plateOffSet); a++)
+                        for (int a = 0; a < (wellCount * columnsPerWell); a++)
                         {
                             if (wellsTotal.Count > indexTitle)
                             {
@@ -289,7 +289,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                         for (int i = 0; i < measurementCountPerWellInPlate; i++)
                         {
-                            for (int j = 0; j < wellCountX; j++)
+                            for (int j = 0; j < wellCount; j++)
                             {
                                 if (wellsTotal.Count > index)
                                 {
@@ -339,7 +339,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             // with index for the next series.
                             if (i > 0)
                             {
-                                indexTitle = indexTitle + wellCountX;
+                                indexTitle = indexTitle + wellCount;
                             }
 
                             row = row + 1;
@@ -391,19 +391,19 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             int tabCoordinate = tab;
             var styleBold = new StyleData { Bold = true };
             var hasTable = Table != null;
-            decimal plateYHeightMm = 0, plateXbackLeftHeightMm = 0;
+            decimal plateYOffsetMm = 0, plateXOffsetMm = 0;
 
             // These two instruments use fixed plate offsets in millimetres for the point distance.
             // Any other product leaves both at zero.
             if (session.Instrument.InstrumentType.ProductId == 3001)
             {
-                plateXbackLeftHeightMm = new decimal(29.2);
-                plateYHeightMm = new decimal(14.4);
+                plateXOffsetMm = new decimal(29.2);
+                plateYOffsetMm = new decimal(14.4);
             }
             else if (session.Instrument.InstrumentType.ProductId == 3020)
             {
-                plateXbackLeftHeightMm = new decimal(29.2);
-                plateYHeightMm = new decimal(14.4);
+                plateXOffsetMm = new decimal(29.2);
+                plateYOffsetMm = new decimal(14.4);
             }
 
             int index = 0, yCoordinate = -1, xCoordinate = -1;
@@ -443,7 +443,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 int numberOfWellsInPlate = wellsTotal.Where(x => x.Plate.Id == plate.Id).Count();
                 var resultsPerPlate = wellsTotal.Where(x => x.Plate.Id == plate.Id).ToList();
                 int measurementCountPerWellInPlate = wellsTotal.Select(x => new { x.MultipointCoordinateX, x.MultipointCoordinateY }).Distinct().Count();
-                int wellCountX = (resultsPerPlate.Count / measurementCountPerWellInPlate)
+                int wellCount = (resultsPerPlate.Count / measurementCountPerWellInPlate)
                     / (wavelengthInfo.HasNoWavelengths ? 1 : (wavelengthInfo.HasWavelengthPairs ? wavelengthInfo.WavelengthPairs.Count : wavelengthInfo.Wavelengths.Count));
                 var template = session.PlateLayout.Plates.Single(pl => pl.Id == plates[k].Id).PlateTemplate;
                 uint distance = 0;
@@ -534,8 +534,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             CommonHelpers.ConvertMmToInstrumentUnits(template.PhysicalSizeZ),
                             CommonHelpers.ConvertMmToInstrumentUnits(template.WellDepth),
                             CommonHelpers.ConvertMmToInstrumentUnits(template.WellBottomDiameter),
-                            CommonHelpers.ConvertMmToInstrumentUnits(plateYHeightMm),
-                            CommonHelpers.ConvertMmToInstrumentUnits(plateXbackLeftHeightMm));
+                            CommonHelpers.ConvertMmToInstrumentUnits(plateYOffsetMm),
+                            CommonHelpers.ConvertMmToInstrumentUnits(plateXOffsetMm));
                     }
 
                     // This is not an else branch, so a spot-equivalent setting overrides any
@@ -550,7 +550,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // maxOffset is the negated offset of the outermost point from the well centre. For
                 // example, 5 points per diameter with distance 100 gives -(2 * 100) = -200. The
                 // integer division means an even point count loses half a step.
-                long maxOffset = -1 * (long)(((this._wellDiameterPointCount - 1) / 2) * distance);
+                long maxOffset = -1 * (((this._wellDiameterPointCount - 1) / 2) * distance);
                 // The grid is points + 1 columns wide, with the first column holding the row
                 // offsets.
                 TabsPerRow = this._wellDiameterPointCount + 1;
@@ -561,8 +561,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                     if (wavelengthsPairs.Count > 0)
                     {
-                        string length = string.Format(Reporting.ResultWavelengthsFormat, wavelengthsPairs[o].Ex.ToString(), wavelengthsPairs[o].Em.ToString());
-                        this.WriteExport(row, tab, length, null, true, false, this.TabsPerRow, false);
+                        string wavelength = string.Format(Reporting.ResultWavelengthsFormat, wavelengthsPairs[o].Ex.ToString(), wavelengthsPairs[o].Em.ToString());
+                        this.WriteExport(row, tab, wavelength, null, true, false, this.TabsPerRow, false);
                         this.WriteExport(row + 1, tab, " ", null);
                         row = row + 2;
                     }
@@ -583,10 +583,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                         if (t > 0)
                         {
-                            index = index - (wellCountX * measurementCountPerWellInPlate);
+                            index = index - (wellCount * measurementCountPerWellInPlate);
                         }
 
-                        for (int a = 0; a < wellCountX; a++)
+                        for (int a = 0; a < wellCount; a++)
                         {
                             if (wellsTotal.Count > index)
                             {
@@ -644,10 +644,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 // distanceTop starts at 300 and reaches 200 on the first data row,
                                 // falling to -200 on the last. Columns run from -200 to 200 the
                                 // same way.
-                                long distanceTop = Math.Abs(maxOffset - (long)distance);
+                                long distanceTop = Math.Abs(maxOffset - distance);
                                 for (int i = 0; i <= this._wellDiameterPointCount; i++)
                                 {
-                                    long distanceLeft = maxOffset - (long)distance;
+                                    long distanceLeft = maxOffset - distance;
 
                                     for (int j = 0; j <= this._wellDiameterPointCount; j++)
                                     {

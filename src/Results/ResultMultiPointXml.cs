@@ -55,7 +55,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             // wellsTotal. This lets currentWellIndex walk wellsTotal in the same order as the
             // plate, wavelength, well and point loops.
             var wavelengthsPairs = wavelengthInfo.WavelengthPairs.OrderBy(x => x.Ex).ThenBy(x => x.Em).ToList();
-            var multiPointsSize = wavelengthsPairs.Count;
+            var wavelengthPairCount = wavelengthsPairs.Count;
             // This index is never reset between plates or wavelengths. It relies on wellsTotal
             // holding exactly one entry per plate, pair, well and point, in loop order.
             var currentWellIndex = 0;
@@ -67,7 +67,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             {
                 // This counts all results on the plate across every wavelength pair and point, not
                 // distinct wells.
-                var wellCount = wellsTotal.Where(x => x.Plate.Id == plates[p].Id).Count();
+                var plateResultCount = wellsTotal.Where(x => x.Plate.Id == plates[p].Id).Count();
                 var plate = plates[p];
                 // Distinct point coordinates are taken over all plates, so every plate is assumed
                 // to use the same point grid.
@@ -79,7 +79,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 ).Distinct().Count();
                 writer.WriteStartElement("Plate");
                 writer.WriteAttributeString("name", plate.Name);
-                for (var w = 0; w < multiPointsSize; w++)
+                for (var w = 0; w < wavelengthPairCount; w++)
                 {
                     if (wavelengthInfo.WavelengthPairs is not null && wavelengthInfo.WavelengthPairs.Count > 0)
                     {
@@ -110,27 +110,27 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     writer.WriteStartElement("Wells");
                     // Integer division gives the wells per pair. For example, 768 results with 4
                     // points and 2 pairs gives 768 / 4 / 2 = 96 wells.
-                    for (var well = 0; well < wellCount / multiPointCount / multiPointsSize; well++)
+                    for (var well = 0; well < plateResultCount / multiPointCount / wavelengthPairCount; well++)
                     {
                         var currentWell = wellsTotal[currentWellIndex];
-                        var w1 = currentWell.Well;
+                        var resultWell = currentWell.Well;
                         writer.WriteStartElement("Coordinate");
                         // The column is written 1-based, while WellLocationX is 0-based.
-                        writer.WriteAttributeString("column", (w1.WellLocationX + 1).ToString());
+                        writer.WriteAttributeString("column", (resultWell.WellLocationX + 1).ToString());
                         // The row label depends on the plate height in wellCountY.
-                        writer.WriteAttributeString("row", ResultsCommon.GetWellNameChars(wellCountY, w1.WellLocationY));
+                        writer.WriteAttributeString("row", ResultsCommon.GetWellNameChars(wellCountY, resultWell.WellLocationY));
                         writer.WriteAttributeString("basetime",
                             ResultFormatter.FormatTime(runTimes.Where(x =>
-                                Equals(x.Well.Id, w1.Id) &&
+                                Equals(x.Well.Id, resultWell.Id) &&
                                 Equals(x.Plate.Id, currentWell.Plate.Id)).First().MeasurementTime));
-                        if (w1.Replicate is not null && w1.Replicate.Sample is not null)
+                        if (resultWell.Replicate is not null && resultWell.Replicate.Sample is not null)
                         {
                             writer.WriteStartElement("Sample");
-                            writer.WriteAttributeString("name", w1.Replicate.Name);
+                            writer.WriteAttributeString("name", resultWell.Replicate.Name);
                             writer.WriteStartElement("Groups");
                             // Groups are sorted by name so the output order does not depend on
                             // storage order.
-                            foreach (var sampleGroup in w1.GetFirstSample().Groups.OrderBy(x => x.Name).ToList())
+                            foreach (var sampleGroup in resultWell.GetFirstSample().Groups.OrderBy(x => x.Name).ToList())
                             {
                                 writer.WriteStartElement("SampleGroup");
                                 writer.WriteAttributeString("name", sampleGroup.Name);
@@ -206,7 +206,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
                 }
 
-                plateIndex = plateIndex + wellCount;
+                plateIndex = plateIndex + plateResultCount;
                 writer.WriteEndElement();
             }
         }

@@ -32,7 +32,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         /// </summary>
         public void ExtractSpectrumData(Session session, int row, int tab, ResultTreeNode resultNode, List<Results> measurementResults, bool? exportTimes = false, bool? orderByRows = true, bool? manySGCalcsInWell = false)
         {
-            int index = 0;
+            int iterationCountPerWell = 0;
             int timeMultiplier = 1;
             bool isEmissionSpectrum = false;
             // First() throws on an empty list, so callers must pass at least one result.
@@ -75,7 +75,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             // The per-well slice starts as the whole ordered list. ExtractPlate and ExtractCuvette
             // narrow it to one well or iteration before they read it.
             _resultsAtWell = _wellsTotal;
-            index = iterationCount;
+            iterationCountPerWell = iterationCount;
             // A single iteration with time export writes each well twice, once for values and once
             // for times. Each well's pass therefore runs two times.
             if (exportTimes.Value && iterationCount == 1)
@@ -146,13 +146,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 if(measurementResults.First().Plate.PlateTemplate.Type != PlateTemplateType.Cuvette || (manySGCalcsInWell != null && manySGCalcsInWell.Value))
                 {
                     ExtractPlate(ref row, ref tab, measurementResults, exportTimes, orderByRows, manySGCalcsInWell, 
-                        iterationCount, ref index, timeMultiplier, isEmissionSpectrum, realStartWavelength, endWavelength, ref stepSize,
+                        iterationCount, ref iterationCountPerWell, timeMultiplier, isEmissionSpectrum, realStartWavelength, endWavelength, ref stepSize,
                         measurementCountPerWell, wellCountY, plates, ref wellsAvailable, newHeaderStyle, availableSGroups);
                 }
                 else
                 {
                     ExtractCuvette(ref row, ref tab, measurementResults, exportTimes, 
-                        iterationCount, ref index, timeMultiplier, isEmissionSpectrum, realStartWavelength, endWavelength, ref stepSize,
+                        iterationCount, ref iterationCountPerWell, timeMultiplier, isEmissionSpectrum, realStartWavelength, endWavelength, ref stepSize,
                         measurementCountPerWell, wellCountY, plates, ref wellsAvailable, newHeaderStyle);
                 }
                 #endregion
@@ -162,14 +162,14 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         {
             int totalIndex = 0;
             int index = 0;
-            LinkedList<int> kineticTime;
+            LinkedList<int> plateWavelengths;
             int iterationPlateCount;
-            int well = 0;
+            int blockStart = 0;
             int wellIndex = 0;
             double firstMeasurementTime = -1;
             List<Results> validWellResults = new List<Results>();
             int plateTab = tab;
-            int mainRow = 0;
+            int blockStartTab = 0;
 
             #region multiple plates
             //multiple plates have the same wavelength range
@@ -178,14 +178,14 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 int wellInPlateCount = measurementResults.Where(x => x.Plate.Id == plates[platecounting].Id && x.Iteration == _wellsTotal[totalIndex].Iteration).Count();
                 List<Well> validWells = measurementResults.Where(x => x.Plate.Id == plates[platecounting].Id).Select(x => x.Well).Distinct().ToList();
                 Plate currentPlate = plates[platecounting];
-                kineticTime = new LinkedList<int>(measurementResults.Where(x => x.Plate.Id == currentPlate.Id).Select(x => isEmissionSpectrum ? x.EmissionWavelength : x.ExcitationWavelength).Distinct().OrderBy(x => x));
+                plateWavelengths = new LinkedList<int>(measurementResults.Where(x => x.Plate.Id == currentPlate.Id).Select(x => isEmissionSpectrum ? x.EmissionWavelength : x.ExcitationWavelength).Distinct().OrderBy(x => x));
                 WriteExport(row, plateTab, currentPlate.Name, headerStyle, true, false, TabsPerRow, false);
 
                 WriteExport(row + 1, plateTab, " ", null, true, false, 0, true);
                 row = row + 2;
                 int rowPlateTime = row;
                 iterationPlateCount = 0;
-                mainRow = plateTab;
+                blockStartTab = plateTab;
 
                 int wellPosition = 0;
                 wellsAvailable.Clear();
@@ -232,7 +232,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             }
                         }
                         tab = plateTab;
-                        mainRow = tab;
+                        blockStartTab = tab;
 
                         // The group name is written once, as a heading above its block, taken from
                         // the first sample that carries the group.
@@ -250,7 +250,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 	                    }
                     }
 
-                    int result = 0;
+                    int headerWellIndex = 0;
                     validWellResults.Clear();
                     foreach (Guid wellId in measurementResults.Where(x => x.Plate.Id == currentPlate.Id).Select(x => x.Well.Id).Distinct())
                     {
@@ -287,7 +287,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                                         // The next block starts after this block's columns plus a
                                         // two-column gap. Starting from the previous block's start
-                                        // column (mainRow) makes the offsets add up across blocks.
+                                        // column (blockStartTab) makes the offsets add up across blocks.
                                         tab += iterationCount + 2;
                                         if (wellInPlateCount / measurementCountPerWell == 1 && !manySGCalcsInWell.Value)
                                         {
@@ -308,7 +308,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     }
 
 
-                                    tab += mainRow;
+                                    tab += blockStartTab;
                                 }
                                 else
                                 {
@@ -316,7 +316,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
 
                                 columnStart += tab;
-                                mainRow = columnStart;
+                                blockStartTab = columnStart;
 
                                 string text = String.Empty;
                                 if(exportTimes.Value)
@@ -328,10 +328,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else
                                 {
-                                    string name = ResultsCommon.GetWellName(currentPlate.PlateTemplate.WellCountY, wellsAvailable[result]);
+                                    string name = ResultsCommon.GetWellName(currentPlate.PlateTemplate.WellCountY, wellsAvailable[headerWellIndex]);
 
 
-                                    Well currentWell = wellsAvailable[result];
+                                    Well currentWell = wellsAvailable[headerWellIndex];
                                     if (currentWell != null && _wellsTotal.First().StepType == StepType.SingleMeasurement)
                                     {
                                         text = currentWell.Replicate.Sample.Name;                                            
@@ -346,7 +346,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     }
                                     
 
-                                    result++;
+                                    headerWellIndex++;
                                 }
 
                                 WriteExport(row, tab, text, headerStyle, true, false, 0, true);
@@ -363,7 +363,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         // Each Data entry is one output value type, such as a raw or reduced
                         // value. A separate table is written for each one, and the first element
                         // of the entry is its title.
-                        for (int firstWell = 0; firstWell < _wellsTotal.First().Data.Count; firstWell++)
+                        for (int dataIndex = 0; dataIndex < _wellsTotal.First().Data.Count; dataIndex++)
 				        {
                             tab = columnStart;
                             wellIndex = 0;
@@ -378,7 +378,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     totalIndex++;
                                 }
 
-                                if(firstWell > 0)
+                                if(dataIndex > 0)
                                 {
                                     // Going to the next data entry rewinds totalIndex by one
                                     // plate-iteration's worth of results, so the same wells are
@@ -390,31 +390,31 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 {
                                     totalIndex = 0;
                                 }
-                                WriteExport(row, plateTab, _wellsTotal.First().Data[firstWell].Item1, headerStyle, true, false, 0, true);
+                                WriteExport(row, plateTab, _wellsTotal.First().Data[dataIndex].Item1, headerStyle, true, false, 0, true);
                                 WriteExport(row + 1, plateTab, " ", null, true, false, 0, true);
 
                                 row = row + 2;
                             }
 						
                         
-                            int stopIndex = well;
+                            int startIndex = blockStart;
                             int endIndex = 0;
                             if (manySGCalcsInWell.Value && (iterationCount <= 1 || (iterationCount > 1 && exportTimes.Value)))
                             {
-                                stopIndex = 0;
+                                startIndex = 0;
                                 endIndex = wellsAvailable.Count;
                             }
                             else if (iterationCount > 1 && !exportTimes.Value)
                             {
-                                endIndex = well + iterationCountPerWell;
+                                endIndex = blockStart + iterationCountPerWell;
                             }
                             else
                             {
-                                endIndex = well + wellInPlateCount / measurementCountPerWell;
+                                endIndex = blockStart + wellInPlateCount / measurementCountPerWell;
                             }
 
                             int wellCounter = 0;
-                            for (int rep = stopIndex; rep < endIndex; rep++)
+                            for (int rep = startIndex; rep < endIndex; rep++)
                             {
                                 int startTimes = 0;
                                 raise = true;
@@ -451,11 +451,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                             {
                                                 stepSize = 1;
                                             }
-                                            if (kineticTime.Contains(i))
+                                            if (plateWavelengths.Contains(i))
                                             {
                                                 if (row_temp == row)
                                                 {
-                                                    if (rep == stopIndex && tab == columnStart)
+                                                    if (rep == startIndex && tab == columnStart)
                                                     {
                                                         WriteExport(row, tab, Reporting.ResultWavelength, headerStyle, true, false, 0, true);
 
@@ -533,7 +533,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                                 // matched against the header's well index, which has
                                                                 // already moved one step past the current well,
                                                                 // hence the check - 1 below.
-                                                                int check = iterationCount > 1 && !exportTimes.Value ? result : wellIndex;
+                                                                int check = iterationCount > 1 && !exportTimes.Value ? headerWellIndex : wellIndex;
                                                                 if (startTimes == 1 && exportTimes.Value || (startTimes == 0 && exportTimes == false) || (iterationCount > 1))
                                                                 {
                                                                     if (_resultsAtWell[index].Well.Id == wellsAvailable[check == 0 ? check : check - 1].Id)
@@ -548,7 +548,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                                         }
                                                                         else
                                                                         {
-                                                                            WriteExport(row_temp, tab, data[firstWell].Item2.ToString(), ResultFormatter.CountDecimalDigits(data[firstWell].Item2.ToString(), 0), wavelength, true, false, 0, true);
+                                                                            WriteExport(row_temp, tab, data[dataIndex].Item2.ToString(), ResultFormatter.CountDecimalDigits(data[dataIndex].Item2.ToString(), 0), wavelength, true, false, 0, true);
                                                                         }
 
                                                                         index++;
@@ -571,7 +571,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                                         // measurement, not to the run start.
                                                                         double time = currentTime - validWellResults.Where(x => x.Plate.Id == currentPlate.Id && x.Well.Id == _resultsAtWell[index].Well.Id).First().MeasurementTime; 
                                                                         ResultBase.StyleData wavelength = new ResultBase.StyleData() { StyleType = ResultBase.StyleType.AlignRight, Saturation = _resultsAtWell[index].Saturated, Disabled = _resultsAtWell[index].Disabled };
-                                                                        WriteExport(row_temp, tab, "" + ResultFormatter.FormatTime(time), 2, wavelength, true, false, 0, true);
+                                                                        WriteExport(row_temp, tab, ResultFormatter.FormatTime(time), 2, wavelength, true, false, 0, true);
 
                                                                     }
                                                                     index++;
@@ -645,7 +645,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             }
                             // The row advances past one row per wavelength, the header and
                             // spacing, so the next data-entry table starts below this one.
-                            row = row + kineticTime.Count();
+                            row = row + plateWavelengths.Count();
 
                             
                             row = row + 3;
@@ -657,11 +657,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         {
                             // The start of the next well block moves past all of this well's
                             // results across its iterations.
-                            well = well + (measurementCountPerWell * iterationCountPerWell);
+                            blockStart = blockStart + (measurementCountPerWell * iterationCountPerWell);
                         }
                         else
                         {
-                            well = well + wellInPlateCount;
+                            blockStart = blockStart + wellInPlateCount;
                         }                       
                         UpdateStartRow();
                         ColToLeft = true;
@@ -676,7 +676,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         private void ExtractCuvette(ref int row, ref int tab, List<Results> measurementResults, bool? exportTimes, int iterationCount, ref int iterationCountPerWell, int timeMultiplier, bool isEmissionSpectrum, int realStartWavelength, int endWavelength, ref int stepSize, int measurementCountPerWell, int wellCountY, List<Plate> plates, ref List<Well> wellsAvailable, ResultBase.StyleData headerStyle)
         {
             int totalIndex = 0;
-            LinkedList<int> kineticTime;
+            LinkedList<int> plateWavelengths;
 
             int index = 0;
             double firstMeasurementTime = -1;
@@ -720,8 +720,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         }
 
                         String text = String.Empty;
-                        double time2 = _wellsTotal.Where(x => x.Iteration == platecounting).OrderBy(x => x.MeasurementTime).First().MeasurementTime;
-                        text = String.Format(Reporting.ResultKineticTimeFormat, ResultFormatter.FormatTime(time2 - _wellsTotal.OrderBy(x => x.MeasurementTime).First().MeasurementTime));
+                        double iterationTime = _wellsTotal.Where(x => x.Iteration == platecounting).OrderBy(x => x.MeasurementTime).First().MeasurementTime;
+                        text = String.Format(Reporting.ResultKineticTimeFormat, ResultFormatter.FormatTime(iterationTime - _wellsTotal.OrderBy(x => x.MeasurementTime).First().MeasurementTime));
                         WriteExport(row, tab, text, headerStyle, true, false, 0, true);
 
                         row = row + 1;
@@ -762,13 +762,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         row = row + 1;
                     }
                 }
-                int firstWellIndex = 0;
+                int firstPlateIndex = 0;
                 int plateCount = plates.Count;
                 if(iterationCount > 1 && !exportTimes.Value)
                 {
                     plateCount = _wellsTotal.Select(x => x.Iteration).Distinct().Count();
                 }
-                for (int plate = firstWellIndex; plate < plateCount; plate++) 
+                for (int plate = firstPlateIndex; plate < plateCount; plate++) 
                 {
                     Plate currentPlate;
                     if (iterationCount > 1 && !exportTimes.Value)
@@ -780,7 +780,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         currentPlate = plates[plate];
                     }
                     wellInPlateCount = measurementResults.Where(x => x.Plate.Id == currentPlate.Id && x.Iteration == _wellsTotal[totalIndex].Iteration).Count();
-                    kineticTime = new LinkedList<int>(measurementResults.Where(x => x.Plate.Id == currentPlate.Id).Select(x => isEmissionSpectrum ? x.EmissionWavelength : x.ExcitationWavelength).Distinct().OrderBy(x => x));
+                    plateWavelengths = new LinkedList<int>(measurementResults.Where(x => x.Plate.Id == currentPlate.Id).Select(x => isEmissionSpectrum ? x.EmissionWavelength : x.ExcitationWavelength).Distinct().OrderBy(x => x));
                     wellsAvailable.Clear();
                     // A cuvette holds a single position, so its first well stands for the whole
                     // plate.
@@ -795,7 +795,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                     raise = true;
                     index = 0;
-                    for (int firstWell = 0; firstWell < _wellsTotal.First().Data.Count; firstWell++)
+                    for (int dataIndex = 0; dataIndex < _wellsTotal.First().Data.Count; dataIndex++)
 				    {
                         Results currentResult;
                         int startTimes = 0;
@@ -814,7 +814,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             {
                                 totalIndex++;
                             }
-                            if(firstWell > 0)
+                            if(dataIndex > 0)
                             {
                                 // Cuvettes step back one result per data entry, not one plate's
                                 // worth, because each cuvette has one well.
@@ -825,20 +825,20 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 totalIndex = 0;
                             }
 
-                            if((firstWell == 0 && plate == 0) || firstWell > 0)
+                            if((dataIndex == 0 && plate == 0) || dataIndex > 0)
                             {
                                 if (tab == 0 && (!exportTimes.Value))
                                 {
-                                    WriteExport(row, tab + 1, _wellsTotal.First().Data[firstWell].Item1, headerStyle, true, false, 0, true);
+                                    WriteExport(row, tab + 1, _wellsTotal.First().Data[dataIndex].Item1, headerStyle, true, false, 0, true);
                                 }
                                 else
                                 {
-                                    WriteExport(row, tab, _wellsTotal.First().Data[firstWell].Item1, headerStyle, true, false, 0, true);
+                                    WriteExport(row, tab, _wellsTotal.First().Data[dataIndex].Item1, headerStyle, true, false, 0, true);
                                     
                                 }
                                 
                             }
-                            if (firstWell == 0 && plate == 0)
+                            if (dataIndex == 0 && plate == 0)
                             {
                                 row = row + 2;   
                             }
@@ -861,12 +861,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     {
                                         stepSize = 1;
                                     }
-                                    if (kineticTime.Contains(i))
+                                    if (plateWavelengths.Contains(i))
                                     {
                                         if (row_temp == row)
                                         {
 
-                                            if (plate == firstWellIndex && tab == firstTab)
+                                            if (plate == firstPlateIndex && tab == firstTab)
                                             {
                                                 WriteExport(row, tab, Reporting.ResultWavelength, headerStyle, true, false, 0, true);
                                             }
@@ -888,7 +888,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                 }
                                                 else if (startTimes == 1 && exportTimes.Value || (startTimes == 0 && exportTimes == false) || (iterationCount > 1 && exportTimes.Value))
                                                 {
-                                                    if (firstWell == 0)
+                                                    if (dataIndex == 0)
                                                     {
                                                         int xCoord = wellsAvailable.First().WellLocationX;
                                                         int yCoord = wellsAvailable.First().WellLocationY;
@@ -913,7 +913,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                 }
                                                 else
                                                 {
-                                                    if (firstWell == 0)
+                                                    if (dataIndex == 0)
                                                     {
                                                         firstMeasurementTime = -1;
                                                         WriteExport(row, tab, Reporting.ResultMeasurementTimeS, headerStyle, true, false, 0, true);
@@ -941,7 +941,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                         String comment = " ";
                                                         Color color = ResultsCommon.GetBackColor(_resultsAtWell[index], out comment);
 
-                                                        if(exportTimes.Value && (startTimes == 1) || startTimes == 0 && !exportTimes.Value || iterationCount > 1 || firstWell > 0)
+                                                        if(exportTimes.Value && (startTimes == 1) || startTimes == 0 && !exportTimes.Value || iterationCount > 1 || dataIndex > 0)
                                                         {
                                                             ResultBase.StyleData wavelength = new ResultBase.StyleData()
                                                             {
@@ -958,7 +958,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                             }
                                                             else
                                                             {
-                                                                WriteExport(row_temp, tab, data[firstWell].Item2.ToString(), ResultFormatter.CountDecimalDigits(data[firstWell].Item2.ToString(), 0), wavelength, true, false, 0, true);
+                                                                WriteExport(row_temp, tab, data[dataIndex].Item2.ToString(), ResultFormatter.CountDecimalDigits(data[dataIndex].Item2.ToString(), 0), wavelength, true, false, 0, true);
                                                             }
                                                
                                                             index++;
@@ -967,7 +967,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                                 totalIndex++;
                                                             }
                                                         }
-                                                        else if (firstWell == 0)
+                                                        else if (dataIndex == 0)
                                                         {
                                                             if (firstMeasurementTime == -1)
                                                             {
@@ -976,7 +976,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                             double currentTime = _resultsAtWell[index].MeasurementTime;
                                                             double time = currentTime - validWellResults.Where(x => x.Plate.Id == currentPlate.Id && x.Well.Id == _resultsAtWell[index].Well.Id).First().MeasurementTime; 
                                                             ResultBase.StyleData wavelength = new ResultBase.StyleData() { StyleType = ResultBase.StyleType.AlignRight, Saturation = _resultsAtWell[index].Saturated, Disabled = _resultsAtWell[index].Disabled };
-                                                            WriteExport(row_temp, tab, "" + ResultFormatter.FormatTime(time), 2, wavelength, true, false, 0, true);
+                                                            WriteExport(row_temp, tab, ResultFormatter.FormatTime(time), 2, wavelength, true, false, 0, true);
 
                                                             index++;
                                                         }
@@ -999,7 +999,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 if (tab > firstTab)
                                 {
                                     startTimes++;
-                                    if (timeMultiplier == 2 && raise && (_resultsAtWell.First().Well.Id == wellsAvailable.First().Id) && firstWell == 0)
+                                    if (timeMultiplier == 2 && raise && (_resultsAtWell.First().Well.Id == wellsAvailable.First().Id) && dataIndex == 0)
                                     {
                                         if (exportTimes.HasValue && exportTimes.Value && startTimes == 1)
                                         {
@@ -1012,7 +1012,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                         index -= _resultsAtWell.Count();
                                     }
                                 }
-                                else if (exportTimes.HasValue && exportTimes.Value && tab == firstTab && iterationCount == 1 && (firstWell == 0))
+                                else if (exportTimes.HasValue && exportTimes.Value && tab == firstTab && iterationCount == 1 && (dataIndex == 0))
                                 {
                                     row_temp++;
                                     WriteExport(row_temp, tab, Reporting.ResultKineticTimeBase, null, true, false, 0, true);
@@ -1024,7 +1024,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 // With time export, a column is shared by the value pass and the
                                 // time pass. The tab therefore moves only after both passes,
                                 // except on the first data entry.
-                                if (raise && exportTimes.HasValue && exportTimes.Value && ((firstWell == 0) || (firstWell > 0 && (startTimes % 2 == 0))))
+                                if (raise && exportTimes.HasValue && exportTimes.Value && ((dataIndex == 0) || (dataIndex > 0 && (startTimes % 2 == 0))))
                                 {
                                     tab = tab + 1;
                                 }
@@ -1250,8 +1250,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     stepSize = 1;
                 }
             }
-            var emis = isEmissionSpectrum;
-            _wellsTotal = OrderResults(iterationCount, results, exportTimes, orderByRows, emis);
+            _wellsTotal = OrderResults(iterationCount, results, exportTimes, orderByRows, isEmissionSpectrum);
         }
         /// <summary>
         /// Returns the results in the order the export walks them. An empty sampleGroup keeps all

@@ -64,9 +64,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 }
             }
 
-            foreach (var plate in plates)
+            foreach (var currentPlate in plates)
             {
-                var currentPlate = plate;
                 var timeDifference = measurementResults.Where(x => x.Plate.Id == currentPlate.Id).OrderBy(x => x.MeasurementTime).First().MeasurementTime;
                 var wellsAvailable = new List<Well>();
                 var measurementResultsOfPlate = measurementResults.Where(x => x.Plate.Id == currentPlate.Id).ToList();
@@ -101,14 +100,14 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     numberOfSampleGroupCalcs = availableSampleGroups.Count;
                 }
 
-                for (var sampleGroup = 0; sampleGroup < numberOfSampleGroupCalcs; sampleGroup++)
+                for (var sampleGroupIndex = 0; sampleGroupIndex < numberOfSampleGroupCalcs; sampleGroupIndex++)
                 {
                     List<Results> resultsThisSampleGroup = new List<Results>();
                     if (manySGCalcsInWell)
                     {
                         // When a sample group is given, OrderResults filters by that group and
                         // plate only. Iteration 0 and the null well are then ignored.
-                        resultsThisSampleGroup = OrderResults(totalIndex, isEmissionSpectrum, measurementResults, currentPlate, 0, null, availableSampleGroups[sampleGroup]);
+                        resultsThisSampleGroup = OrderResults(totalIndex, isEmissionSpectrum, measurementResults, currentPlate, 0, null, availableSampleGroups[sampleGroupIndex]);
                     }
                     else
                     {
@@ -145,16 +144,16 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                         // order to only get one iteration
                         writer.WriteStartElement("Wells");
-                        for (var plateIndex = 0; plateIndex < wellsAvailable.Count; plateIndex++)
+                        for (var wellNumber = 0; wellNumber < wellsAvailable.Count; wellNumber++)
                         {
                             // headerDone stays true until the well element and its Sample block
                             // have been opened, and that happens at the first matching wavelength.
                             // A well with no matching wavelength gets no element at all.
                             var headerDone = true;
-                            var index2 = 0;
+                            var resultIndex = 0;
                             // resultsAtWell is sorted by the same wavelength that
                             // wavelengthsToInclude lists in ascending order, and both hold only
-                            // this iteration's results. So index2, moved on to the grid
+                            // this iteration's results. So resultIndex, moved on to the grid
                             // wavelength being written, stays paired with it.
                             List<Results> resultsAtWell = OrderResults(totalIndex, isEmissionSpectrum, resultsThisSampleGroup, currentPlate, i, wellsAvailable[wellIndex]);
                             List<int> wavelengthsToInclude = resultsAtWell.Select(x => isEmissionSpectrum ? x.EmissionWavelength : x.ExcitationWavelength).Distinct().OrderBy(x => x).ToList();
@@ -166,24 +165,24 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 // only where the well really has that wavelength. Example:
                                 // realStart 400, step 10, end 450 tries 390, 400, …, 450. A
                                 // measured 405 is never written because it is off the grid, and
-                                // index2 is moved past it. stepSize must be positive or the loop
+                                // resultIndex is moved past it. stepSize must be positive or the loop
                                 // never advances.
                                 for (var wavelength = realStartWavelength - stepSize; wavelength <= endWavelength; wavelength += stepSize)
                                 {
                                     if (wavelengthsToInclude.Contains(wavelength))
                                     {
-                                        while ((isEmissionSpectrum ? resultsAtWell[index2].EmissionWavelength : resultsAtWell[index2].ExcitationWavelength) < wavelength)
+                                        while ((isEmissionSpectrum ? resultsAtWell[resultIndex].EmissionWavelength : resultsAtWell[resultIndex].ExcitationWavelength) < wavelength)
                                         {
-                                            index2++;
+                                            resultIndex++;
                                         }
 
                                         if (headerDone)
                                         {
                                             // we always have results here so it's ok to print the sample group when having an well attribute
-                                            ExportHelper.InsertXMLWell(writer, resultsAtWell[index2].Well, measurementResultsOfPlate.First().Plate.PlateTemplate.WellCountY >= "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Length);
-                                            writer.WriteAttributeString("basetime", ResultFormatter.FormatTime(wellResults.Where(x => x.Well.Id == resultsAtWell[index2].Well.Id && x.Plate.Id == resultsAtWell[index2].Plate.Id).First().MeasurementTime));
-                                            var xCoord = resultsAtWell[index2].Well.WellLocationX;
-                                            var yCoord = resultsAtWell[index2].Well.WellLocationY;
+                                            ExportHelper.InsertXMLWell(writer, resultsAtWell[resultIndex].Well, measurementResultsOfPlate.First().Plate.PlateTemplate.WellCountY >= ExportHelper.ALPHABETS.Length);
+                                            writer.WriteAttributeString("basetime", ResultFormatter.FormatTime(wellResults.Where(x => x.Well.Id == resultsAtWell[resultIndex].Well.Id && x.Plate.Id == resultsAtWell[resultIndex].Plate.Id).First().MeasurementTime));
+                                            var xCoord = resultsAtWell[resultIndex].Well.WellLocationX;
+                                            var yCoord = resultsAtWell[resultIndex].Well.WellLocationY;
                                             // Single throws unless exactly one plate well matches
                                             // these coordinates.
                                             var currentWell = currentPlate.Wells.Single(x => x.WellLocationX == xCoord && x.WellLocationY == yCoord);
@@ -194,10 +193,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                 writer.WriteStartElement("Sample");
                                                 writer.WriteAttributeString("name", currentWell.Replicate.Name);
                                                 writer.WriteStartElement("Groups");
-                                                foreach (var sampleGroup1 in resultsAtWell[index2].SampleGroups.OrderBy(x => x.Name).ToList())
+                                                foreach (var sampleGroup in resultsAtWell[resultIndex].SampleGroups.OrderBy(x => x.Name).ToList())
                                                 {
                                                     writer.WriteStartElement("SampleGroup");
-                                                    writer.WriteAttributeString("name", sampleGroup1.Name);
+                                                    writer.WriteAttributeString("name", sampleGroup.Name);
                                                     writer.WriteEndElement();
                                                 }
 
@@ -214,47 +213,47 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                         // the spectrum's scanned wavelength is written.
                                         if (resultNode.Calculation.Item.WavelengthInfo.HasWavelengthPairs)
                                         {
-                                            writer.WriteAttributeString("wavelength_ex", resultsAtWell[index2].ExcitationWavelength.ToString());
-                                            writer.WriteAttributeString("wavelength_em", resultsAtWell[index2].EmissionWavelength.ToString());
+                                            writer.WriteAttributeString("wavelength_ex", resultsAtWell[resultIndex].ExcitationWavelength.ToString());
+                                            writer.WriteAttributeString("wavelength_em", resultsAtWell[resultIndex].EmissionWavelength.ToString());
                                         }
                                         else if (isEmissionSpectrum)
                                         {
-                                            writer.WriteAttributeString("wavelength_em", resultsAtWell[index2].EmissionWavelength.ToString());
+                                            writer.WriteAttributeString("wavelength_em", resultsAtWell[resultIndex].EmissionWavelength.ToString());
                                         }
-                                        else if (resultsAtWell.Count > index2)
+                                        else if (resultsAtWell.Count > resultIndex)
                                         {
-                                            writer.WriteAttributeString("wavelength_ex", resultsAtWell[index2].ExcitationWavelength.ToString());
+                                            writer.WriteAttributeString("wavelength_ex", resultsAtWell[resultIndex].ExcitationWavelength.ToString());
                                         }
 
-                                        if (resultsAtWell.Count > index2)
+                                        if (resultsAtWell.Count > resultIndex)
                                         {
-                                            if (resultsAtWell[index2].Data.Count > 0)
+                                            if (resultsAtWell[resultIndex].Data.Count > 0)
                                             {
                                                 // write all calcData attributes to Result Tag (for fluo polarization)
-                                                for (var dataAttributes = 0; dataAttributes < resultsAtWell[index2].Data.Count; dataAttributes++)
+                                                for (var dataAttributes = 0; dataAttributes < resultsAtWell[resultIndex].Data.Count; dataAttributes++)
                                                 {
                                                     // Each Data entry becomes an attribute named by
                                                     // Item1, so the names must be valid XML attribute
                                                     // names and unique per result.
-                                                    writer.WriteAttributeString(resultsAtWell[index2].Data[dataAttributes].Item1, resultsAtWell[index2].Data[dataAttributes].Item2.ToString());
+                                                    writer.WriteAttributeString(resultsAtWell[resultIndex].Data[dataAttributes].Item1, resultsAtWell[resultIndex].Data[dataAttributes].Item2.ToString());
                                                 }
                                             }
 
                                             if (basetime == -1)
                                             {
-                                                basetime = resultsAtWell[index2].MeasurementTime;
+                                                basetime = resultsAtWell[resultIndex].MeasurementTime;
                                             }
 
                                             // The time is relative to the well's first
                                             // measurement. Example: a result at 12.5 s in a well
                                             // first read at 10.0 s gives 2.5 s.
-                                            var time = resultsAtWell[index2].MeasurementTime - wellResults.Where(x => x.Well.Id == resultsAtWell[index2].Well.Id).First().MeasurementTime;
+                                            var time = resultsAtWell[resultIndex].MeasurementTime - wellResults.Where(x => x.Well.Id == resultsAtWell[resultIndex].Well.Id).First().MeasurementTime;
                                             writer.WriteAttributeString("time", ResultFormatter.FormatTime(time));
                                             // Boolean.ToString gives "True"/"False"; lowering
                                             // gives "true"/"false".
-                                            writer.WriteAttributeString("saturated", resultsAtWell[index2].Saturated.ToString().ToLower());
-                                            writer.WriteAttributeString("disabled", resultsAtWell[index2].Disabled.ToString().ToLower());
-                                            index2++;
+                                            writer.WriteAttributeString("saturated", resultsAtWell[resultIndex].Saturated.ToString().ToLower());
+                                            writer.WriteAttributeString("disabled", resultsAtWell[resultIndex].Disabled.ToString().ToLower());
+                                            resultIndex++;
                                             totalIndex++;
                                         }
 
@@ -275,7 +274,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 // One could omit an well that is not used by the first iteration, but used in another
                                 // iteration (for a spectrum that uses other wavelengths for the second iteration) but we don't.
                                 // The results are just empty.
-                                index2++;
+                                resultIndex++;
                                 totalIndex++;
                             }
 
