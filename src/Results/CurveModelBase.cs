@@ -247,7 +247,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 var chart = new XLPictureShape(writeableBitmap, rect);
                 InsertData(row, col, chart);
             }
-            else if (Zeet != null)
+            else if (Worksheet != null)
             {
                 BitmapImage bitmap = new BitmapImage();
                 bitmap.BeginInit();
@@ -256,7 +256,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 bitmap.Freeze();               
                 var image = CommonHelpers.BitmapImage2Bitmap(bitmap);
 
-                ExcelPicture pic = Zeet.Drawings.AddPicture(Guid.NewGuid().ToString(), image);
+                ExcelPicture pic = Worksheet.Drawings.AddPicture(Guid.NewGuid().ToString(), image);
 
                 // When a right table bound lies beyond the target column, the picture is anchored
                 // from column 1 and one row above the target, across to that bound and 20 rows

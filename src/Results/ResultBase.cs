@@ -162,7 +162,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         /// <param name="pdfLineLength">Pdf line length</param>
         public ResultBase(object target, Boolean pdfWordWrap = true, int pdfLineLength = 15)
         {
-            // The runtime type of the target picks the backend. Only one of Sheet, Zeet and Table
+            // The runtime type of the target picks the backend. Only one of Sheet, Worksheet and Table
             // is set, and a target of any other type leaves all three null, so every write then
             // does nothing.
             if (target != null)
@@ -173,7 +173,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 }
                 else if (target is ExcelWorksheet)
                 {
-                    Zeet = target as ExcelWorksheet;
+                    Worksheet = target as ExcelWorksheet;
                 }
                 else if (target is C1.C1Preview.RenderTable)
                 {
@@ -219,9 +219,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         }
 
         /// <summary>
-        /// For Epplus
+        /// The EPPlus worksheet.
         /// </summary>
-        public ExcelWorksheet Zeet
+        public ExcelWorksheet Worksheet
         {
             get;
             set;
@@ -560,20 +560,20 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     SetStyle(row, col, styleData);
                 }
             }
-            else if (Zeet != null)
+            else if (Worksheet != null)
             {
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     double res;
                     if (Double.TryParse(value.Replace(" ", string.Empty), NumberStyles.Any, ExportHelper.NumberFormat, out res) && string.Compare(value, Reporting.NaN) != 0)
                     {
-                        InzertData(row, col, res);
+                        InsertWorksheetData(row, col, res);
                     }
                     else
                     {
-                        InzertData(row, col, value);
+                        InsertWorksheetData(row, col, value);
                     }
-                    var cell = Zeet.Cells[row, col];
+                    var cell = Worksheet.Cells[row, col];
                     if ((decimalCount != -1) && (!value.Contains('E')))
                     {
                         cell.Style.Numberformat.Format = GetDecimalStringFormat(decimalCount);
@@ -582,7 +582,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                 if (styleData != null)
                 {
-                    SetStyle(Zeet.Cells[row, col], styleData);
+                    SetStyle(Worksheet.Cells[row, col], styleData);
                 }
             }
             else if ((Table != null) && (!onlyToExcel))
@@ -738,7 +738,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     SetStyle(row, tab, styleData);
                 }
             }
-            else if (Zeet != null)
+            else if (Worksheet != null)
             {
                 double res;
                 if (Double.TryParse(value.Replace(" ", string.Empty), NumberStyles.Any, ExportHelper.NumberFormat, out res) && string.Compare(value, Reporting.NaN) != 0)
@@ -748,31 +748,31 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         try
                         {
                             var intValue = Convert.ToInt64(res);
-                            InzertData(row, tab, intValue);
+                            InsertWorksheetData(row, tab, intValue);
                         }
                         catch (Exception)
                         {
-                            InzertData(row, tab, res);
+                            InsertWorksheetData(row, tab, res);
                         }
                     }
                     else
                     {
-                        InzertData(row, tab, res);
+                        InsertWorksheetData(row, tab, res);
                     }
                     if ((res % 1 != 0) && (!value.Contains('E')))
                     {
-                        Zeet.Cells[row, tab].Style.Numberformat.Format = GetDecimalStringFormat(ResultFormatter.CountDecimalDigits(Convert.ToDecimal(res).ToString(), 0));
+                        Worksheet.Cells[row, tab].Style.Numberformat.Format = GetDecimalStringFormat(ResultFormatter.CountDecimalDigits(Convert.ToDecimal(res).ToString(), 0));
                     }
                 }
-                else if ((!string.IsNullOrEmpty(value) && (Zeet.Cells[row, tab].Value != null && string.IsNullOrEmpty(Zeet.Cells[row, tab].Value.ToString())))
-                         || Zeet.Cells[row, tab].Value == null)
+                else if ((!string.IsNullOrEmpty(value) && (Worksheet.Cells[row, tab].Value != null && string.IsNullOrEmpty(Worksheet.Cells[row, tab].Value.ToString())))
+                         || Worksheet.Cells[row, tab].Value == null)
                 {
-                    InzertData(row, tab, value);
+                    InsertWorksheetData(row, tab, value);
                 }
 
                 if (styleData != null)
                 {
-                    SetStyle(Zeet.Cells[row, tab], styleData);
+                    SetStyle(Worksheet.Cells[row, tab], styleData);
                 }
             }
             else if ((Table != null) && (!onlyToExcel))
@@ -915,7 +915,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
                 }
             }
-            else if (Zeet != null)
+            else if (Worksheet != null)
             {
                 if (!string.IsNullOrWhiteSpace(value))
                 {
@@ -929,30 +929,30 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 try
                                 {
                                     var intValue = Convert.ToInt64(res);
-                                    InzertData(row, col, intValue);
+                                    InsertWorksheetData(row, col, intValue);
                                 }
                                 catch (Exception)
                                 {
-                                    InzertData(row, col, res);
+                                    InsertWorksheetData(row, col, res);
                                 }
                             }
                             else
                             {
-                                InzertData(row, col, res);
+                                InsertWorksheetData(row, col, res);
                             }
                             if ((res % 1 != 0) && !double.IsNaN(res) && (!value.Contains('E')))
                             {
-                                Zeet.Cells[row, col].Style.Numberformat.Format = GetDecimalStringFormat(ResultFormatter.CountDecimalDigits(Convert.ToDecimal(res).ToString(), 0));
+                                Worksheet.Cells[row, col].Style.Numberformat.Format = GetDecimalStringFormat(ResultFormatter.CountDecimalDigits(Convert.ToDecimal(res).ToString(), 0));
                             }
                         }
                         else
                         {
-                            InzertData(row, col, value);
+                            InsertWorksheetData(row, col, value);
                         }
                     }
                     if (style != null)
                     {
-                        SetStyle(Zeet.Cells[row, col], style);
+                        SetStyle(Worksheet.Cells[row, col], style);
                     }
                 }
             }
@@ -1079,9 +1079,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             {
                 SetStyle(Sheet, row, cell, styleData);
             }
-            else if (Zeet != null)
+            else if (Worksheet != null)
             {
-                SetStyle(Zeet.Cells[row, cell], styleData);
+                SetStyle(Worksheet.Cells[row, cell], styleData);
             }
             else
             {
@@ -1101,9 +1101,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         {
                             SetStyle(Sheet, row, columnIndex, styleData);
                         }
-                        else if (Zeet != null)
+                        else if (Worksheet != null)
                         {
-                            SetStyle(Zeet.Cells[row, columnIndex], styleData);
+                            SetStyle(Worksheet.Cells[row, columnIndex], styleData);
                         }
                         else
                         {
@@ -1112,7 +1112,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         ++columnIndex;
                     }
                     while ((Sheet != null ? Sheet[row, columnIndex].Text != string.Empty 
-                    : Zeet != null?!string.IsNullOrWhiteSpace(Zeet.Cells[row, columnIndex].Text) : Table.Cells[row, columnIndex].Text != string.Empty));
+                    : Worksheet != null?!string.IsNullOrWhiteSpace(Worksheet.Cells[row, columnIndex].Text) : Table.Cells[row, columnIndex].Text != string.Empty));
                 }
             }
         }
@@ -1145,13 +1145,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     {
                         var sgDocument = new System.Xml.XmlDocument();
                         sgDocument.LoadXml(sgNodes[0].InnerXml);
-                        foreach (System.Xml.XmlElement list in sgDocument.GetElementsByTagName("d2p1:Key"))
+                        foreach (System.Xml.XmlElement keyElement in sgDocument.GetElementsByTagName("d2p1:Key"))
                         {
                             // The index is counted from -1 and raised for every key, so on a match
                             // it is the key's position. It then selects among the XmlData
                             // elements below.
                             ++sgIdbasedIndex;
-                            if (list.InnerText.CompareTo(sgId.ToString()) == 0)
+                            if (keyElement.InnerText.CompareTo(sgId.ToString()) == 0)
                             {
                                 sgFound = true;
                                 xmlData = sgNodes[0].InnerXml;
@@ -1182,10 +1182,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 }
                 if (xmlDataElements.Count > sgIdbasedIndex)
                 {
-                    var elements = xmlDataElements[sgIdbasedIndex];
-                    if (elements != null)
+                    var xmlDataElement = xmlDataElements[sgIdbasedIndex];
+                    if (xmlDataElement != null)
                     {
-                        if (!string.IsNullOrEmpty(elements.Value))
+                        if (!string.IsNullOrEmpty(xmlDataElement.Value))
                         {
                             int tabIndex = 1;
                             System.Collections.Generic.IEnumerable<System.Xml.Linq.XElement> tabInfoValues;
@@ -1195,7 +1195,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             do
                             {
                                 tabInfoValues
-                                    = System.Xml.Linq.XDocument.Parse(elements.Value).Descendants().Where(x => x.FirstAttribute.Value.CompareTo("Item" + tabIndex) == 0);
+                                    = System.Xml.Linq.XDocument.Parse(xmlDataElement.Value).Descendants().Where(x => x.FirstAttribute.Value.CompareTo("Item" + tabIndex) == 0);
                                 if (tabInfoValues != null && tabInfoValues.Count() > 0)
                                 {
                                     UITabInfo uiTabInfo = new UITabInfo();
@@ -1210,7 +1210,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             // are used, and within them the entry at sortOrderIndex-1 is taken. A
                             // missing entry makes ElementAt throw, which is caught, and the sort
                             // is then left empty with grouping reported.
-                            var sortingElement = System.Xml.Linq.XDocument.Parse(elements.Value).Descendants()
+                            var sortingElement = System.Xml.Linq.XDocument.Parse(xmlDataElement.Value).Descendants()
                                 .Where(x => x.FirstAttribute.Value.CompareTo("SortInfo") == 0 &&
                                      x.LastAttribute.Value.CompareTo(sortOrderIndex.ToString()) == 0);
                             if (sortingElement != null && sortingElement.Count() > 0)
@@ -1218,9 +1218,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 try
                                 {
                                     fieldName = sortingElement.Descendants()
-                                        .Where(x => x.FirstAttribute.Value.CompareTo("FieldName") == 0).Select(x => x.Value).ElementAt(sortOrderIndex - 1).ToString();
+                                        .Where(x => x.FirstAttribute.Value.CompareTo("FieldName") == 0).Select(x => x.Value).ElementAt(sortOrderIndex - 1);
                                     sortOrder = sortingElement.Descendants()
-                        .Where(x => x.FirstAttribute.Value.CompareTo("SortOrder") == 0).Select(x => x.Value).ElementAt(sortOrderIndex - 1).ToString();
+                        .Where(x => x.FirstAttribute.Value.CompareTo("SortOrder") == 0).Select(x => x.Value).ElementAt(sortOrderIndex - 1);
                                     groupingEnabled = false;
                                 }
                                 catch (Exception)
@@ -1365,23 +1365,23 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     if (sortOrder.CompareTo(ASCENDING) == 0)
                     {
-                        result = resultData.OrderBy(x => Convert.ToDouble(Convert.ToDouble(x.MeasurementTime))).ToList();
+                        result = resultData.OrderBy(x => Convert.ToDouble(x.MeasurementTime)).ToList();
                     }
                     else if (sortOrder.CompareTo(DESCENDING) == 0)
                     {
-                        result = resultData.OrderByDescending(x => Convert.ToDouble(Convert.ToDouble(x.MeasurementTime))).ToList();
+                        result = resultData.OrderByDescending(x => Convert.ToDouble(x.MeasurementTime)).ToList();
                     }
                 }
                 else if (fieldName.CompareTo(CalculationDataType.SampleGroup.ToString()) == 0)
                 {
                     if (sortOrder.CompareTo(ASCENDING) == 0)
                     {
-                        result = resultData.OrderBy(x => Convert.ToDouble(Convert.ToDouble(x.MeasurementTime)))
+                        result = resultData.OrderBy(x => Convert.ToDouble(x.MeasurementTime))
                             .OrderBy(x => x.Group).ToList();
                     }
                     else if (sortOrder.CompareTo(DESCENDING) == 0)
                     {
-                        result = resultData.OrderByDescending(x => Convert.ToDouble(Convert.ToDouble(x.MeasurementTime)))
+                        result = resultData.OrderByDescending(x => Convert.ToDouble(x.MeasurementTime))
                             .OrderByDescending(x => x.Group).ToList();
                     }
                 }
@@ -1389,12 +1389,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     if (sortOrder.CompareTo(ASCENDING) == 0)
                     {
-                        result = resultData.OrderBy(x => Convert.ToDouble(Convert.ToDouble(x.MeasurementTime)))
+                        result = resultData.OrderBy(x => Convert.ToDouble(x.MeasurementTime))
                             .OrderBy(x => x.Type).ToList();
                     }
                     else if (sortOrder.CompareTo(DESCENDING) == 0)
                     {
-                        result = resultData.OrderByDescending(x => Convert.ToDouble(Convert.ToDouble(x.MeasurementTime)))
+                        result = resultData.OrderByDescending(x => Convert.ToDouble(x.MeasurementTime))
                             .OrderByDescending(x => x.Type).ToList();
                     }
                 }
@@ -1402,7 +1402,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     if (sortOrder.CompareTo(ASCENDING) == 0)
                     {
-                        result = resultData.OrderBy(x => Convert.ToDouble(Convert.ToDouble(x.MeasurementTime)))
+                        result = resultData.OrderBy(x => Convert.ToDouble(x.MeasurementTime))
                             .OrderBy(x => x.Sample).ToList();
                     }
                     else if (sortOrder.CompareTo(DESCENDING) == 0)
@@ -1675,7 +1675,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         }
 
         /// <summary>
-        /// All spreadsheet writes go through here or InzertData so that the bounding box of written
+        /// All spreadsheet writes go through here or InsertWorksheetData so that the bounding box of written
         /// cells stays current.
         /// </summary>
         public void InsertData(int row, int col, object value)
@@ -1684,9 +1684,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             UpdateMosts(row, col);
         }
 
-        public void InzertData(int row, int col, object value)
+        public void InsertWorksheetData(int row, int col, object value)
         {
-            Zeet.Cells[row, col].Value = value;
+            Worksheet.Cells[row, col].Value = value;
             UpdateMosts(row, col);
         }
 

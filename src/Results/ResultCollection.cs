@@ -17,9 +17,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
     public class ResultCollection
     {
         /// <summary>
-        /// Only logarithmic transformation allowed fit types.
+        /// Fit types that allow only a linear concentration transformation.
         /// </summary>
-        private static readonly List<CurveFitTypes> OnlyLogarithmicTranformationAllowedFitTypes = new List<CurveFitTypes>()
+        private static readonly List<CurveFitTypes> OnlyLinearTransformationAllowedFitTypes = new List<CurveFitTypes>()
         {
             CurveFitTypes.Hyperbola,
             CurveFitTypes.OnePhaseExponentialAssociation,
@@ -70,7 +70,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             if (resultNode.Step != null && resultNode.Step.Type.IsMeasurementStepType() == false
                 && resultNode.Step.Type != StepType.BasicCalculation)
             {
-                measurementStep = FindCalculationsMeasurementStepName(resultNode);
+                measurementStep = FindCalculationsMeasurementStep(resultNode);
             }
 
             // The curve rows below are appended to a copy, so the calculation item's own
@@ -119,7 +119,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // setting; without one the summary row carries only unit and fit type.
                 if (graphSetting != null)
                 {
-                    if (IsTransformationSelectable((CurveFitTypes)step.FitType))
+                    if (IsTransformationSelectable(step.FitType))
                     {
                         results.CustomCalculationData.Add(new Tuple<string, object>("ConcentrationTransformation", step.XAxisTransformation));
                     }
@@ -179,7 +179,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         results.CustomCalculationData.Add(new Tuple<string, object>("IsFixedLowerLimitAuto", step.IsFixedLowerLimitAuto));
                         results.CustomCalculationData.Add(new Tuple<string, object>("FixedLowerLimitValue", step.FixedLowerLimitValue.HasValue ? step.FixedLowerLimitValue.Value : 0d));
 
-                        if (IsTransformationSelectable((CurveFitTypes)step.FitType))
+                        if (IsTransformationSelectable(step.FitType))
                         {
                             results.CustomCalculationData.Add(new Tuple<string, object>("ConcentrationTransformation", step.XAxisTransformation));
                         }
@@ -588,18 +588,18 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                         // Replicate outranks sample because it is checked last: a variable with
                         // both set reports SampleReplicate.
-                        ExportHelper.CustomFormulaVariableType type2 = ExportHelper.CustomFormulaVariableType.AllSamples;
+                        ExportHelper.CustomFormulaVariableType variableType = ExportHelper.CustomFormulaVariableType.AllSamples;
                         if (variable.Sample != null)
                         {
-                            type2 = ExportHelper.CustomFormulaVariableType.SampleAverage;
+                            variableType = ExportHelper.CustomFormulaVariableType.SampleAverage;
                         }
 
                         if (variable.Replicate != null)
                         {
-                            type2 = ExportHelper.CustomFormulaVariableType.SampleReplicate;
+                            variableType = ExportHelper.CustomFormulaVariableType.SampleReplicate;
                         }
 
-                        results.CustomCalculationData.Add(new Tuple<string, object>("Type", type2));
+                        results.CustomCalculationData.Add(new Tuple<string, object>("Type", variableType));
                         results.CustomCalculationData.Add(new Tuple<string, object>("Sample", variable.Sample));
 
                         if (variable.Replicate != null)
@@ -654,7 +654,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 case StepType.KineticAverage:
                     results.Calculation = true;
                     var kineticRedCalc = resultNode.Calculation as KineticReduction;
-                    var rowAvg = row as KineticReductionResultRow;
+                    var kineticRow = row as KineticReductionResultRow;
 
                     results.CustomCalculationData.Add(new Tuple<string, object>("CalculationType", kineticRedCalc.CalculationType));
                     results.CustomCalculationData.Add(new Tuple<string, object>("UseZeroBase", kineticRedCalc.UseZeroBase));
@@ -696,11 +696,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     if (kineticRedCalc.CalculationType == CalculationType.Avg)
                     {
                         results.Data.Add(new Tuple<string, object>((_translation ? Reporting.CalculationAVG : "avg"),
-                            ResultsCommon.GetFormattedValue(rowAvg.AVG, resultItem, true)));
+                            ResultsCommon.GetFormattedValue(kineticRow.AVG, resultItem, true)));
                         results.Data.Add(new Tuple<string, object>((_translation ? Reporting.CalculationSD : "sd"),
-                            ResultsCommon.GetFormattedValue(rowAvg.SD, resultItem, true)));
+                            ResultsCommon.GetFormattedValue(kineticRow.SD, resultItem, true)));
                         results.Data.Add(new Tuple<string, object>((_translation ? Reader_Domain.CV : "cv"),
-                            ResultsCommon.GetFormattedValue(rowAvg.CV, resultItem, true)));
+                            ResultsCommon.GetFormattedValue(kineticRow.CV, resultItem, true)));
                     }
                     else
                     {
@@ -715,7 +715,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         // for example iteration 4 becomes reading 5.
                         results.Data.Add(new Tuple<string, object>(
                             (_translation ? Reporting.ResultKineticReading : "Reading"),
-                            rowAvg.Iteration + 1));
+                            kineticRow.Iteration + 1));
                     }
 
                     break;
@@ -915,26 +915,26 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             {
                 // The nullable Value is stored as it is here, not formatted, unlike the first data
                 // column above.
-                results.Data.Add(new Tuple<string, object>("fittedValue", ((CurveFitResultRow)row).Value));
+                results.Data.Add(new Tuple<string, object>("fittedValue", curveFitResultRow.Value));
                 // fittedIsSignal is true only when FittedSignal prints the same as NaN, so it
                 // compares the printed text rather than the number; a real NaN test would not work
                 // by equality, since NaN never equals itself.
                 results.Data.Add(new Tuple<string, object>("fittedIsSignal",
-                                 ((CurveFitResultRow)row).FittedSignal.ToString().CompareTo(double.NaN.ToString()) == 0));
+                                 curveFitResultRow.FittedSignal.ToString().CompareTo(double.NaN.ToString()) == 0));
                 results.Data.Add(new Tuple<string, object>("fitGroup", curveFitResultRow.FitGroup));
             }
         }
 
         /// <summary>
-        /// Finds a calculations measurement step name.
+        /// Finds a calculation's measurement step.
         /// </summary>
         /// <param name="node">
         /// The result calculation node.
         /// </param>
         /// <returns>
-        /// The string value of the name.
+        /// The measurement step.
         /// </returns>
-        private Step FindCalculationsMeasurementStepName(ResultTreeNode node)
+        private Step FindCalculationsMeasurementStep(ResultTreeNode node)
         {
             // Walks up through parents until it reaches a measurement step; for a basic
             // calculation parent it takes data source A and stops there, even when A is null.
@@ -954,7 +954,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 }
                 else
                 {
-                    measurementStep = FindCalculationsMeasurementStepName(node.Parent);
+                    measurementStep = FindCalculationsMeasurementStep(node.Parent);
                 }
             }
 
@@ -966,7 +966,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             // A fit type is selectable only when it is absent from the fixed list; for the listed
             // types the report shows a linear concentration axis whatever the step's X axis
             // setting holds.
-            return OnlyLogarithmicTranformationAllowedFitTypes.All(x => x != fitType);
+            return OnlyLinearTransformationAllowedFitTypes.All(x => x != fitType);
         }
     }
 }

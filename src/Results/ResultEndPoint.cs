@@ -68,9 +68,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     _endpointCollection = new List<ResultData>();
                     _uiColInfo = new List<UITabInfo>();
-                    string xmlCommaSeparatedOrderBy;
-                    string xmlOrderInfo;
-                    _defaultOrder = ExtractSortingXmlData(xmlData, out xmlCommaSeparatedOrderBy, out xmlOrderInfo, ref _uiColInfo, default(Guid), 1);
+                    string sortFieldName;
+                    string sortOrder;
+                    _defaultOrder = ExtractSortingXmlData(xmlData, out sortFieldName, out sortOrder, ref _uiColInfo, default(Guid), 1);
                     // Results without a plate sort as plate number 0; for the list, results are
                     // ordered by plate and then by time.
                     var wellsTotal = measurementResults.OrderBy(x => x.Plate != null ? x.Plate.PlateNumber : 0).ThenBy(x => x.MeasurementTime).ToList();
@@ -84,7 +84,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     {
                         try
                         {
-                            _endpointCollection = SortList(xmlCommaSeparatedOrderBy, xmlOrderInfo, _endpointCollection, isCuvette, default(StepType));
+                            _endpointCollection = SortList(sortFieldName, sortOrder, _endpointCollection, isCuvette, default(StepType));
                         }
                         catch (Exception)
                         {
@@ -296,10 +296,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 distinctWavelengths.Add(waveEmEx);
             }
             
-            //current plate index
-            var plateIdx = 0;
-            //counter
-            var cwells = 0;
+            //index of the current result in wellsTotal
+            var resultIdx = 0;
+            //index where each value pass restarts
+            var savedResultIdx = 0;
 
             //for each plate create a table
             for (var currentPlateIndex = 0; currentPlateIndex < plates.Count; currentPlateIndex++)
@@ -317,16 +317,16 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         //this is used so that the ids of the measured values are set again for the calcuated results of the table
                         if (wellsTotal.First().Data.Count > 0 && wellValueIndex == wellsTotal.First().Data.Count)
                         {
-                            var temp = plateIdx;
-                            plateIdx = cwells;
-                            cwells = temp;
+                            var temp = resultIdx;
+                            resultIdx = savedResultIdx;
+                            savedResultIdx = temp;
                         }
                         else if (wellValueIndex > 0)
                         {
                             // Every value pass after the first restarts at the saved index in
-                            // cwells, so each value type walks the same wells of this plate from
+                            // savedResultIdx, so each value type walks the same wells of this plate from
                             // the same starting result.
-                            plateIdx = cwells;
+                            resultIdx = savedResultIdx;
                         }
 
                         //holds headers
@@ -349,11 +349,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                         var wavelengthHeader = string.Empty;
                                         if (distinctWavelengthsPairs.Count > 0)
                                         {
-                                            wavelengthHeader = string.Format(Reporting.ResultWavelengthsFormat, wellsTotal[plateIdx].ExcitationWavelength.ToString(), wellsTotal[plateIdx].EmissionWavelength.ToString());
+                                            wavelengthHeader = string.Format(Reporting.ResultWavelengthsFormat, wellsTotal[resultIdx].ExcitationWavelength.ToString(), wellsTotal[resultIdx].EmissionWavelength.ToString());
                                         }
                                         else
                                         {
-                                            wavelengthHeader = string.Format(Reporting.ResultWavelengthFormat, Reporting.ResultWavelength, (wellsTotal[plateIdx].EmissionWavelength != 0 ? wellsTotal[plateIdx].EmissionWavelength.ToString() : wellsTotal[plateIdx].ExcitationWavelength.ToString()));
+                                            wavelengthHeader = string.Format(Reporting.ResultWavelengthFormat, Reporting.ResultWavelength, (wellsTotal[resultIdx].EmissionWavelength != 0 ? wellsTotal[resultIdx].EmissionWavelength.ToString() : wellsTotal[resultIdx].ExcitationWavelength.ToString()));
                                         }
                                         WriteExport(row, tab, wavelengthHeader, null, true, false, 0);
                                     }
@@ -444,11 +444,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                         WriteExport(rowCount + row - plateIndex, tab, wellName, null, true, false, 0);
 
                                     }
-                                    else if (plateIdx >= 0 && plateIdx < wellsTotal.Count)
+                                    else if (resultIdx >= 0 && resultIdx < wellsTotal.Count)
                                     {
-                                        var well = wellsTotal[plateIdx];
-                                        var wellName = " ";
-                                        var backColor = ResultsCommon.GetBackColor(well, out wellName);
+                                        var well = wellsTotal[resultIdx];
+                                        var categoryName = " ";
+                                        var backColor = ResultsCommon.GetBackColor(well, out categoryName);
                                         var objects = well.Data;
 
                                         var wellLocationX = well.Well.WellLocationX;
@@ -461,10 +461,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                                         // A result is written only if its well location matches
                                         // the grid cell being filled and it belongs to the current
-                                        // plate, so plateIdx moves forward only on a match and
+                                        // plate, so resultIdx moves forward only on a match and
                                         // wellsTotal must be sorted by plate, then Y, then X for
                                         // cells to line up.
-                                        if (wellsTotal[plateIdx].Well.WellLocationX == wellLocationX && wellsTotal[plateIdx].Well.WellLocationY == wellLocationY &&
+                                        if (wellsTotal[resultIdx].Well.WellLocationX == wellLocationX && wellsTotal[resultIdx].Well.WellLocationY == wellLocationY &&
                                             wellLocationX == plateColumn && wellLocationY == plateRow && well.Plate.Id == plate.Id)
                                         {
                                             if (wellValueIndex < wellsTotal.First().Data.Count)
@@ -472,11 +472,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                 var temp = new StyleData { StyleType = StyleType.AlignRight, Saturation = well.Saturated, Disabled = well.Disabled, IsBackColor = true, BackColor = backColor };
 
                                                 // A non-default back colour replaces the value with
-                                                // the well name from GetBackColor, so coloured wells
-                                                // show their name, not a number.
+                                                // the category name from GetBackColor, so coloured wells
+                                                // show their category, not a number.
                                                 if (backColor != new System.Windows.Media.Color())
                                                 {
-                                                    WriteExport(rowCount + row - plateIndex, colCount, wellName, temp, true, false, 0);
+                                                    WriteExport(rowCount + row - plateIndex, colCount, categoryName, temp, true, false, 0);
                                                 }
                                                 else if (resultNode != null && resultNode.Step != null && resultNode.Step.Type != StepType.Kinetic)
                                                 {
@@ -485,7 +485,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                 // The index advances only when a cell is filled, so
                                                 // missing wells leave their cells empty instead of
                                                 // shifting later results into them.
-                                                plateIdx++;
+                                                resultIdx++;
                                             }
                                             else if (wavelengthsListCount - 1 == i)
                                             {
@@ -493,7 +493,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                                 {
                                                     WriteExport(rowCount + row - plateIndex, colCount, well.Well.Replicate.Sample.Name, null, true, false, 0);
                                                 }
-                                                plateIdx++;
+                                                resultIdx++;
                                                 // After the sample names are written, hasWellData
                                                 // stops further grid passes for this plate on the
                                                 // remaining wavelength indices.
@@ -502,7 +502,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                             //special case if it is the last row of the header (sample names)
                                             else if (wellValueIndex == wellsTotal.First().Data.Count && !hasWellData)
                                             {
-                                                plateIdx++;
+                                                resultIdx++;
                                             }
                                         }
                                     }

@@ -39,7 +39,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             List<Plate> resultPlates = _resultsTotal.Select(x => x.Plate).Distinct().ToList();
             Unit tableHeight;
             // The default allowance is 54 mm, which applies to any well count not matched below.
-            var unit = 54;
+            var headerAllowanceMm = 54;
             _separatorRequested = addSeparator;
             _cuvette = _session.PlateLayout.DefaultPlateTemplate.Type == PlateTemplateType.Cuvette;
             // The well count is read from the first plate only, so every plate in the layout is
@@ -49,15 +49,15 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
             if (_plateWellCount == 6)
             {
-                unit = 84;
+                headerAllowanceMm = 84;
             }
             else if (_plateWellCount == 12)
             {
-                unit = 60;
+                headerAllowanceMm = 60;
             }
             else if (_plateWellCount == 24 || _plateWellCount == 384)
             {
-                unit = 65;
+                headerAllowanceMm = 65;
             }
 
             // This takes the usable page height, subtracts a fixed header allowance and the bottom
@@ -66,12 +66,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             tableHeight = new Unit((_table.Document.PageLayout.PageSettings.Height.Value
                                     - _table.Document.PageLayout.PageSettings.TopMargin.Value
                                     - _table.Document.PageLayout.PageSettings.BottomMargin.Value
-                                    - new Unit(unit, UnitTypeEnum.Mm).Value
+                                    - new Unit(headerAllowanceMm, UnitTypeEnum.Mm).Value
                                     - _table.Document.PageLayout.PageSettings.BottomMargin.Value) / 2.2, UnitTypeEnum.Mm);
 
-            int temporaryRow = 0;
-            int header = 0;
-            int temporaryCuvetteRow = 0;
+            int headerRow = 0;
+            int headerTab = 0;
+            int resultIndex = 0;
 
             List<int> wavelengths = new List<int>();
             List<WavelengthPair> wavelengthPairs = new List<WavelengthPair>();
@@ -98,12 +98,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     // Cuvettes go twelve to a table, four across and three rows down. For example,
                     // 13 plates give Ceiling(13 / 4 / 3) = 2 tables, and the second table holds
                     // only one cuvette.
-                    for (int plateIndex = 0; plateIndex < Math.Ceiling(Convert.ToDouble(resultPlates.Count) / 4 / 3); plateIndex++)
+                    for (int plateIndex = 0; plateIndex < Math.Ceiling(Convert.ToDouble(resultPlates.Count) / MAXCUVETTESROW / PAGECUVETTEROWS); plateIndex++)
                     {
                         _table.Document.Body.Children.Add(CreateHeader(resultNode, resultPlates, wavelengths,
-                            wavelengthPairs, ref temporaryRow, ref header, plateIndex, wavelengthCounter, 1));
+                            wavelengthPairs, ref headerRow, ref headerTab, plateIndex, wavelengthCounter, 1));
                         _table.Document.Body.Children.Add(ProcessCuvettes(tableHeight, resultPlates, plateIndex,
-                            resultNode, ref temporaryCuvetteRow));
+                            resultNode, ref resultIndex));
                     }
                 }
             }
@@ -144,12 +144,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                         || _resultsTotal.First().Data.First().Item1.CompareTo(Reporting.ResultWavelength) != 0)
                                     {
                                         _table.Document.Body.Children.Add(CreateHeader(resultNode, resultPlates, wavelengths,
-                                            wavelengthPairs, ref temporaryRow, ref header, plateIndex, wavelengthCounter,
+                                            wavelengthPairs, ref headerRow, ref headerTab, plateIndex, wavelengthCounter,
                                             resultInWell, bigLayoutPart));
                                     }
 
                                     _table.Document.Body.Children.Add(ProcessLayout(tableHeight, resultPlates,
-                                        plateIndex, resultNode, ref temporaryCuvetteRow, wavelengthCounter, resultInWell, bigLayoutPart));
+                                        plateIndex, resultNode, ref resultIndex, wavelengthCounter, resultInWell, bigLayoutPart));
 
                                 }
                             }
@@ -164,13 +164,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     if (resultInWell == 0)
                                     {
                                         _table.Document.Body.Children.Add(CreateHeader(resultNode, resultPlates, wavelengths,
-                                            wavelengthPairs, ref temporaryRow, ref header, plateIndex, wavelengthCounter,
+                                            wavelengthPairs, ref headerRow, ref headerTab, plateIndex, wavelengthCounter,
                                             resultInWell));
                                     }
                                 }
 
                                 _table.Document.Body.Children.Add(ProcessLayout(tableHeight, resultPlates,
-                                    plateIndex, resultNode, ref temporaryCuvetteRow, wavelengthCounter, resultInWell));
+                                    plateIndex, resultNode, ref resultIndex, wavelengthCounter, resultInWell));
                             }
                         }
                     }
@@ -381,7 +381,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             bool visible = true;
             for (int i = 0; i < k; i++)
             {
-                int plateToWorkIndex = i + plateIndex * 4 * 3; // cuvette index, plate to be work on
+                int plateToWorkIndex = i + plateIndex * MAXCUVETTESROW * PAGECUVETTEROWS; // cuvette index, plate to be work on
                 Well well;
 
                 if (i < size)
@@ -389,29 +389,29 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     visible = true;
                     // The plate name sits six rows below the block's top row, underneath the
                     // cuvette's drawn cells.
-                    table.Cells[y + 4 + 2, x].Text = plates[plateToWorkIndex].Name;
+                    table.Cells[y + CUVETTEHEIGHT + 2, x].Text = plates[plateToWorkIndex].Name;
                     well = plates[plateToWorkIndex].Wells[0];
                 }
                 else
                 {
                     visible = false;
-                    table.Cells[y + 4 + 2, x].Text = " ";
+                    table.Cells[y + CUVETTEHEIGHT + 2, x].Text = " ";
                     well = plates[0].Wells[0];
                 }
 
                 int horizontal = well.WellLocationX + x;
                 // Y is doubled because each well takes two rows, one for the name and one for the
                 // value. The +1 leaves room for the spacer row.
-                int vertical = well.WellLocationY * 2 + y + 1;
+                int vertical = well.WellLocationY * CELLHEIGHT + y + 1;
 
                 DrawWellCuvette(table, plates, plateToWorkIndex, well, ref horizontal, ref vertical, ref resultIndex, visible);
 
                 // After every fourth cuvette, x returns to column 0 and y moves down eight rows to
                 // the next band. Within a band, each cuvette moves two columns to the right.
-                if ((i > 0) && ((i + 1) % 4 == 0)) // after each 4th cuvette column, here should be the next "main row"
+                if ((i > 0) && ((i + 1) % MAXCUVETTESROW == 0)) // after each 4th cuvette column, here should be the next "main row"
                 {
                     x = 0;
-                    y = y + 4 * 2; // 4 cuvettes, each with 4 rows + the name = (4 * 2). 2, because the function "WellLocationY * 2 + y + 1;" multiplies it by 2
+                    y = y + CUVETTEHEIGHT * 2; // 4 cuvettes, each with 4 rows + the name = (4 * 2). 2, because the function "WellLocationY * CELLHEIGHT + y + 1;" multiplies it by 2
                 }
                 else
                 {
@@ -427,9 +427,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             Plate currentPlate;
             // A result without a well is matched by its sample's top-left well, so a replicate
             // group is shown once, at that well.
-            Results plateToTable = resultsInPlate.FirstOrDefault(x => x.Well == null ? x.Sample.GetTopLeftWell(resultTree.Calculation.PlateLayout, out currentPlate).Equals(well) : x.Well.Equals(well));
+            Results wellResult = resultsInPlate.FirstOrDefault(x => x.Well == null ? x.Sample.GetTopLeftWell(resultTree.Calculation.PlateLayout, out currentPlate).Equals(well) : x.Well.Equals(well));
 
-            if (plateToTable != null)
+            if (wellResult != null)
             {
                 if (well.Replicate != null)
                 {
@@ -438,7 +438,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                     var data = string.Empty;
 
-                    Color backColor = ResultsCommon.GetBackColor(plateToTable, out data);
+                    Color backColor = ResultsCommon.GetBackColor(wellResult, out data);
 
                     // new Color() is all zero, so it acts as the "no custom colour" marker. Any
                     // returned colour other than that overrides the sample-type colour.
@@ -462,11 +462,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // For classification results, the category name is printed only when the result is
                 // neither disabled nor saturated. A disabled classification result leaves the
                 // value cell blank.
-                if (!plateToTable.Disabled && !plateToTable.Saturated && plateToTable.StepType == StepType.CalcClassification)
+                if (!wellResult.Disabled && !wellResult.Saturated && wellResult.StepType == StepType.CalcClassification)
                 {
-                    bool isFormulaNameFound = false;
+                    bool isCategoryFound = false;
 
-                    foreach (var dataItem in plateToTable.CustomCalculationData)
+                    foreach (var dataItem in wellResult.CustomCalculationData)
                     {
                         // This relies on "OrderNum" coming before its matching "CategoryName" in
                         // CustomCalculationData. The flag is cleared after each match, so each
@@ -474,25 +474,25 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         if (dataItem.Item1.CompareTo("OrderNum") == 0)
                         {
                             //Get value for the CatergoryName smart calculation concatenation.
-                            if (!Double.IsNaN((Double)plateToTable.Data.First().Item2)
-                                && Convert.ToInt32(plateToTable.Data.First().Item2) == Convert.ToInt32(dataItem.Item2))
+                            if (!Double.IsNaN((Double)wellResult.Data.First().Item2)
+                                && Convert.ToInt32(wellResult.Data.First().Item2) == Convert.ToInt32(dataItem.Item2))
                             {
-                                isFormulaNameFound = true;
+                                isCategoryFound = true;
                             }
                         }
 
                         if ((dataItem.Item1.CompareTo("CategoryName") == 0
-                            && isFormulaNameFound))
+                            && isCategoryFound))
                         {
                             table.Cells[cellRow, cellTab].Text = dataItem.Item2.ToString();
-                            isFormulaNameFound = false;
+                            isCategoryFound = false;
                         }
                     }
                 }
-                else if (plateToTable.StepType != StepType.CalcClassification)
+                else if (wellResult.StepType != StepType.CalcClassification)
                 {
-                    table.Cells[cellRow, cellTab].Text = plateToTable.Data[resultInWell].Item2.ToString();
-                    SetStyle(table, cellRow, cellTab, SampleType.Empty, plateToTable, new Color(), false, false);
+                    table.Cells[cellRow, cellTab].Text = wellResult.Data[resultInWell].Item2.ToString();
+                    SetStyle(table, cellRow, cellTab, SampleType.Empty, wellResult, new Color(), false, false);
                 }
 
                 //If there is replicated Well fix cell row by subtracting 1. If there is no replicated Well continue.
@@ -511,7 +511,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             }
             else
             {
-                SetStyle(table, cellRow, cellTab, SampleType.Empty, plateToTable);
+                SetStyle(table, cellRow, cellTab, SampleType.Empty, wellResult);
             }
         }
 
@@ -563,7 +563,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     {
                         // The label and value are each cut to the label width (25 for cuvettes)
                         // separately.
-                        table.Cells[cellRow + dataRow + 2, cellTab].Text = String.Format("{0}: {1}", _resultsTotal[resultIndex].Data[dataRow].Item1.ToString().Truncate(maxLabelWidth), _resultsTotal[resultIndex].Data[dataRow].Item2.ToString().Truncate(maxLabelWidth));
+                        table.Cells[cellRow + dataRow + 2, cellTab].Text = String.Format("{0}: {1}", _resultsTotal[resultIndex].Data[dataRow].Item1.Truncate(maxLabelWidth), _resultsTotal[resultIndex].Data[dataRow].Item2.ToString().Truncate(maxLabelWidth));
 
                         if (_resultsTotal[resultIndex].Well.GetFirstSample() != null)
                         {

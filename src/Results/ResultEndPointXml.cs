@@ -30,10 +30,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // null, it counts every result without a well.
                 measurementCountPerWell = measurementResults.Where(x => x.Well == measurementResults.First().Well).Count();
 
-                plates = measurementResults.Select(x =>
-                    {
-                        return x.Plate != null ? x.Plate : null;
-                    }).Distinct().OrderBy(x => x != null ? x.PlateNumber : 0).ToList();
+                plates = measurementResults.Select(x => x.Plate).Distinct().OrderBy(x => x != null ? x.PlateNumber : 0).ToList();
 
                 // The later OrderBy is the primary key, so results sort by excitation and then by
                 // emission. This order is used as is when the first result has no plate.
@@ -133,7 +130,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     // the results of the plates already written.
                     int actualWell = k + plateIndex;
 
-                    string rowcheck = string.Empty;
+                    string rowName = string.Empty;
 
                     Results well = new Results();
 
@@ -149,13 +146,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                             int row = well.Well.WellLocationY;
 
-                            rowcheck = ResultsCommon.GetWellNameChars(wellCountY, row);
+                            rowName = ResultsCommon.GetWellNameChars(wellCountY, row);
 
                             writer.WriteStartElement("Coordinate");
                             // Columns are written one-based. Rows are converted to letters from
                             // the plate's row count.
                             writer.WriteAttributeString("column", (well.Well.WellLocationX + 1).ToString());
-                            writer.WriteAttributeString("row", rowcheck);
+                            writer.WriteAttributeString("row", rowName);
 
                             int xCoord = well.Well.WellLocationX;
                             int yCoord = well.Well.WellLocationY;
