@@ -83,7 +83,6 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 int colorIndex = 0;
                 foreach (var group in Calculation.FitGroups.OrderBy(x => x.Name))
                 {
-                    var graph = new SampleGroup();
                     foreach (var key in Calculation.GraphData)
                     {
                         var dataKey = key.Key;
@@ -225,32 +224,32 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     tab++;
                     foreach (var ed in edValues)
                     {
-                        double? temp = null;
+                        double? edConcentration = null;
 
                         // This picks the target rows of this group at the current ED level. A
-                        // group with no entry, or with no row at that level, leaves temp null and
+                        // group with no entry, or with no row at that level, leaves edConcentration null and
                         // the cell shows NaN, so every row keeps one cell per ED column.
-                        var otherGroup =
+                        var rowsAtLevel =
                             ((DoseResponse)Calculation).TargetRows.Where(x => x.Key == fgValue.Id)
                                 .Select(y => y.Value.Where(z => z.EDLevel == ed.Value)).FirstOrDefault();
-                        if (otherGroup != null)
+                        if (rowsAtLevel != null)
                         {
-                            var filtered = otherGroup.FirstOrDefault();
+                            var filtered = rowsAtLevel.FirstOrDefault();
                             if (filtered != null)
                             {
-                                temp = filtered.Value.Value;
+                                edConcentration = filtered.Value.Value;
                             }
                         }
 
-                        if (temp != null)
+                        if (edConcentration != null)
                         {
-                            // otherGroup is non-null here because temp was set only after
-                            // otherGroup was found to hold a row.
-                            var containsWell = otherGroup.First();
+                            // rowsAtLevel is non-null here because edConcentration was set only
+                            // after rowsAtLevel was found to hold a row.
+                            var targetRow = rowsAtLevel.First();
                             // The saturated and disabled flags of the target row carry into the
                             // cell style, so those values stay marked in the export.
-                            var style = new ResultBase.StyleData { Saturation = containsWell.Saturated, Disabled = containsWell.Disabled };
-                            var value = ResultsCommon.GetFormattedValue(temp.Value, Calculation.Item, true).ToString();
+                            var style = new ResultBase.StyleData { Saturation = targetRow.Saturated, Disabled = targetRow.Disabled };
+                            var value = ResultsCommon.GetFormattedValue(edConcentration.Value, Calculation.Item, true).ToString();
                             WriteExport(row, tab, value, value.CountDecimalDigits(0), style);
                         }
                         else
@@ -301,7 +300,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
                     else
                     {
-                        WriteExport(row, tab, string.Format("{0} [{1}]", Reporting.CalculationConcentration, units.ToString()), calcStyle);
+                        WriteExport(row, tab, string.Format("{0} [{1}]", Reporting.CalculationConcentration, units), calcStyle);
                     }
 
                     tab++;
@@ -317,84 +316,84 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                     for (int i = 0; i < standardList.Count; i++)
                     {
-                        var temp = standardList[i] as CurveFitAverageRow;
-                        var temp2 = standardList[i];
+                        var averageRow = standardList[i] as CurveFitAverageRow;
+                        var fitRow = standardList[i];
                         // Average rows that have replicates are labelled with the average type
                         // instead of a well name. Their CV cell shows NaN when the CV could not be
                         // computed.
-                        if (temp != null && temp.Replicate != null)
+                        if (averageRow != null && averageRow.Replicate != null)
                         {
-                            InsertValue(row, ref tab, Reporting.AverageType, temp);
-                            InsertValue(row, ref tab, standardList[i].Sample.Name, temp);
+                            InsertValue(row, ref tab, Reporting.AverageType, averageRow);
+                            InsertValue(row, ref tab, standardList[i].Sample.Name, averageRow);
 
                             InsertValue(row, ref tab,
                                 ResultsCommon
                                     .GetFormattedValue(standardList[i].Concentration.ToString(), Calculation.Item, true).ToString()
-                                , temp);
+                                , averageRow);
 
-                            InsertValue(row, ref tab, ResultsCommon.GetFormattedValue(temp.AVG, Calculation.Item, true).ToString(), temp);
+                            InsertValue(row, ref tab, ResultsCommon.GetFormattedValue(averageRow.AVG, Calculation.Item, true).ToString(), averageRow);
 
-                            if (Double.IsNaN(temp.CV))
+                            if (Double.IsNaN(averageRow.CV))
                             {
-                                InsertValue(row, ref tab, Reporting.NaN, temp);
+                                InsertValue(row, ref tab, Reporting.NaN, averageRow);
                             }
                             else
                             {
-                                InsertValue(row, ref tab, ResultsCommon.GetFormattedValue(temp.CV, Calculation.Item, true).ToString(), temp);
+                                InsertValue(row, ref tab, ResultsCommon.GetFormattedValue(averageRow.CV, Calculation.Item, true).ToString(), averageRow);
                             }
 
                             InsertValue(row, ref tab,
                                 ResultsCommon
                                     .GetFormattedValue(
-                                        temp.FittedSignal.ToString().CompareTo(double.NaN.ToString()) != 0
-                                            ? temp.FittedSignal
-                                            : temp.FittedConcentration, Calculation.Item, true).ToString(), temp);
+                                        averageRow.FittedSignal.ToString().CompareTo(double.NaN.ToString()) != 0
+                                            ? averageRow.FittedSignal
+                                            : averageRow.FittedConcentration, Calculation.Item, true).ToString(), averageRow);
 
 
                             InsertValue(row, ref tab,
-                                ResultsCommon.GetFormattedValue(temp.Residual, Calculation.Item, true).ToString(), temp);
+                                ResultsCommon.GetFormattedValue(averageRow.Residual, Calculation.Item, true).ToString(), averageRow);
 
                             row++;
                         }
-                        else if (temp2 != null)
+                        else if (fitRow != null)
                         {
                             string wellname = string.Empty;
-                            if (temp2.Well != null)
+                            if (fitRow.Well != null)
                             {
-                                wellname = ResultsCommon.GetWellName(temp2.Plate.PlateTemplate.WellCountY,
-                                    temp2.Well);
+                                wellname = ResultsCommon.GetWellName(fitRow.Plate.PlateTemplate.WellCountY,
+                                    fitRow.Well);
                             }
                             else
                             {
                                 // Rows without a single well are named after the sample's top-left
                                 // well on the plate layout.
-                                var well = temp2.Sample.GetTopLeftWell(Calculation.PlateLayout, out Plate tempPlate);
-                                wellname = ResultsCommon.GetWellName(temp2.Plate.PlateTemplate.WellCountY,
+                                var well = fitRow.Sample.GetTopLeftWell(Calculation.PlateLayout, out Plate tempPlate);
+                                wellname = ResultsCommon.GetWellName(fitRow.Plate.PlateTemplate.WellCountY,
                                     well);
                             }
 
                             InsertValue(row, ref tab,
-                                wellname, temp2);
+                                wellname, fitRow);
 
-                            InsertValue(row, ref tab, temp2.Sample.Name, temp2);
+                            InsertValue(row, ref tab, fitRow.Sample.Name, fitRow);
 
-                            InsertValue(row, ref tab, ResultsCommon.GetFormattedValue(temp2.Concentration.ToString(), Calculation.Item, true).ToString(), temp2);
+                            InsertValue(row, ref tab, ResultsCommon.GetFormattedValue(fitRow.Concentration.ToString(), Calculation.Item, true).ToString(), fitRow);
 
                             InsertValue(row, ref tab,
                                 ResultsCommon.GetFormattedValue(
-                                    temp2.ParentValue, Calculation.Item, true).ToString(), temp2);
+                                    fitRow.ParentValue, Calculation.Item, true).ToString(), fitRow);
 
                             tab++;
 
                             InsertValue(row, ref tab,
                                 ResultsCommon
                                     .GetFormattedValue(
-                                        temp2.FittedSignal.ToString().CompareTo(double.NaN.ToString()) != 0
-                                            ? temp2.FittedSignal
-                                            : temp2.FittedConcentration, Calculation.Item, true).ToString(), temp2);
+                                        fitRow.FittedSignal.ToString().CompareTo(double.NaN.ToString()) != 0
+                                            ? fitRow.FittedSignal
+                                            : fitRow.FittedConcentration, Calculation.Item, true).ToString(), fitRow);
 
                             InsertValue(row, ref tab,
-                                ResultsCommon.GetFormattedValue(temp2.Residual, Calculation.Item, true).ToString(), temp2);
+                                ResultsCommon.GetFormattedValue(fitRow.Residual, Calculation.Item, true).ToString(), fitRow);
 
                             row++;
                         }
@@ -465,18 +464,15 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
             foreach (var fgValue in Calculation.FitGroups.OrderBy(x => x.Name).ToList())
             {
-                SampleGroup group = new SampleGroup();
-
                 foreach (var graph in Calculation.GraphData)
                 {
                     var valueKey = graph.Key;
 
                     if (valueKey.Equals(fgValue.Id))
                     {
-                        group = fgValue;
                         var res = ToPointList(graph.Value.InterpolationCurve);
                         var fit = CreateDxSeriesLine(GroupColors[colorCount], res.Select(x => x.Y).ToArray(),
-                            res.Select(x => x.X).ToArray(), false, 1, LineType.InterPolate, group.Name);
+                            res.Select(x => x.X).ToArray(), false, 1, LineType.InterPolate, fgValue.Name);
 
                         dxDiagram2D.Series.Add(fit);
 
@@ -494,16 +490,16 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             var validList = new List<Point>();
                             foreach (var point in totalActualReplacateRows)
                             {
-                                if (!IsPointsValid(xAxis, yAxis, point.Concentration, point.ParentValue))
+                                if (!IsPointInvalid(xAxis, yAxis, point.Concentration, point.ParentValue))
                                 {
                                     validList.Add(new Point(point.Concentration, point.ParentValue));
                                 }
                             }
 
-                            var actualRow = CreateDxSeriesPoint(GroupColors[colorCount], validList.Select(x => x.Y).ToArray(),
+                            var replicateSeries = CreateDxSeriesPoint(GroupColors[colorCount], validList.Select(x => x.Y).ToArray(),
                                 validList.Select(x => x.X).ToArray(), false, 1, MarkerType.Square);
 
-                            dxDiagram2D.Series.Add(actualRow);
+                            dxDiagram2D.Series.Add(replicateSeries);
                         }
                         else
                         {
@@ -516,19 +512,19 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             var validList = new List<Point>();
                             foreach (var point in totalActualRows)
                             {
-                                if (!IsPointsValid(xAxis, yAxis, point.Concentration, point.ParentValue))
+                                if (!IsPointInvalid(xAxis, yAxis, point.Concentration, point.ParentValue))
                                 {
                                     validList.Add(new Point(point.Concentration, point.ParentValue));
                                 }
                             }
 
-                            var actualRow = CreateDxSeriesPoint(GroupColors[colorCount], validList.Select(x => x.Y).ToArray(),
+                            var averageSeries = CreateDxSeriesPoint(GroupColors[colorCount], validList.Select(x => x.Y).ToArray(),
                                 validList.Select(x => x.X).ToArray(), false, 1, MarkerType.Square);
 
-                            dxDiagram2D.Series.Add(actualRow);
+                            dxDiagram2D.Series.Add(averageSeries);
                         }
 
-                        var sampleValues = ((DoseResponse)Calculation).EDValues.OrderBy(x => x.Value).ToList();
+                        var edValues = ((DoseResponse)Calculation).EDValues.OrderBy(x => x.Value).ToList();
                         var edRows = new List<Point>();
 
                         // ED markers are gathered from the target rows of the group being drawn.
@@ -536,7 +532,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         // ED level.
                         foreach (var groups in ((DoseResponse)Calculation).TargetRows.Where(x => x.Key == graph.Key))
                         {
-                            foreach (var ed in sampleValues)
+                            foreach (var ed in edValues)
                             {
                                 var resultRow =
                                 groups.Value.SingleOrDefault(x => x.EDLevel == ed.Value);

@@ -35,11 +35,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             // ED levels are sorted ascending, so ED elements appear in increasing level for every
             // group.
             List<EDValue> edList = ((DoseResponse)Calculation).EDValues.OrderBy(x => x.Value).ToList();
-            if (((DoseResponse)Calculation).FitGroups.Count > 0)
+            if (Calculation.FitGroups.Count > 0)
             {
 
                 writer.WriteStartElement("Formulas");
-                foreach (var fgValue in ((DoseResponse)Calculation).FitGroups.OrderBy(x => x.Name))
+                foreach (var fgValue in Calculation.FitGroups.OrderBy(x => x.Name))
                 {
                     // If no curve fit matches, FirstOrDefault yields a default pair whose Value is
                     // null. That group is then skipped in Formulas.
@@ -47,7 +47,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     if (currentCurveFit.Value != null)
                     {
                         writer.WriteStartElement("SampleGroup");
-                        writer.WriteAttributeString("name", ((DoseResponse)Calculation).GetSampleGroupName(currentCurveFit.Key));
+                        writer.WriteAttributeString("name", Calculation.GetSampleGroupName(currentCurveFit.Key));
                         string equation = currentCurveFit.Value.EquationString;
 
                         writer.WriteAttributeString("equation", equation);
@@ -77,7 +77,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 writer.WriteEndElement();
             }
             // Every fit group gets a SampleGroup element here, even if it had no curve fit above.
-            foreach (var sg in ((DoseResponse)Calculation).FitGroups.OrderBy(x => x.Name))
+            foreach (var sg in Calculation.FitGroups.OrderBy(x => x.Name))
             {
                 writer.WriteStartElement("SampleGroup");
                 writer.WriteAttributeString("name", sg.Name);
@@ -98,15 +98,15 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                     writer.WriteEndElement();
                 }
-                var averageResults = Calculation.StandardRows.Where(x => x.Key == sg.Id).ToList();
+                var standardRows = Calculation.StandardRows.Where(x => x.Key == sg.Id).ToList();
                 // Groups without standard rows get only their ED elements.
-                if (averageResults.Count > 0)
+                if (standardRows.Count > 0)
                 {
                     Plate tempPlate;
                     // OrderBy is applied four times rather than ThenBy, and LINQ sorting is
                     // stable. So the last key wins: rows group by sample name, then the Mean row
                     // comes first, then Y, then X.
-                    List<CurveFitResultRow> rows = averageResults.Select(x => x.Value).First()
+                    List<CurveFitResultRow> rows = standardRows.Select(x => x.Value).First()
                                  .Where(x => x != null).OrderBy(x => x.Well != null ? x.Well.WellLocationX : x.Sample.GetTopLeftWell(Calculation.PlateLayout, out tempPlate).WellLocationX)
                                                     .OrderBy(x => x.Well != null ? x.Well.WellLocationY : x.Sample.GetTopLeftWell(Calculation.PlateLayout, out tempPlate).WellLocationY)
                                                     .OrderByDescending(x => x.RowType == CurveFitRowType.Mean)
@@ -142,7 +142,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                             writer.WriteStartElement("Concentration");
                             if (targetUnit != null)
-                                writer.WriteElementString("unit", targetUnit.ToString());
+                                writer.WriteElementString("unit", targetUnit);
                             writer.WriteElementString("value", rows[index].Concentration.ToString());
                             writer.WriteEndElement();
 
@@ -167,11 +167,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             }
                             // The flag is true when the plate has 26 or more rows, one per letter
                             // A to Z. Rows without a well fall back to the sample's top-left well.
-                            ExportHelper.InsertXMLWell(writer, (fitRow.Well != null ? fitRow.Well : fitRow.Sample.GetTopLeftWell(Calculation.PlateLayout, out tempPlate)), rows.First().Plate.PlateTemplate.WellCountY >= ("ABCDEFGHIJKLMNOPQRSTUVWXYZ").Length);
+                            ExportHelper.InsertXMLWell(writer, (fitRow.Well != null ? fitRow.Well : fitRow.Sample.GetTopLeftWell(Calculation.PlateLayout, out tempPlate)), rows.First().Plate.PlateTemplate.WellCountY >= ExportHelper.ALPHABETS.Length);
 
                             writer.WriteStartElement("Concentration");
                             if (targetUnit != null)
-                                writer.WriteElementString("unit", targetUnit.ToString());
+                                writer.WriteElementString("unit", targetUnit);
                             writer.WriteElementString("value", fitRow.Concentration.ToString());
                             writer.WriteEndElement();
 

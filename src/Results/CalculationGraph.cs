@@ -110,7 +110,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 						dxDiagram2D.Series.Add(CreateDxSeriesBar(
 							GroupColors[0]
 							, orderedData.Select(x => x.YValue).ToArray()
-							, orderedData.Select(x => x.XValue as object).ToArray(),
+							, orderedData.Select(x => x.XValue).ToArray(),
 							true, 1));
 						SetHeaderLineColors(dxDiagram2D, ref headerItemCounter, ref Colorcounter);
 					}

@@ -37,15 +37,15 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         /// </summary>
         public void ExtractQCData(int row, ResultTreeNode resultNode, List<Results> measurementResults, string xmlData, int tab = 0)
         {
-            var tempTab = tab;
+            var startTab = tab;
             var indexQC = 0;
-            var tabLoopCount = tempTab;
-            var fontColor = string.Empty;
-            var fontUnderline = string.Empty;
+            var keyTab = startTab;
+            var sortColumn = string.Empty;
+            var sortDirection = string.Empty;
             var firstRun = true;
             // Matches a key that ends in the whole word SET followed by "]"; such keys are shown
             // with " *]" in place of " SET]".
-            var regexDir = new Regex(string.Format("\\bSET\\b\\]$"));
+            var setSuffixRegex = new Regex("\\bSET\\b\\]$");
 
             ResultBase.StyleData workingStyle = new ResultBase.StyleData(){StyleType = ResultBase.StyleType.BorderAllLight};
 
@@ -64,28 +64,28 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 	                if (!firstExpression)
 	                {
 	                	firstExpression = true;
-	                    WriteExport(row++, tabLoopCount, Reporting.QCCalculatedValues, null, true);
+	                    WriteExport(row++, keyTab, Reporting.QCCalculatedValues, null, true);
 	                }
                     #endregion
 
-                    var m = regexDir.Match(resultKeyValuePair.Key);
-                    var ressult = resultKeyValuePair.Key;
+                    var m = setSuffixRegex.Match(resultKeyValuePair.Key);
+                    var displayKey = resultKeyValuePair.Key;
                     if (m.Success)
                     {
-                        ressult = resultKeyValuePair.Key.Replace(" SET]", " *]");
+                        displayKey = resultKeyValuePair.Key.Replace(" SET]", " *]");
                     }
 
                     // Key goes in the current row and column, and each value goes one column to
                     // the right, one row per value; for example, a key with three values takes
                     // three rows.
-                    WriteExport(row, tabLoopCount++, ressult, workingStyle, true);
+                    WriteExport(row, keyTab++, displayKey, workingStyle, true);
 
                     foreach (var source in resultKeyValuePair.Value)
                     {
-                        WriteExport(row++, tabLoopCount, source.Format(ExportHelper.CalculatedDataNumberFormat, (CalculatedDataNumberFormatType)Enum.Parse(typeof(CalculatedDataNumberFormatType), ExportHelper.CalculatedDataNumberFormatType)), workingStyle, true);
+                        WriteExport(row++, keyTab, source.Format(ExportHelper.CalculatedDataNumberFormat, (CalculatedDataNumberFormatType)Enum.Parse(typeof(CalculatedDataNumberFormatType), ExportHelper.CalculatedDataNumberFormatType)), workingStyle, true);
                     }
                     // Reset so the next key starts in the original column again.
-                    tabLoopCount = tempTab;
+                    keyTab = startTab;
                 }
             }
             row++; //to seperater R/F/R with rule
@@ -107,8 +107,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             var rules = resultNode.Calculation.Item.ResultData.Select(x => x as QualityControlResultRow).Select(x => x.Rule).Distinct().ToList();
             foreach (var rule in rules)
             {
-                tab = tempTab;
-                bool passed = false;
+                tab = startTab;
+                bool anyFailed = false;
                 var formattedRule = rule.Replace(" SET]", " *]");
                 WriteExport(++row, tab, formattedRule, null, true);
 
@@ -131,7 +131,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     try
                     {
-                        ruleResults = SortList(fontColor, fontUnderline, ruleResults);
+                        ruleResults = SortList(sortColumn, sortDirection, ruleResults);
                     }
                     catch (Exception)
                     {}
@@ -142,14 +142,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 					tab = sampleTab;
 
                     #region Write qc result
-                    // Despite its name, passed is true when at least one sample failed the rule.
                     if (!result.Passed)
-                        passed = true;
+                        anyFailed = true;
 
                     ResultBase.StyleData style = new ResultBase.StyleData(){IsFontColor = true, FontColor = ResultsCommon.ConvertColor(result.Color)};
 
                     var tag = string.IsNullOrWhiteSpace(result.Tag) ? string.Empty :
-                        regexDir.Match(result.Tag).Success ? result.Tag.Replace(" SET]", " *]") : result.Tag;
+                        setSuffixRegex.Match(result.Tag).Success ? result.Tag.Replace(" SET]", " *]") : result.Tag;
                     WriteExport(row, tab, tag, style, true);
 					tab ++;
 
@@ -169,7 +168,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 				}
 
                 // Set style on the rule header if necessary
-                if (passed)
+                if (anyFailed)
                 {
                     // Any failed sample colors the whole rule header with the failed color;
                     // otherwise the passed color is used.
@@ -201,21 +200,21 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         /// </summary>
         public void ExtractQCData(XmlWriter writer, ResultTreeNode resultNode, List<Results> measurementResults)
         {
-            var regexDir = new Regex(string.Format("\\bSET\\b\\]$"));
+            var setSuffixRegex = new Regex("\\bSET\\b\\]$");
             //first write all the results
             writer.WriteStartElement("Expressions");
             foreach (var resultKeyValuePair in resultNode.Calculation.Item.CalculatedExpressions)
             {
                 if (resultKeyValuePair.Key.Contains("["))
                 {
-                    var m = regexDir.Match(resultKeyValuePair.Key);
-                    var ressult = resultKeyValuePair.Key;
+                    var m = setSuffixRegex.Match(resultKeyValuePair.Key);
+                    var displayKey = resultKeyValuePair.Key;
                     if (m.Success)
                     {
-                        ressult = resultKeyValuePair.Key.Replace(" SET]", " *]");
+                        displayKey = resultKeyValuePair.Key.Replace(" SET]", " *]");
                     }
                     writer.WriteStartElement("Expression");
-                    writer.WriteAttributeString("key", ressult);
+                    writer.WriteAttributeString("key", displayKey);
                     writer.WriteStartElement("Values");
                     foreach (var s in resultKeyValuePair.Value)
                     {
@@ -233,7 +232,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             writer.WriteStartElement("Rules");
             foreach (var rule in rules)
             {
-                bool passed = false;
+                bool anyFailed = false;
                 var ruleResults = resultNode.Calculation.Item.ResultData.Select(x => x as QualityControlResultRow).
                     Where(x => x.Rule.CompareTo(rule) == 0).ToList();
 
@@ -242,13 +241,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 foreach (var result in ruleResults)
                 {
                     if (!result.Passed)
-                        passed = true;
+                        anyFailed = true;
                 }
 
-                // passed holds "any sample failed", so it is negated to write true only when every
+                // anyFailed is negated to write true only when every
                 // sample passed; bool.ToString gives "True"/"False" here, while per-result values
                 // are lower-cased.
-                writer.WriteAttributeString("passed", (!passed).ToString());
+                writer.WriteAttributeString("passed", (!anyFailed).ToString());
 
                 foreach (var result in ruleResults)
                 {

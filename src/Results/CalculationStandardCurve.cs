@@ -60,7 +60,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             {
                 return row;
             }
-            bool noResults = false;
+            bool usedFallbackOrder = false;
             // First() throws when StandardRows is empty, so this overload needs at least one
             // standard group. Only the first group's rows are used here.
             var orderedResults = Calculation.StandardRows.Select(x => x.Value).First().ToList();
@@ -85,16 +85,16 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         .OrderBy(x => x.Sample.Name)
                         .ThenByDescending(x => x.RowType == CurveFitRowType.Average)
                         .ToList();
-                // noResults marks that the fallback order was used. The chart block below runs
+                // usedFallbackOrder marks that the fallback order was used. The chart block below runs
                 // only when this is true and exportCurves is set.
-                noResults = true;
+                usedFallbackOrder = true;
             }
 
             #region Print out curves and results
 
             // This is a non-short-circuit AND. Both operands are evaluated, which makes no
             // difference for two plain bools.
-            if (exportCurves & noResults)
+            if (exportCurves & usedFallbackOrder)
             {
                 // The rows are re-read from the first standard group and re-sorted by name and
                 // average-first. This replaces whatever order the try block produced.
@@ -220,11 +220,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     if (custom.Item2 != null)
                     {
-                        Tuple<Guid, string> dictionary = custom.Item2 as Tuple<Guid, string>;
+                        Tuple<Guid, string> groupUnit = custom.Item2 as Tuple<Guid, string>;
 
-                        if (dictionary.Item1 == graphData.Key)
+                        if (groupUnit.Item1 == graphData.Key)
                         {
-                            yUnit = dictionary.Item2;
+                            yUnit = groupUnit.Item2;
                         }
                     }
                 }
@@ -603,9 +603,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                     foreach (var row in dataStandard)
                     {
-                        // A point is added only when IsPointsValid returns false for its
+                        // A point is added only when IsPointInvalid returns false for its
                         // concentration and signal on the current axes.
-                        if (!IsPointsValid(axisX, axisY, row.Concentration, row.ParentValue))
+                        if (!IsPointInvalid(axisX, axisY, row.Concentration, row.ParentValue))
                         {
                             pointReplicateList.Add(new Point(row.Concentration, row.ParentValue));
                         }
@@ -636,7 +636,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                     foreach (var row in dataStandard)
                     {
-                        if (!IsPointsValid(axisX, axisY, row.Concentration, row.ParentValue))
+                        if (!IsPointInvalid(axisX, axisY, row.Concentration, row.ParentValue))
                         {
                             pointReplicateList.Add(new Point(row.Concentration, row.ParentValue));
                         }
@@ -679,7 +679,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             {
                                 // No x axis is passed for unknowns, so only the y axis takes part
                                 // in this check.
-                                if (!IsPointsValid(null, axisY, result.Value.Value, result.ParentValue))
+                                if (!IsPointInvalid(null, axisY, result.Value.Value, result.ParentValue))
                                 {
                                     unknownPointList.Add(new Point(result.Value.Value, result.ParentValue));
                                 }
@@ -791,7 +791,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             for (int i = 0; i < resultsTotal.Count; i++)
             {
                 var averageRow = resultsTotal[i] as CurveFitAverageRow;
-                var row2 = resultsTotal[i];
+                var resultRow = resultsTotal[i];
 
                 /*Replicate Summary*/
                 if (averageRow != null && averageRow.Replicate != null)
@@ -835,39 +835,39 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     row++;
                 }
                 /*Other*/
-                else if (row2 != null)
+                else if (resultRow != null)
                 {
                     string wellName = string.Empty;
 
                     // The well name needs both plate and well. Rows missing either get an empty
                     // well cell.
-                    if (row2.Plate != null && row2.Well != null)
+                    if (resultRow.Plate != null && resultRow.Well != null)
                     {
-                        wellName = ResultsCommon.GetWellName(row2.Plate.PlateTemplate.WellCountY, row2.Well);
+                        wellName = ResultsCommon.GetWellName(resultRow.Plate.PlateTemplate.WellCountY, resultRow.Well);
                     }
-                    InsertValue(row, ref tab, wellName, row2);
-                    InsertValue(row, ref tab, row2.Sample.Name, row2);
+                    InsertValue(row, ref tab, wellName, resultRow);
+                    InsertValue(row, ref tab, resultRow.Sample.Name, resultRow);
 
                     InsertValue(row, ref tab,
-                        ResultsCommon.GetFormattedValue(row2.Concentration, Calculation.Item, true).ToString(),
-                        row2,
+                        ResultsCommon.GetFormattedValue(resultRow.Concentration, Calculation.Item, true).ToString(),
+                        resultRow,
                         ResultsCommon.GetNumberFormat(Calculation.Item, true));
                     InsertValue(row, ref tab,
-                        ResultsCommon.GetFormattedValue(row2.ParentValue, Calculation.Item, true).ToString(),
-                            row2);
+                        ResultsCommon.GetFormattedValue(resultRow.ParentValue, Calculation.Item, true).ToString(),
+                            resultRow);
                     // Non-average rows have no CV. Skipping one column keeps fitted and residual
                     // under their headers.
                     tab++;
 
-                    var fit = (row2.FittedSignal.ToString().CompareTo(Double.NaN.ToString()) != 0)
-                            ? row2.FittedSignal
-                            : row2.FittedConcentration;
+                    var fit = (resultRow.FittedSignal.ToString().CompareTo(Double.NaN.ToString()) != 0)
+                            ? resultRow.FittedSignal
+                            : resultRow.FittedConcentration;
 
                     InsertValue(row, ref tab,
                         ResultsCommon.GetFormattedValue(fit, Calculation.Item, true)
-                            .ToString(), row2);
+                            .ToString(), resultRow);
                     InsertValue(row, ref tab,
-                        ResultsCommon.GetFormattedValue(row2.Residual, Calculation.Item, true).ToString(), row2);
+                        ResultsCommon.GetFormattedValue(resultRow.Residual, Calculation.Item, true).ToString(), resultRow);
                     row++;
                 }
 
@@ -1149,9 +1149,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             {
                 // The number of grids equals the number of distinct plates. All plates are assumed
                 // to share the first row's template.
-                var fairPlateCounter = orderedResults.Select(x => x.Plate.Id).Distinct().Count();
+                var plateCount = orderedResults.Select(x => x.Plate.Id).Distinct().Count();
                 var plateTemplate = orderedResults.First().Plate.PlateTemplate;
-                var wellCount = fairPlateCounter * plateTemplate.GetWellCount();
+                var wellCount = plateCount * plateTemplate.GetWellCount();
 
                 // With 2 plates of 96 wells, at most 192 results fit. More than that throws.
                 if (orderedResults.Count > wellCount)
@@ -1162,7 +1162,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 int valueCounter = 0;
                 int counter = 0;
 
-                for (int plateNumber = 0; plateNumber < fairPlateCounter; plateNumber++)
+                for (int plateNumber = 0; plateNumber < plateCount; plateNumber++)
                 {
                     // Each plate gets three passes: f = 0 for signal, 1 for concentration, 2 for
                     // sample name. The plate name heads only the first pass.
@@ -1226,22 +1226,22 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                                     if (valueCounter >= 0 && valueCounter < orderedResults.Count)
                                     {
-                                        var row2 = orderedResults[valueCounter];
+                                        var resultRow = orderedResults[valueCounter];
                                         string value = string.Empty;
 
                                         if (f == 0)
                                         {
-                                            value = ResultsCommon.GetFormattedValue(row2.ParentValue, Calculation.Item, true).ToString();
+                                            value = ResultsCommon.GetFormattedValue(resultRow.ParentValue, Calculation.Item, true).ToString();
                                         }
                                         else if (f == 1)
                                         {
-                                            if (Double.IsNaN(row2.Value.Value) || Double.IsInfinity(row2.Value.Value))
+                                            if (Double.IsNaN(resultRow.Value.Value) || Double.IsInfinity(resultRow.Value.Value))
                                             {
-                                                if (Double.IsNegativeInfinity(row2.FittedConcentration))
+                                                if (Double.IsNegativeInfinity(resultRow.FittedConcentration))
                                                 {
                                                     value = Reporting.LessThanMin;
                                                 }
-                                                else if (Double.IsPositiveInfinity(row2.FittedConcentration))
+                                                else if (Double.IsPositiveInfinity(resultRow.FittedConcentration))
                                                 {
                                                     value = Reporting.GreaterThanMax;
                                                 }
@@ -1252,19 +1252,19 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                             }
                                             else
                                             {
-                                                value = ResultsCommon.GetFormattedValue(row2.Value.Value, Calculation.Item, true).ToString();
+                                                value = ResultsCommon.GetFormattedValue(resultRow.Value.Value, Calculation.Item, true).ToString();
                                             }
                                         }
                                         else if (f == 2)
                                         {
-                                            value = row2.Sample.Name;
+                                            value = resultRow.Sample.Name;
                                         }
 
-                                        Well tmpWell = row2.Well;
+                                        Well tmpWell = resultRow.Well;
 
                                         if (tmpWell == null)
                                         {
-                                            tmpWell = row2.Sample.GetTopLeftWell(Calculation.PlateLayout, out tempPlate);
+                                            tmpWell = resultRow.Sample.GetTopLeftWell(Calculation.PlateLayout, out tempPlate);
                                         }
 
                                         int wellX = tmpWell.WellLocationX;

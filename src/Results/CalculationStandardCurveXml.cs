@@ -23,12 +23,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             // The cast gives null when the calculation is not a StandardCurve, and every later use
             // of Calculation depends on it.
             Calculation = resultNode.Calculation as StandardCurve;
-            List<CurveFitResultRow> resultRow = resultNode.Calculation.Item.ResultData.Cast<CurveFitResultRow>().ToList();
+            List<CurveFitResultRow> resultRows = resultNode.Calculation.Item.ResultData.Cast<CurveFitResultRow>().ToList();
             String measurementType = String.Empty;
 
             const string plateRowLabels = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-            int sampleFound = 0;
-            int wellFound = 0;
+            int sampleLevel = 0;
+            int wellLevel = 0;
 
             string fitUnit = string.Empty;
 
@@ -68,7 +68,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     foreach (CurveFitResultRow item in row.Value)
                     {
-                        resultRow.Add(item);
+                        resultRows.Add(item);
                     }
                 }
             }
@@ -77,7 +77,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             // (plate number) is primary. The earlier keys only break ties, in reverse order: time,
             // then Y, then X, then sample id. CreateResultsList relies on rows of one plate being
             // adjacent.
-            _resultsList = resultRow.Where(x => x.FitGroup == sampleGroup.Id)
+            _resultsList = resultRows.Where(x => x.FitGroup == sampleGroup.Id)
                 .Distinct().OrderBy(x => x.Sample.Id).OrderBy(x => x.Well != null ? x.Well.WellLocationX : x.Sample.GetTopLeftWell(Calculation.PlateLayout, out tempPlate).WellLocationX)
                 .OrderBy(x => x.Well != null ? x.Well.WellLocationY : x.Sample.GetTopLeftWell(Calculation.PlateLayout, out tempPlate).WellLocationY)
                 .OrderBy(x => x.MeasurementTime).OrderBy(x => x.Plate.PlateNumber).ToList();
@@ -103,11 +103,11 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     writer.WriteAttributeString("value", genericEquation);
                     // Coefficients are written in name order regardless of case, so the output
                     // order stays stable.
-                    foreach (var fit in Calculation.CurveFits.Where(x => x.Key == sampleGroup.Id).Single().Value.GenericEquationCoefficients.OrderBy(o => o.Key, StringComparer.InvariantCultureIgnoreCase))
+                    foreach (var coefficient in Calculation.CurveFits.Where(x => x.Key == sampleGroup.Id).Single().Value.GenericEquationCoefficients.OrderBy(o => o.Key, StringComparer.InvariantCultureIgnoreCase))
                     {
                         writer.WriteStartElement("Coefficient");
-                        writer.WriteAttributeString("name", fit.Key);
-                        writer.WriteAttributeString("value", fit.Value);
+                        writer.WriteAttributeString("name", coefficient.Key);
+                        writer.WriteAttributeString("value", coefficient.Value);
                         writer.WriteEndElement();
                     }
                     writer.WriteEndElement();
@@ -117,10 +117,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 writer.WriteStartElement("Standards");
                 writer.WriteAttributeString("type", measurementType);
 
-                for (int sample = 0; sample < sortedRows.Count; sample++)
+                for (int index = 0; index < sortedRows.Count; index++)
                 {
-                    CurveFitAverageRow currentAve = sortedRows[sample] as CurveFitAverageRow;
-                    CurveFitResultRow currentWell = sortedRows[sample] as CurveFitResultRow;
+                    CurveFitAverageRow currentAve = sortedRows[index] as CurveFitAverageRow;
+                    CurveFitResultRow currentWell = sortedRows[index];
 
                     if (currentAve != null)
                     {
@@ -129,26 +129,26 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         // An average row starts a new Sample. Any Wells and Sample still open from
                         // the previous sample are closed first, innermost first. Each counter is
                         // only ever 0 or 1.
-                        if (wellFound > 0)
+                        if (wellLevel > 0)
                         {
                             writer.WriteEndElement();
-                            wellFound--;
+                            wellLevel--;
                         }
-                        if (sampleFound > 0)
+                        if (sampleLevel > 0)
                         {
                             writer.WriteEndElement();
-                            sampleFound--;
+                            sampleLevel--;
                         }
 
                         writer.WriteStartElement("Sample");
-                        sampleFound++;
-                        writer.WriteAttributeString("name", sortedRows[sample].Sample.Name);
+                        sampleLevel++;
+                        writer.WriteAttributeString("name", sortedRows[index].Sample.Name);
                         writer.WriteStartElement("Concentration");
                         if (fitUnit != null)
                         {
-                            writer.WriteElementString("unit", fitUnit.ToString()); 
+                            writer.WriteElementString("unit", fitUnit); 
                         }
-                        writer.WriteElementString("value", ResultsCommon.GetFormattedValue(sortedRows[sample].Concentration, Calculation.Item, true).ToString());
+                        writer.WriteElementString("value", ResultsCommon.GetFormattedValue(sortedRows[index].Concentration, Calculation.Item, true).ToString());
                         writer.WriteEndElement();
                         writer.WriteElementString("originalSignal", ResultsCommon.GetFormattedValue(currentAve.AVG, Calculation.Item, true).ToString());
                         writer.WriteElementString("cv", ResultsCommon.GetFormattedValue(currentAve.CV, Calculation.Item, true).ToString());
@@ -164,10 +164,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         // Well rows are written inside the Sample left open by the last average
                         // row. Wells is opened once per sample and closed when the next average
                         // row or the end of the loop is reached.
-                        if (wellFound == 0)
+                        if (wellLevel == 0)
                         {
                             writer.WriteStartElement("Wells");
-                            wellFound++;
+                            wellLevel++;
                         }
 
                         if (sortedRows.First().Plate != null)
@@ -180,7 +180,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         writer.WriteStartElement("Concentration");
                         if (fitUnit != null)
                         {
-                            writer.WriteElementString("unit", fitUnit.ToString()); 
+                            writer.WriteElementString("unit", fitUnit); 
                         }
                         writer.WriteElementString("value", ResultsCommon.GetFormattedValue(currentWell.Concentration, Calculation.Item, true).ToString());
                         writer.WriteEndElement();
@@ -201,15 +201,15 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 }
                 // Closes whatever is still open after the last row, so Standards is closed at its
                 // own level.
-                if (wellFound > 0)
+                if (wellLevel > 0)
                 {
                     writer.WriteEndElement();
-                    wellFound--;
+                    wellLevel--;
                 }
-                if (sampleFound > 0)
+                if (sampleLevel > 0)
                 {
                     writer.WriteEndElement();
-                    sampleFound--;
+                    sampleLevel--;
                 }
                 writer.WriteEndElement();
             }
@@ -237,45 +237,45 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             writer.WriteAttributeString("name", _resultsList.First().Plate.Name);
             writer.WriteStartElement("Wells");
             int wellsCount = _resultsList.Count();
-            for (int currentGroup = 0; currentGroup < wellsCount; currentGroup++)
+            for (int index = 0; index < wellsCount; index++)
             {
                 // A change of plate id closes the current Wells and Plate, then opens new ones. If
                 // a plate's rows were not adjacent, that plate would appear twice.
-                if (currentPlateId != _resultsList[currentGroup].Plate.Id)
+                if (currentPlateId != _resultsList[index].Plate.Id)
                 {
                     writer.WriteEndElement();
                     writer.WriteEndElement();
                     writer.WriteStartElement("Plate");
-                    writer.WriteAttributeString("name", _resultsList[currentGroup].Plate.Name);
-                    currentPlateId = _resultsList[currentGroup].Plate.Id;
+                    writer.WriteAttributeString("name", _resultsList[index].Plate.Name);
+                    currentPlateId = _resultsList[index].Plate.Id;
                     writer.WriteStartElement("Wells");
                 }
                 // Ended at the close of this iteration, together with the Result, Sample, signal
                 // and Concentration children.
-                ExportHelper.InsertXMLWell(writer, _resultsList[currentGroup].Well != null ? _resultsList[currentGroup].Well : _resultsList[currentGroup].Sample.GetTopLeftWell(Calculation.PlateLayout, out Plate tempPlate), _resultsList[currentGroup].Plate.PlateTemplate.WellCountY >= plateRowLabels.Length);
+                ExportHelper.InsertXMLWell(writer, _resultsList[index].Well != null ? _resultsList[index].Well : _resultsList[index].Sample.GetTopLeftWell(Calculation.PlateLayout, out Plate tempPlate), _resultsList[index].Plate.PlateTemplate.WellCountY >= plateRowLabels.Length);
                 writer.WriteStartElement("Result");
                 // Booleans are lowercased to match the xs:boolean form, e.g. "true" and not
                 // "True".
-                writer.WriteAttributeString("disabled", _resultsList[currentGroup].Disabled.ToString().ToLower());
-                writer.WriteAttributeString("saturated", _resultsList[currentGroup].Saturated.ToString().ToLower());
-                writer.WriteAttributeString("extrapolated", _resultsList[currentGroup].IsExtrapolated.ToString().ToLower());
+                writer.WriteAttributeString("disabled", _resultsList[index].Disabled.ToString().ToLower());
+                writer.WriteAttributeString("saturated", _resultsList[index].Saturated.ToString().ToLower());
+                writer.WriteAttributeString("extrapolated", _resultsList[index].IsExtrapolated.ToString().ToLower());
                 writer.WriteEndElement();
                 writer.WriteStartElement("Sample");
-                writer.WriteAttributeString("name", _resultsList[currentGroup].Sample.Name);
-                writer.WriteAttributeString("type", _resultsList[currentGroup].Sample.SampleType.ToString());
+                writer.WriteAttributeString("name", _resultsList[index].Sample.Name);
+                writer.WriteAttributeString("type", _resultsList[index].Sample.SampleType.ToString());
                 writer.WriteEndElement();
-                writer.WriteElementString("signal", ResultsCommon.GetFormattedValue(_resultsList[currentGroup].ParentValue, Calculation.Item, true).ToString());
+                writer.WriteElementString("signal", ResultsCommon.GetFormattedValue(_resultsList[index].ParentValue, Calculation.Item, true).ToString());
                 string concentrationValue = string.Empty;
                 // A concentration that cannot be written as a number becomes a text marker. A
                 // fitted concentration of negative infinity gives "< Min", positive infinity gives
                 // "> Max", and anything else gives "NaN".
-                if (double.IsNaN(_resultsList[currentGroup].Value.Value) || double.IsInfinity(_resultsList[currentGroup].Value.Value))
+                if (double.IsNaN(_resultsList[index].Value.Value) || double.IsInfinity(_resultsList[index].Value.Value))
                 {
-                    if (double.IsNegativeInfinity(_resultsList[currentGroup].FittedConcentration))
+                    if (double.IsNegativeInfinity(_resultsList[index].FittedConcentration))
                     {
                         concentrationValue = "< Min";
                     }
-                    else if (double.IsPositiveInfinity(_resultsList[currentGroup].FittedConcentration))
+                    else if (double.IsPositiveInfinity(_resultsList[index].FittedConcentration))
                     {
                         concentrationValue = "> Max";
                     }
@@ -286,12 +286,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 }
                 else
                 {
-                    concentrationValue = ResultsCommon.GetFormattedValue(_resultsList[currentGroup].Value.Value, Calculation.Item, true).ToString();
+                    concentrationValue = ResultsCommon.GetFormattedValue(_resultsList[index].Value.Value, Calculation.Item, true).ToString();
                 }
                 writer.WriteStartElement("Concentration");
                 if (unit != null)
                 {
-                    writer.WriteElementString("unit", unit.ToString());
+                    writer.WriteElementString("unit", unit);
                 }
                 writer.WriteElementString("value", ResultsCommon.GetFormattedValue(concentrationValue,Calculation.Item,true).ToString());
                 writer.WriteEndElement();

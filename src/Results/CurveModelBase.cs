@@ -113,17 +113,14 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
         private void DrawCurve()
         {
-            RenderTargetBitmap viewBox = GenerateVisualChart();           
-            BmpBitmapEncoder bmpEncoder = new BmpBitmapEncoder();
-            bmpEncoder.Frames.Add(BitmapFrame.Create(viewBox));
+            RenderTargetBitmap chartBitmap = GenerateVisualChart();           
             PngBitmapEncoder encoder = new PngBitmapEncoder();
-            encoder.Frames.Add(BitmapFrame.Create(viewBox));
+            encoder.Frames.Add(BitmapFrame.Create(chartBitmap));
             _imageStream = new MemoryStream();
             encoder.Save(_imageStream);
             // The stream is rewound so callers reading it with Image.FromStream start at the PNG
             // header.
             _imageStream.Seek(0, SeekOrigin.Begin);
-            viewBox = null;          
         }
 
         private RenderTargetBitmap GenerateVisualChart()
@@ -209,10 +206,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             vb.Arrange(new Rect(new Size(700, 400)));
             vb.UpdateLayout();
 
-            var viewBox = new RenderTargetBitmap(700, 400, 96, 96, PixelFormats.Pbgra32);
-            viewBox.Render(vb);
+            var chartBitmap = new RenderTargetBitmap(700, 400, 96, 96, PixelFormats.Pbgra32);
+            chartBitmap.Render(vb);
             ChartControl = null;
-            return viewBox;
+            return chartBitmap;
         }
 
         public void InsertChart(int row, int col)
@@ -443,7 +440,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         /// on a logarithmic axis. In the negative case HasNegativeLog is also set, and only the
         /// constructor clears it.
         /// </summary>
-        protected bool IsPointsValid(AxisX2D axisX, AxisY2D axisY, double x, double y)
+        protected bool IsPointInvalid(AxisX2D axisX, AxisY2D axisY, double x, double y)
         {
             if (Double.IsNaN(x) || Double.IsNaN(y))
             {

@@ -51,9 +51,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // Excel limits a sheet name to 31 characters. The step name is cut so that step
                 // name plus existing sheet name fits. For example, a sheet "Res_01" (6 characters)
                 // and a 30-character step name keep the first 25 characters of the step name.
-                if (resultNode.Step.Name.Length + sheet.Name.Length > 31)
+                if (resultNode.Step.Name.Length + sheet.Name.Length > ExportHelper.EXCELSHEETMAXLENGTH)
                 {
-                    stepNameToSheet = resultNode.Step.Name.Substring(0, 31 - sheet.Name.Length);
+                    stepNameToSheet = resultNode.Step.Name.Substring(0, ExportHelper.EXCELSHEETMAXLENGTH - sheet.Name.Length);
                 }
                 else
                 {
@@ -79,12 +79,12 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                 ResultsCommon resultsCommon = new ResultsCommon(sheet);
 
-                int count = 0;
+                int graphColorItemStartRow = 0;
                 // Each header writer returns the next free row, so the calls must stay in this
-                // order. The calculation header also advances count, which the graph export uses
+                // order. The calculation header also advances graphColorItemStartRow, which the graph export uses
                 // later.
                 row = resultsCommon.CreateReportHeader(session, row, resultNode, measurementStepName, reportType, null, tab, true, false);
-                row = resultsCommon.CreateReportCalculationHeader(row, measurementResults, ref count, null, tab);
+                row = resultsCommon.CreateReportCalculationHeader(row, measurementResults, ref graphColorItemStartRow, null, tab);
 
 
                 // validation
@@ -168,7 +168,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         CalculationGraph calculationGraph = new CalculationGraph(sheet);
 
                         // rename sheetname and hide not needed rows  
-                        calculationGraph.ExtractCurveData(row, resultNode, measurementResults, count);
+                        calculationGraph.ExtractCurveData(row, resultNode, measurementResults, graphColorItemStartRow);
                     }
                 }
                 else if (resultNode.Step.Type == StepType.StandardCurve)
@@ -194,7 +194,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 if (sheetCounter > 0)
                                 {
                                     // insert next header and new table
-                                    row = resultsCommon.CreateReportCalculationHeader(row, measurementResults, ref count, null, 0);
+                                    row = resultsCommon.CreateReportCalculationHeader(row, measurementResults, ref graphColorItemStartRow, null, 0);
                                 }
 
                                 // SingleOrDefault throws if GraphData holds more than one entry
@@ -216,7 +216,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     row = resultsCommon.CreateReportHeader(session, row, resultNode, measurementResults.First().MeasurementStep.Name, reportType, null, 0, true, false);
 
                                     // insert next header and new table
-                                    row = resultsCommon.CreateReportCalculationHeader(row, measurementResults, ref count, null, 0);
+                                    row = resultsCommon.CreateReportCalculationHeader(row, measurementResults, ref graphColorItemStartRow, null, 0);
                                 }
 
                                 var graphdata = ((StandardCurve)resultNode.Calculation).GraphData.SingleOrDefault(x => x.Key == calcTab.Id);
@@ -294,7 +294,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
 
                     // spectral measurement with reduction step to one absorbance value
-                    // we need to check also if any parent reduction step is a calculation wavelengths - #
+                    // we need to check also if any parent reduction step is a calculation wavelengths
                     if (!multiPointExportDone &&
                             ((((resultNode.Calculation.Item.IsSingleWavelength || resultNode.Calculation.Item.IsMultiWavelength) ||
                             resultNode.Calculation.Item.WavelengthInfo.HasNoWavelengths) && 
@@ -421,8 +421,8 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 // into the table already added.
                 resultsCommon.Table = table;
 
-                int count = 0;
-                row = resultsCommon.CreateReportCalculationHeader(row, measurementResults, ref count, null, tab);
+                int graphColorItemStartRow = 0;
+                row = resultsCommon.CreateReportCalculationHeader(row, measurementResults, ref graphColorItemStartRow, null, tab);
 
                 // insert erros above the results
                 if (resultNode.Calculation.Errors.Count > 0)
@@ -521,7 +521,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     // graph
                     CalculationGraph calculationGraph = new CalculationGraph(table);
-                    calculationGraph.ExtractCurveData(row, resultNode, measurementResults, count);
+                    calculationGraph.ExtractCurveData(row, resultNode, measurementResults, graphColorItemStartRow);
                 }
                 else if (resultNode.Calculation.Item.IsKinetic && resultNode.Step.Type != StepType.Dilution)
                 {
@@ -564,7 +564,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
 
                     // spectral measurement with reduction step to one absorbance value
-                    // we need to check also is any parent reduction step is a calculation wavelengths - #
+                    // we need to check also is any parent reduction step is a calculation wavelengths
                     if (!multiPointExportDone &&
                         ((((resultNode.Calculation.Item.IsSingleWavelength || resultNode.Calculation.Item.IsMultiWavelength) ||
                         resultNode.Calculation.Item.WavelengthInfo.HasNoWavelengths) && !resultNode.Calculation.Item.IsMultipoint) ||
@@ -723,7 +723,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                         resultNode.Calculation.Item.WavelengthInfo.WavelengthFormat == WavelengthFormat.SpectralScan))
                 {
                     // spectral measurement with reduction step to one absorbance value
-                    // we need to check also is any parent reduction step is a calculation wavelengths - #
+                    // we need to check also is any parent reduction step is a calculation wavelengths
                     // endpoint measurements
                     ResultEndPointXml.ExtractEndPointData(session, writer, resultNode, measurementResults);
                 }
@@ -784,9 +784,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                 ResultsCommon resultsCommon = new ResultsCommon(sheet);
 
-                int count = 0;
+                int graphColorItemStartRow = 0;
                 rowTop = resultsCommon.CreateReportHeader(session, rowTop, resultNode, measurementStepName, reportType, null, tabLeft, true, false);
-                rowTop = resultsCommon.CreateReportCalculationHeader(rowTop, measurementResults, ref count, null, tabLeft);
+                rowTop = resultsCommon.CreateReportCalculationHeader(rowTop, measurementResults, ref graphColorItemStartRow, null, tabLeft);
 
                 // Each writer records the outermost cells it touched. Any cell outside the given
                 // rectangle makes the export fail at once.
@@ -850,7 +850,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     CalculationGraph calculationGraph = new CalculationGraph(sheet);
 
                     // rename sheetname and hide not needed rows  
-                    calculationGraph.ExtractCurveData(rowTop, resultNode, measurementResults, count, tabLeft);
+                    calculationGraph.ExtractCurveData(rowTop, resultNode, measurementResults, graphColorItemStartRow, tabLeft);
 
                     // yes here it is allowed that the x-axis beginning cannot be displayed
                     return true;
@@ -867,7 +867,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             if (sheetCounter > 0)
                             {
                                 // insert next header and new table
-                                rowTop = resultsCommon.CreateReportCalculationHeader(rowTop, measurementResults, ref count, null, tabLeft);
+                                rowTop = resultsCommon.CreateReportCalculationHeader(rowTop, measurementResults, ref graphColorItemStartRow, null, tabLeft);
                                 if (resultsCommon.RowTopmost < rowInput || resultsCommon.ColLeftmost < tabLeft || resultsCommon.RowBottommost > rowBottom || resultsCommon.ColRightmost > tabRight)
                                 {
                                     return false;
@@ -963,7 +963,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     }
 
                     // spectral measurement with reduction step to one absorbance value
-                    // we need to check also is any parent reduction step is a calculation wavelengths - #
+                    // we need to check also is any parent reduction step is a calculation wavelengths
                     if (!multiPointExportDone &&
                         ((((resultNode.Calculation.Item.IsSingleWavelength || resultNode.Calculation.Item.IsMultiWavelength) ||
                         resultNode.Calculation.Item.WavelengthInfo.HasNoWavelengths) && !resultNode.Calculation.Item.IsMultipoint) ||
@@ -1058,9 +1058,9 @@ namespace Brimerel.MIP.Reader.Reporting.Results
 
                 ResultsCommon resultsCommon = new ResultsCommon(sheet);
 
-                int count = 0;
+                int graphColorItemStartRow = 0;
                 rowTop = resultsCommon.CreateReportHeader(session, rowTop, resultNode, measurementStepName, reportType, null, tabLeft, true, false);
-                rowTop = resultsCommon.CreateReportCalculationHeader(rowTop, measurementResults, ref count, null, tabLeft);
+                rowTop = resultsCommon.CreateReportCalculationHeader(rowTop, measurementResults, ref graphColorItemStartRow, null, tabLeft);
 
                 if (resultsCommon.RowTopmost < rowInput || resultsCommon.ColLeftmost < tabLeft || resultsCommon.RowBottommost > rowBottom || resultsCommon.ColRightmost > tabRight)
                 {
@@ -1125,7 +1125,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     calculationGraph.SetMaxArea(rowTop, tabLeft, rowBottom, tabRight);
 
                     // rename sheetname and hide not needed rows  
-                    calculationGraph.ExtractCurveData(rowTop, resultNode, measurementResults, count, tabLeft);
+                    calculationGraph.ExtractCurveData(rowTop, resultNode, measurementResults, graphColorItemStartRow, tabLeft);
 
                     // yes here it is allowed that the x-axis beginning cannot be displayed
                     return true;
@@ -1142,7 +1142,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             if (sheetCounter > 0)
                             {
                                 // insert next header and new table
-                                rowTop = resultsCommon.CreateReportCalculationHeader(rowTop, measurementResults, ref count, null, tabLeft);
+                                rowTop = resultsCommon.CreateReportCalculationHeader(rowTop, measurementResults, ref graphColorItemStartRow, null, tabLeft);
                                 if (resultsCommon.RowTopmost < rowInput || resultsCommon.ColLeftmost < tabLeft || resultsCommon.RowBottommost > rowBottom || resultsCommon.ColRightmost > tabRight)
                                 {
                                     return false;
@@ -1373,10 +1373,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             
             // 31 is Excel's maximum sheet name length. Only longer names are rebuilt from their
             // parts.
-            if (tabName.Length > 31)
+            if (tabName.Length > ExportHelper.EXCELSHEETMAXLENGTH)
             {
                 // modify stepName to ensure max chars of 31 for sheet name
-                int toLong = tabName.Length - 31;
+                int excessLength = tabName.Length - ExportHelper.EXCELSHEETMAXLENGTH;
 
                 string sampleGroupNameNew = sampleGroupName + "_" + (sheetCounter + 1).ToString("D2");
                 string stepName = stepNameToSheet;
@@ -1386,19 +1386,19 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                     // A small overflow (under 5 characters) is taken out of the group name when
                     // that name is longer than 8 characters. The step name absorbs whatever
                     // remains.
-                    if (toLong < 5 && sampleGroupName.Length > 8)
+                    if (excessLength < 5 && sampleGroupName.Length > 8)
                     {
                         // modify sampleGroup name to ensure max chars of 31 for sheet name
-                        sampleGroupNameNew = sampleGroupName.Substring(0, sampleGroupName.Length - toLong) + "_" + (sheetCounter + 1).ToString("D2");
+                        sampleGroupNameNew = sampleGroupName.Substring(0, sampleGroupName.Length - excessLength) + "_" + (sheetCounter + 1).ToString("D2");
                     }
 
                     // The parts are the step name, the counter part, one space and the group with
                     // its suffix. For example, lengths 20 + 6 + 1 + 8 = 35 remove 4 characters
                     // from the step name.
-                    if ((stepNameToSheet.Length + sheetNameCounter.Length + 1 + sampleGroupNameNew.Length) > 31)
+                    if ((stepNameToSheet.Length + sheetNameCounter.Length + 1 + sampleGroupNameNew.Length) > ExportHelper.EXCELSHEETMAXLENGTH)
                     {
-                        toLong = (stepNameToSheet.Length + sheetNameCounter.Length + 1 + sampleGroupNameNew.Length) - 31;
-                        stepName = stepNameToSheet.Substring(0, stepNameToSheet.Length - toLong);
+                        excessLength = (stepNameToSheet.Length + sheetNameCounter.Length + 1 + sampleGroupNameNew.Length) - ExportHelper.EXCELSHEETMAXLENGTH;
+                        stepName = stepNameToSheet.Substring(0, stepNameToSheet.Length - excessLength);
                     }
 
                     tabName = stepName + sheetNameCounter + " " + sampleGroupNameNew;
@@ -1407,10 +1407,10 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                 {
                     // Without a group, only the step name is shortened. For example, 28 + 6 = 34
                     // keeps 25 characters of the step name.
-                    if ((stepNameToSheet.Length + sheetNameCounter.Length) > 31)
+                    if ((stepNameToSheet.Length + sheetNameCounter.Length) > ExportHelper.EXCELSHEETMAXLENGTH)
                     {
-                        toLong = (stepNameToSheet.Length + sheetNameCounter.Length) - 31;
-                        stepName = stepNameToSheet.Substring(0, stepNameToSheet.Length - toLong);
+                        excessLength = (stepNameToSheet.Length + sheetNameCounter.Length) - ExportHelper.EXCELSHEETMAXLENGTH;
+                        stepName = stepNameToSheet.Substring(0, stepNameToSheet.Length - excessLength);
                     }
 
                     tabName = stepName + sheetNameCounter;

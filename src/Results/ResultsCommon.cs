@@ -84,7 +84,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                    // Every '.' is replaced, not only the ones in numbers.
                                    var replacedString = property.Item2.ToString().Replace(CultureInfo.InvariantCulture.NumberFormat.NumberDecimalSeparator,
                                    CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
-                                   writer.WriteAttributeString("formula",  Convert.ToString(replacedString));
+                                   writer.WriteAttributeString("formula",  replacedString);
                                 }
                                 else if (property.Item1.CompareTo("Color") == 0)
                                 {
@@ -202,7 +202,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             // n-th Variable gets suffix n, for example sourceStep2 and wavelength2
                             // for the second variable. Entries before the first Variable get
                             // suffix 0.
-                            var replicateCount = 0;
+                            var variableNumber = 0;
                             // Kept across variables. A variable with no Type entry of its own
                             // inherits the previous variable's type.
                             var varType = ExportHelper.CustomFormulaVariableType.AllSamples;
@@ -218,16 +218,16 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("Variable") == 0)
                                 {
-                                    replicateCount++;
-                                    writer.WriteAttributeString($"variable{replicateCount.ToString()}", (string)property.Item2);
+                                    variableNumber++;
+                                    writer.WriteAttributeString($"variable{variableNumber.ToString()}", (string)property.Item2);
                                 }
                                 else if (property.Item1.CompareTo("SourceStep") == 0)
                                 {
-                                    writer.WriteAttributeString($"sourceStep{replicateCount.ToString()}", (string)property.Item2);
+                                    writer.WriteAttributeString($"sourceStep{variableNumber.ToString()}", (string)property.Item2);
                                 }
                                 else if (property.Item1.CompareTo("DataSourceWavelength") == 0)
                                 {
-                                    writer.WriteAttributeString($"wavelength{replicateCount.ToString()}", property.Item2.ToString());
+                                    writer.WriteAttributeString($"wavelength{variableNumber.ToString()}", property.Item2.ToString());
                                 }
                                 else if (property.Item1.CompareTo("Type") == 0)
                                 {
@@ -235,18 +235,18 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     // match the type most recently read, so Type must come before
                                     // them.
                                     varType = (ExportHelper.CustomFormulaVariableType)property.Item2;
-                                    writer.WriteAttributeString($"type{replicateCount.ToString()}", property.Item2.ToString());
+                                    writer.WriteAttributeString($"type{variableNumber.ToString()}", property.Item2.ToString());
                                 }
                                 else if (property.Item1.CompareTo("Sample") == 0 &&
                                          varType == ExportHelper.CustomFormulaVariableType.SampleAverage)
                                 {
                                     // The value must be a Sample. Only its Name is exported.
-                                    writer.WriteAttributeString($"sample{replicateCount.ToString()}", ((Sample)property.Item2).Name);
+                                    writer.WriteAttributeString($"sample{variableNumber.ToString()}", ((Sample)property.Item2).Name);
                                 }
                                 else if (property.Item1.CompareTo("Replicate") == 0 &&
                                          varType == ExportHelper.CustomFormulaVariableType.SampleReplicate)
                                 {
-                                    writer.WriteAttributeString($"replicate{replicateCount.ToString()}", (string)property.Item2);
+                                    writer.WriteAttributeString($"replicate{variableNumber.ToString()}", (string)property.Item2);
                                 }
                             }
                             writer.WriteEndElement();
@@ -761,7 +761,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
         /// </summary>
         public static Color ConvertColor(int origColor)
         {
-            var newColor = System.Drawing.Color.FromArgb(Convert.ToInt32(origColor));
+            var newColor = System.Drawing.Color.FromArgb(origColor);
             return Color.FromArgb(newColor.A, newColor.R, newColor.G, newColor.B);
         }
 
@@ -1039,7 +1039,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
             if (Table != null)
             {
                 // The larger title font applies only when a table target exists.
-                Table.Cells[row, tab].Style.FontSize = 12;
+                Table.Cells[row, tab].Style.FontSize = ExportHelper.MAINTITLEFONTSIZE;
             }
 
             row++;
@@ -1285,18 +1285,18 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 else if (property.Item1.CompareTo("Type") == 0)
                                 {
                                     customVariableType = (ExportHelper.CustomFormulaVariableType)property.Item2;
-                                    switch ((ExportHelper.CustomFormulaVariableType)property.Item2)
+                                    switch (customVariableType)
                                     {
                                         case ExportHelper.CustomFormulaVariableType.AllSamples:
-                                            WriteExport(row, tab, string.Format(Reporting.TypeFormula, (string)Reporting.CalculationAllSamples),
+                                            WriteExport(row, tab, string.Format(Reporting.TypeFormula, Reporting.CalculationAllSamples),
                                                 styleData, true, false, 0, true, StepType.FlatFieldCorrection);
                                             break;
                                         case ExportHelper.CustomFormulaVariableType.SampleAverage:
-                                            WriteExport(row, tab, string.Format(Reporting.TypeFormula, (string)Reporting.CalculationSampleAverage),
+                                            WriteExport(row, tab, string.Format(Reporting.TypeFormula, Reporting.CalculationSampleAverage),
                                                 styleData, true, false, 0, true, StepType.FlatFieldCorrection);
                                             break;
                                         case ExportHelper.CustomFormulaVariableType.SampleReplicate:
-                                            WriteExport(row, tab, string.Format(Reporting.TypeFormula, (string)Reporting.CalculationSampleReplicate),
+                                            WriteExport(row, tab, string.Format(Reporting.TypeFormula, Reporting.CalculationSampleReplicate),
                                                 styleData, true, false, 0, true, StepType.FlatFieldCorrection);
                                             break;
                                     }
@@ -1484,7 +1484,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             row--;
                             break;
                         case StepType.TemperatureStabilityCalculationStep:
-                            var calculationType1 = CalculationType.Average;
+                            var temperatureCalculationType = CalculationType.Average;
                             var useZeroBase = false;
                             foreach (var property in processedRow.CustomCalculationData)
                             {
@@ -1494,13 +1494,13 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                     // after the enum value.
                                     WriteExport(row, tab, string.Format(Reporting.CalculationType, Reporting.ResourceManager.GetString(property.Item2.ToString())),
                                         styleData, true, false, 0, true, StepType.FlatFieldCorrection);
-                                    calculationType1 = (CalculationType)property.Item2;
+                                    temperatureCalculationType = (CalculationType)property.Item2;
 
                                     row++;
                                 }
                                 else if (property.Item1.CompareTo("UseZeroBase") == 0)
                                 {
-                                    if (calculationType1 == CalculationType.Fluctuation)
+                                    if (temperatureCalculationType == CalculationType.Fluctuation)
                                     {
                                         useZeroBase = (bool)property.Item2;
                                         WriteExport(row, tab, string.Format(Reporting.CalculationBaseline, useZeroBase ? Reporting.CalculationUseZeroValue : Reporting.CalculationUseBaselinePoints),
@@ -1510,7 +1510,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("FromBeginning") == 0)
                                 {
-                                    if (calculationType1 == CalculationType.Avg || (calculationType1 == CalculationType.Fluctuation && useZeroBase == false))
+                                    if (temperatureCalculationType == CalculationType.Avg || (temperatureCalculationType == CalculationType.Fluctuation && useZeroBase == false))
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationReadingStarts, (bool)property.Item2 ? Reporting.CalculationBeginning : Reporting.CalculationEnd),
                                             styleData, true, false, 0, true, StepType.FlatFieldCorrection);
@@ -1519,7 +1519,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("Reading") == 0)
                                 {
-                                    if (calculationType1 == CalculationType.Iudr)
+                                    if (temperatureCalculationType == CalculationType.Iudr)
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationReading, ((int)property.Item2).ToString()),
                                             styleData, true, false, 0, true, StepType.FlatFieldCorrection);
@@ -1528,7 +1528,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("NumberOfReadings") == 0)
                                 {
-                                    if (calculationType1 == CalculationType.Avg || (calculationType1 == CalculationType.Fluctuation && useZeroBase == false))
+                                    if (temperatureCalculationType == CalculationType.Avg || (temperatureCalculationType == CalculationType.Fluctuation && useZeroBase == false))
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationNumberOfReadings, ((int)property.Item2).ToString()),
                                             styleData, true, false, 0, true, StepType.FlatFieldCorrection);
@@ -1537,7 +1537,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("ReadingsBegin") == 0)
                                 {
-                                    switch (calculationType1)
+                                    switch (temperatureCalculationType)
                                     {
                                         case CalculationType.Average:
                                         case CalculationType.FlatSlope:
@@ -1556,7 +1556,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("ReadingsEnd") == 0)
                                 {
-                                    switch (calculationType1)
+                                    switch (temperatureCalculationType)
                                     {
                                         case CalculationType.Average:
                                         case CalculationType.FlatSlope:
@@ -1574,7 +1574,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("RateUnit") == 0)
                                 {
-                                    if (calculationType1 == CalculationType.FlatSlope || calculationType1 == CalculationType.SlopeIntercept)
+                                    if (temperatureCalculationType == CalculationType.FlatSlope || temperatureCalculationType == CalculationType.SlopeIntercept)
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationKineticRateUnit, Reporting.ResourceManager.GetString(property.Item2.ToString())),
                                             styleData, true, false, 0, true, StepType.FlatFieldCorrection);
@@ -1583,7 +1583,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("Window") == 0)
                                 {
-                                    if (calculationType1 == CalculationType.SlopeIntercept || calculationType1 == CalculationType.Fluctuation)
+                                    if (temperatureCalculationType == CalculationType.SlopeIntercept || temperatureCalculationType == CalculationType.Fluctuation)
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationWindow, (int)property.Item2), styleData, true, false, 0, true, StepType.FlatFieldCorrection);
                                         row++;
@@ -1591,7 +1591,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("ChangeType") == 0)
                                 {
-                                    if (calculationType1 == CalculationType.Fluctuation)
+                                    if (temperatureCalculationType == CalculationType.Fluctuation)
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationChangeType, Reporting.ResourceManager.GetString(property.Item2.ToString())),
                                             styleData, true, false, 0, true, StepType.FlatFieldCorrection);
@@ -1600,7 +1600,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("ChangeValue") == 0)
                                 {
-                                    if (calculationType1 == CalculationType.Fluctuation)
+                                    if (temperatureCalculationType == CalculationType.Fluctuation)
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationChange, ((double)property.Item2)), styleData, true, false, 0, true, StepType.FlatFieldCorrection);
                                         row++;
@@ -1609,25 +1609,25 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                             }
                             break;
                         case StepType.DoseResponseCalculationStep:
-                            var calculationType3 = CalculationType.FirstMax;
+                            var doseResponseCalculationType = CalculationType.FirstMax;
                             foreach (var property in processedRow.CustomCalculationData)
                             {
                                 if (property.Item1.CompareTo("CalculationType") == 0)
                                 {
                                     WriteExport(row, tab, string.Format(Reporting.CalculationType, Reporting.ResourceManager.GetString(property.Item2.ToString())),
                                         styleData, true, false, 0, true, StepType.FlatFieldCorrection);
-                                    calculationType3 = (CalculationType)property.Item2;
+                                    doseResponseCalculationType = (CalculationType)property.Item2;
                                     row++;
                                 }
                                 else if (property.Item1.CompareTo("EndWavelength") == 0)
                                 {
-                                    if (calculationType3 == CalculationType.GainCalculation)
+                                    if (doseResponseCalculationType == CalculationType.GainCalculation)
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationWavelength2, property.Item2.ToString()),
                                             styleData, true, false, 0, true, StepType.FlatFieldCorrection);
                                         row++;
                                     }
-                                    else if (calculationType3 != CalculationType.ValueAtWavelength)
+                                    else if (doseResponseCalculationType != CalculationType.ValueAtWavelength)
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationWavelengthEnd, property.Item2.ToString()),
                                             styleData, true, false, 0, true, StepType.FlatFieldCorrection);
@@ -1636,7 +1636,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("StartWavelength") == 0)
                                 {
-                                    if (calculationType3 == CalculationType.GainCalculation)
+                                    if (doseResponseCalculationType == CalculationType.GainCalculation)
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationWavelength1, property.Item2.ToString()),
                                             styleData, true, false, 0, true, StepType.FlatFieldCorrection);
@@ -1651,7 +1651,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("Threshold") == 0)
                                 {
-                                    if (calculationType3 == CalculationType.Threshold || calculationType3 == CalculationType.FirstMax)
+                                    if (doseResponseCalculationType == CalculationType.Threshold || doseResponseCalculationType == CalculationType.FirstMax)
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationThreshold, property.Item2.ToString()),
                                             styleData, true, false, 0, true, StepType.FlatFieldCorrection);
@@ -1660,7 +1660,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("Window") == 0)
                                 {
-                                    if (calculationType3 == CalculationType.Threshold)
+                                    if (doseResponseCalculationType == CalculationType.Threshold)
                                     {
                                         WriteExport(row, tab,
                                             string.Format(Reporting.CalculationWindow, property.Item2.ToString()),
@@ -1670,7 +1670,7 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                 }
                                 else if (property.Item1.CompareTo("Reference") == 0)
                                 {
-                                    if (calculationType3 == CalculationType.VisualThreshold)
+                                    if (doseResponseCalculationType == CalculationType.VisualThreshold)
                                     {
                                         WriteExport(row, tab, string.Format(Reporting.CalculationReference, property.Item2.ToString()), styleData,
                                             true, false, 0, true, StepType.FlatFieldCorrection);
@@ -1706,8 +1706,6 @@ namespace Brimerel.MIP.Reader.Reporting.Results
                                         WriteExport(row, tab, string.Format(Reporting.CalculationType, Reporting.ResourceManager.GetString(property.Item2.ToString())),
                                             styleData, true, false, 0, true, StepType.FlatFieldCorrection);
                                     }
-
-                                    var calculationType2 = (CalculationType)property.Item2;
 
                                     row++;
                                 }

@@ -271,7 +271,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                         var pathToPoint = new List<Point>();
                         foreach (var row in validRows)
                         {
-                            if (!IsPointsValid(xAxis, yAxis, row.Concentration, row.ParentValue))
+                            if (!IsPointInvalid(xAxis, yAxis, row.Concentration, row.ParentValue))
                             {
                                 pathToPoint.Add(new Point(row.Concentration, row.ParentValue));
                             }

@@ -236,7 +236,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                     var points = new List<Point>();
                     foreach (CurveFitResultRow row in standardResultRow)
                      {
-                        if (!IsPointsValid(axisX2D, axisY2D, row.Concentration, row.ParentValue))
+                        if (!IsPointInvalid(axisX2D, axisY2D, row.Concentration, row.ParentValue))
                         {
                             points.Add(new Point(row.Concentration, row.ParentValue));
                         }
@@ -261,7 +261,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                     var points = new List<Point>();
                     foreach (CurveFitResultRow row in standardResultRow)
                     {
-                        if (!IsPointsValid(axisX2D, axisY2D, row.Concentration, row.ParentValue))
+                        if (!IsPointInvalid(axisX2D, axisY2D, row.Concentration, row.ParentValue))
                         {
                             points.Add(new Point(row.Concentration, row.ParentValue));
                         }
