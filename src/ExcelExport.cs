@@ -45,13 +45,13 @@ namespace Brimerel.MIP.Reader.Reporting
                 {
                     // Excel limits sheet names to 31 characters, so longer type names are cut to
                     // their first 31 characters.
-                    if (exportTypes[k].Type.ToString().Length < 31)
+                    if (exportTypes[k].Type.ToString().Length < ExportHelper.EXCELSHEETMAXLENGTH)
                     {
                         sheetName = exportTypes[k].Type.ToString();
                     }
                     else
                     {
-                        sheetName = exportTypes[k].Type.ToString().Substring(0, 31);
+                        sheetName = exportTypes[k].Type.ToString().Substring(0, ExportHelper.EXCELSHEETMAXLENGTH);
                     }
                 }
                 else
@@ -181,7 +181,7 @@ namespace Brimerel.MIP.Reader.Reporting
             {
                 // The timestamp goes down to ten-millionths of a second, so repeated exports get
                 // distinct temporary file names.
-                var currentTime = DateTime.Now.ToString("MMM ddd d yyyy HH-mm-ss-fffffff");
+                var currentTime = DateTime.Now.ToString(ExportHelper.TEMPFILEDATEFORMAT);
                 var tempFilePath = System.IO.Path.GetTempPath() + "temporarySkanitExport " + currentTime + ".xlsx";
                 var templateFile = new FileInfo(templateFilePath);
                 // EPPlus opens a copy of the template bound to the temporary path. Saving writes

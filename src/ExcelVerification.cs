@@ -114,15 +114,12 @@ namespace Brimerel.MIP.Reader.Reporting
                             // from the metadata sheet means nothing is written.
                             if (sheet.Name == sheetData.SheetName)
                             {
+                                int letterIndex = 0;
                                 int col = 0;
-                                int index = 0;
-                                // The parameter names are swapped relative to their use: col (0)
-                                // goes into the "index" slot, and index receives the computed
-                                // column through the ref slot. For "C5" row is 4 and index becomes
-                                // 2.
-                                int row = this.CellToRowCol(sheetData, col, ref index);
+                                // For "C5" row is 4 and col becomes 2.
+                                int row = this.CellToRowCol(sheetData, letterIndex, ref col);
                                 ExportResults results = new ExportResults();
-                                results.CreateResultsExport(session, exportType, sheet, resultNode, resultCollection.ResultsList, row, index, false, true, false);
+                                results.CreateResultsExport(session, exportType, sheet, resultNode, resultCollection.ResultsList, row, col, false, true, false);
                                 break;
                             }
                         }
@@ -144,14 +141,12 @@ namespace Brimerel.MIP.Reader.Reporting
         /// column, which goes out through the ref parameter. Other characters are dropped and
         /// letters are upper-cased first.
         /// </summary>
-        private int CellToRowCol(SheetData sl, int index, ref int col)
+        private int CellToRowCol(SheetData sheetData, int index, ref int col)
         {
             string chars = string.Empty;
             string nums = string.Empty;
 
-            char[] te = sl.StartCell.ToCharArray();
-
-            foreach (char c in te)
+            foreach (char c in sheetData.StartCell)
             {
                 if (Char.IsLetter(c))
                 {
@@ -171,14 +166,11 @@ namespace Brimerel.MIP.Reader.Reporting
                 row = Convert.ToInt16(nums) - 1;
             }
 
-            char[] ct = chars.ToCharArray();
-
-            foreach (char c in ct)
+            foreach (char c in chars)
             {
-                string alph = ExportHelper.ALPHABETS;
-                for (int i = 0; i < alph.Length; i++)
+                for (int i = 0; i < ExportHelper.ALPHABETS.Length; i++)
                 {
-                    if (alph[i].CompareTo(c) == 0)
+                    if (ExportHelper.ALPHABETS[i].CompareTo(c) == 0)
                     {
                         // In a multi-letter reference the first letter adds (position + 1) * 26
                         // and the next letter adds its own position. For "AB" that is 1 * 26 + 1 =

@@ -660,25 +660,25 @@ namespace Brimerel.MIP.Reader.Reporting
             // Only the last RenderTable in the body is trimmed. Working from its bottom row
             // upward, the walk stops at the first row that holds visible text.
             C1.C1Preview.RenderObjectCollection collection = doc.Body.Children;
-            int z = -1;
+            int lastTableIndex = -1;
 
             for (int i = collection.Count - 1; i >= 0; i--)
             {
                 if (collection[i] is C1.C1Preview.RenderTable)
                 {
-                    z = i;
+                    lastTableIndex = i;
                     break;
                 }
             }
 
-            if (z != -1)
+            if (lastTableIndex != -1)
             {
-                for (int row = ((C1.C1Preview.RenderTable)collection[z]).Rows.Count - 1; row >= 0; row--)
+                for (int row = ((C1.C1Preview.RenderTable)collection[lastTableIndex]).Rows.Count - 1; row >= 0; row--)
                 {
                     bool delete = false;
-                    for (int col = ((C1.C1Preview.RenderTable)collection[z]).Cols.Count - 1; col >= 0; col--)
+                    for (int col = ((C1.C1Preview.RenderTable)collection[lastTableIndex]).Cols.Count - 1; col >= 0; col--)
                     {
-                        if (!string.IsNullOrWhiteSpace(((C1.C1Preview.RenderTable)collection[z]).Cells[row, col].Text))
+                        if (!string.IsNullOrWhiteSpace(((C1.C1Preview.RenderTable)collection[lastTableIndex]).Cells[row, col].Text))
                         {
                             return;
                         }
@@ -686,8 +686,8 @@ namespace Brimerel.MIP.Reader.Reporting
                         // A row counts as padding only when some cell contains whitespace, such as
                         // the EMPTY placeholder. Rows with only empty cells are passed over
                         // without being cleared.
-                        if (string.IsNullOrWhiteSpace(((C1.C1Preview.RenderTable)collection[z]).Cells[row, col].Text)
-                            && ((C1.C1Preview.RenderTable)collection[z]).Cells[row, col].Text.Length > 0)
+                        if (string.IsNullOrWhiteSpace(((C1.C1Preview.RenderTable)collection[lastTableIndex]).Cells[row, col].Text)
+                            && ((C1.C1Preview.RenderTable)collection[lastTableIndex]).Cells[row, col].Text.Length > 0)
                         {
                             delete = true;
                         }
@@ -695,9 +695,9 @@ namespace Brimerel.MIP.Reader.Reporting
 
                     if (delete)
                     {
-                        for (int col = ((C1.C1Preview.RenderTable)collection[z]).Cols.Count - 1; col >= 0; col--)
+                        for (int col = ((C1.C1Preview.RenderTable)collection[lastTableIndex]).Cols.Count - 1; col >= 0; col--)
                         {
-                            ((C1.C1Preview.RenderTable)collection[z]).Cells[row, col].Text = string.Empty;
+                            ((C1.C1Preview.RenderTable)collection[lastTableIndex]).Cells[row, col].Text = string.Empty;
                         }
                     }
                 }
@@ -797,22 +797,22 @@ namespace Brimerel.MIP.Reader.Reporting
 
                 string[] sms = fVal.Split('\r');
 
-                string resultA = string.Empty;
+                string result = string.Empty;
 
                 if (allowSpacesInBeginning)
                 {
-                    resultA += " ";
+                    result += " ";
                 }
 
                 for (int i = 0; i < sms.Length; i++)
                 {
-                    resultA += ExportHelper.TruncateWithBreaks(sms[i], charactersToWrapAt, false, allowSpacesInBeginning);
+                    result += ExportHelper.TruncateWithBreaks(sms[i], charactersToWrapAt, false, allowSpacesInBeginning);
                     if (i < sms.Length - 1)
                     {
-                        resultA += allowSpacesInBeginning ? "\n " : "\n";
+                        result += allowSpacesInBeginning ? "\n " : "\n";
                     }
                 }
-                return resultA;
+                return result;
             }
 
             string[] words = value.Split(' '); // SLOW

@@ -79,7 +79,6 @@ namespace Brimerel.MIP.Reader.Reporting
                     if (exportItr > 0 && exportTypes[exportItr].Type != ExportReportType.Summary)
                     {
                         var emptyRow = new RenderTable();
-                        var emptyChildList = doc.Body.Children;
                         emptyRow.Cells[0, 0].Text = " ";
                         doc.Body.Children.Add(emptyRow);
                     }

@@ -40,11 +40,11 @@ namespace Brimerel.MIP.Reader.Reporting
             ExportHelper.SaveUIData(uiData, isDde);
             
             // Create temporary excel export
-            string datetime = DateTime.Now.ToString("MMM ddd d yyyy HH-mm-ss-fffffff"); 
+            string datetime = DateTime.Now.ToString(ExportHelper.TEMPFILEDATEFORMAT); 
             // Both temp names share one timestamp down to 100 ns ticks, so parallel exports do not
             // collide and the pair stays matched, e.g. "temporarySkanitExport Mar Tue 5 2024
             // 14-03-09-1234567.xlsx" and the same stem with ".txt".
-            string newDir = Path.GetTempPath() + "temporarySkanitExport " + datetime + ".xlsx";
+            string xlsxPath = Path.GetTempPath() + "temporarySkanitExport " + datetime + ".xlsx";
             string pathToSave = Path.GetTempPath() + "temporarySkanitExport " + datetime + ".txt";
             
              
@@ -58,7 +58,7 @@ namespace Brimerel.MIP.Reader.Reporting
                 // only; the xlsx must be saved before Excel reopens it.
                 ExcelExport.GetExport(sessions, auditTrailSessions, sessionSignatures, platformSessionService, exportTypes, uiData, runLog, calcResults, 
                     summaryResponse,newBook,true);
-                newBook.Save(newDir);
+                newBook.Save(xlsxPath);
 
             }
             else
@@ -71,7 +71,7 @@ namespace Brimerel.MIP.Reader.Reporting
             NetOffice.ExcelApi.Application excelApplic = new NetOffice.ExcelApi.Application();
             try
             {
-                NetOffice.ExcelApi.Workbook workBook = excelApplic.Workbooks.Open(newDir);
+                NetOffice.ExcelApi.Workbook workBook = excelApplic.Workbooks.Open(xlsxPath);
                 // xlCurrentPlatformText writes the active sheet as text.
                 workBook.SaveAs(pathToSave, NetOffice.ExcelApi.Enums.XlFileFormat.xlCurrentPlatformText);
                 // Closing without saving keeps Excel from writing the workbook back over the text
@@ -97,7 +97,7 @@ namespace Brimerel.MIP.Reader.Reporting
                     fstream.CopyTo(memstream);
                 }
                 // Delete tempfile
-                File.Delete(newDir);
+                File.Delete(xlsxPath);
                 File.Delete(pathToSave);
 
                 return memstream.ToArray();

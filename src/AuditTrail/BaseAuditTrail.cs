@@ -1,4 +1,3 @@
-using C1.C1Preview;
 using C1.WPF.Excel;
 using System;
 using System.Collections.Generic;
@@ -57,9 +56,7 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
                                                   IList<Brimerel.MIP.Platform.Domain.AuditTrailSession> auditTrailSessions)
     {
       // Clear the list and initialize the variables
-      _auditTrailInfo.Clear(); _tab = 0; Int32 tab2 = 0;
-
-      RenderTable table = new C1.C1Preview.RenderTable();
+      _auditTrailInfo.Clear(); _tab = 0; Int32 extraTab = 0;
 
       // Add the section label
       AddData("AuditTrails", String.Empty, 0, 0, Reader_Domain.ReportTreeViewAuditSectionNode);
@@ -68,7 +65,7 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
       AddData(String.Empty, "", 0, 0, "");
       _tab++;
 
-      // Each session's rows are indented one level by tab2, and it is decremented at the end of
+      // Each session's rows are indented one level by extraTab, and it is decremented at the end of
       // the loop. Added, modified and deleted lists go one level deeper and are restored after
       // each list, so the value is back to 0 for the next session.
       foreach (AuditTrailSession auditTrailSession in auditTrailSessions)
@@ -84,25 +81,25 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
 
         // Add the session name
         AddData("Session", auditTrailSession.Session.Name, 0, 0, "");
-        tab2++;
+        extraTab++;
 
         // Verification result
-        AddData("Verified", auditTrailSession.Verified.ToString(), tab2, 0, "");
+        AddData("Verified", auditTrailSession.Verified.ToString(), extraTab, 0, "");
 
         // Date of the session
-        AddData("Date", AuditTrailXmlBase.AuditTimeString(auditTrailSession.Date), tab2, 0, "");
+        AddData("Date", AuditTrailXmlBase.AuditTimeString(auditTrailSession.Date), extraTab, 0, "");
 
         // User's full name of the audit trail session
-        AddData("ModifiedBy", auditTrailSession.UserFullName ?? String.Empty, tab2, 0, "");
+        AddData("ModifiedBy", auditTrailSession.UserFullName ?? String.Empty, extraTab, 0, "");
 
         // Action type of the audit trail session
-        AddData("Details", "AuditTrailActionType_" + auditTrailSession.ActionType.ToString(), tab2, 0, String.Empty, true);
+        AddData("Details", "AuditTrailActionType_" + auditTrailSession.ActionType.ToString(), extraTab, 0, String.Empty, true);
 
         // Check whether the user message is not empty
         if (!String.IsNullOrEmpty(auditTrailSession.UserMessage))
         {
           // User comment
-          AddData("Comment", auditTrailSession.UserMessage, tab2, 0, "");
+          AddData("Comment", auditTrailSession.UserMessage, extraTab, 0, "");
         }
 
         // Add new line
@@ -117,13 +114,13 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
         auditTrailSession.DeletedTypes.ForEach(x => { deleted += x.FieldCount; });
 
         // Amount of added item fields
-        AddData("Additions", added.ToString(CultureInfo.CurrentCulture), tab2, 0, "");
+        AddData("Additions", added.ToString(CultureInfo.CurrentCulture), extraTab, 0, "");
 
         // Amount of modified item fields
-        AddData("Modifications", changed.ToString(CultureInfo.CurrentCulture), tab2, 0, "");
+        AddData("Modifications", changed.ToString(CultureInfo.CurrentCulture), extraTab, 0, "");
 
         // Amount of deleted item fields
-        AddData("Deletions", deleted.ToString(CultureInfo.CurrentCulture), tab2, 0, "");
+        AddData("Deletions", deleted.ToString(CultureInfo.CurrentCulture), extraTab, 0, "");
 
         // Check if any items are added
         if (auditTrailSession.AddedTypes.Count > 0)
@@ -132,18 +129,18 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
           AddData(String.Empty, "", 0, 0, "");
 
           // Added items
-          AddData("AddedItems", String.Empty, tab2, 0, "");
-          tab2++;
+          AddData("AddedItems", String.Empty, extraTab, 0, "");
+          extraTab++;
 
-          foreach (AuditTrailSessionAddedType added2 in auditTrailSession.AddedTypes)
+          foreach (AuditTrailSessionAddedType addedType in auditTrailSession.AddedTypes)
           {
             // The field count is passed both as the key and as anotherTranslation. This keeps the
             // number from being looked up as a resource key, and the type name goes in the value
             // column.
-            AddData(added2.FieldCount.ToString(CultureInfo.CurrentCulture), added2.TypeName, tab2, 0, added2.FieldCount.ToString(CultureInfo.CurrentCulture));
+            AddData(addedType.FieldCount.ToString(CultureInfo.CurrentCulture), addedType.TypeName, extraTab, 0, addedType.FieldCount.ToString(CultureInfo.CurrentCulture));
           }
 
-          tab2--;
+          extraTab--;
         }
 
         // Check if any items are changed
@@ -153,15 +150,15 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
           AddData(String.Empty, "", 0, 0, "");
 
           // Modified items
-          AddData("ModifiedItems", String.Empty, tab2, 0, "");
-          tab2++;
+          AddData("ModifiedItems", String.Empty, extraTab, 0, "");
+          extraTab++;
 
-          foreach (AuditTrailSessionChangedType changed2 in auditTrailSession.ChangedTypes)
+          foreach (AuditTrailSessionChangedType changedType in auditTrailSession.ChangedTypes)
           {
-            AddData(changed2.FieldCount.ToString(CultureInfo.CurrentCulture), changed2.TypeName, tab2, 0, changed2.FieldCount.ToString(CultureInfo.CurrentCulture));
+            AddData(changedType.FieldCount.ToString(CultureInfo.CurrentCulture), changedType.TypeName, extraTab, 0, changedType.FieldCount.ToString(CultureInfo.CurrentCulture));
           }
 
-          tab2--;
+          extraTab--;
         }
 
         // Check if any item are deleted
@@ -171,17 +168,17 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
           AddData(String.Empty, "", 0, 0, "");
 
           // Deleted items
-          AddData("DeletedItems", String.Empty, tab2, 0, "");
-          tab2++;
+          AddData("DeletedItems", String.Empty, extraTab, 0, "");
+          extraTab++;
 
-          foreach (AuditTrailSessionDeletedType deleted2 in auditTrailSession.DeletedTypes)
+          foreach (AuditTrailSessionDeletedType deletedType in auditTrailSession.DeletedTypes)
           {
-            AddData(deleted2.FieldCount.ToString(CultureInfo.CurrentCulture), deleted2.TypeName, tab2, 0, deleted2.FieldCount.ToString(CultureInfo.CurrentCulture));
+            AddData(deletedType.FieldCount.ToString(CultureInfo.CurrentCulture), deletedType.TypeName, extraTab, 0, deletedType.FieldCount.ToString(CultureInfo.CurrentCulture));
           }
 
-          tab2--;
+          extraTab--;
         }
-        tab2--;
+        extraTab--;
       }
 
       // Substract 1 from the tab to show the details in the audit trail section area.

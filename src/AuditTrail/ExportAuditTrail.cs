@@ -62,7 +62,7 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
         // heading, but "12" at column 3 is not.
         if (keyValuePair.Value.Item2.Item1 % 3 == 0 && !string.IsNullOrEmpty(keyValuePair.Value.Item1.Item1) && !double.TryParse(keyValuePair.Value.Item1.Item1, out value))
         {
-          table.Cells[row, keyValuePair.Value.Item2.Item1].Style.FontSize = 12;
+          table.Cells[row, keyValuePair.Value.Item2.Item1].Style.FontSize = ExportHelper.MAINTITLEFONTSIZE;
         }
         else if (string.IsNullOrEmpty(keyValuePair.Value.Item1.Item1))
         {
@@ -72,14 +72,14 @@ namespace Brimerel.MIP.Reader.Reporting.AuditTrail
         }
         else
         {
-          table.Cells[row, keyValuePair.Value.Item2.Item1].Style.FontSize = 8;
+          table.Cells[row, keyValuePair.Value.Item2.Item1].Style.FontSize = ExportHelper.FONTSIZE;
         }
 
         table.Cells[row, keyValuePair.Value.Item2.Item1].Text = keyValuePair.Value.Item1.Item1;
         // Three leading spaces set the value apart from its label, which sits in the column to its
         // left.
         table.Cells[row, keyValuePair.Value.Item2.Item2].Text = $"   {keyValuePair.Value.Item1.Item2}";
-        table.Cells[row, keyValuePair.Value.Item2.Item2].Style.FontSize = 8;
+        table.Cells[row, keyValuePair.Value.Item2.Item2].Style.FontSize = ExportHelper.FONTSIZE;
 
         ++row;
       }

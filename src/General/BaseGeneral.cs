@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using C1.C1Preview;
 using Brimerel.MIP.Platform.Domain;
 
 namespace Brimerel.MIP.Reader.Reporting.General
@@ -61,7 +60,6 @@ namespace Brimerel.MIP.Reader.Reporting.General
             _generalInfo.Clear();
             // Reset in case an earlier run threw between an increment and its matching decrement.
             _tab = 0;
-            RenderTable table = new RenderTable();
             StringBuilder softwareVersion = new StringBuilder();
 
             // General information header.

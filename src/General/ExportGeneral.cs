@@ -40,9 +40,6 @@ namespace Brimerel.MIP.Reader.Reporting.General
         /// <param name="uiData">This structure contains all messages general category.</param>
         public static void CreateGeneralExport(C1PrintDocument doc, ReportExportUiData uiData)
         {
-            RenderTable table = new RenderTable();
-            table.Width = Unit.Auto;
-            table.ColumnSizingMode = TableSizingModeEnum.Auto;
             BaseGeneral.Initialize();
 
             Dictionary<int, Tuple<Tuple<string, string>, Tuple<int, int>>> generalCategory = BaseGeneral.ProcessGeneralInfo(uiData);

@@ -63,8 +63,7 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
       StringBuilder stringBuilder = new StringBuilder();
 
       // Clear the list and initialize the variables
-      _generalInfo.Clear(); _tab = 0; Int32 tab2 = 0; Boolean addedTopModule = false; Boolean addedBottomModule = false;
-      RenderTable table = new C1.C1Preview.RenderTable();
+      _generalInfo.Clear(); _tab = 0; Int32 extraTab = 0; Boolean addedTopModule = false; Boolean addedBottomModule = false;
 
       // Add the section label
       AddData("InstrumentInformation", String.Empty, 0, 0, Reader_Domain.ReportTreeViewIntrumentSectionNode);
@@ -76,7 +75,7 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
       _tab++;
 
       // Add the instrument name, Product version & the serial number
-      AddData("Name", session.Instrument.InstrumentType.Name, tab2, 0, "");
+      AddData("Name", session.Instrument.InstrumentType.Name, extraTab, 0, "");
 
       // Build the formatted product version
       stringBuilder.Clear(); stringBuilder.Append(session.Instrument.MajorVersion); stringBuilder.Append(".");
@@ -115,26 +114,26 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
         AddData("InstrumentSetTemperature", String.Format("{0} °C", (session.Instrument.IncubatorSetTemperature / 10.0).ToString("F2")), 0, 0, "");
       }
 
-      ExtraInstrumentSettings _extraInstrumentSettings = session.Instrument.GetExtraSettings();
+      ExtraInstrumentSettings extraInstrumentSettings = session.Instrument.GetExtraSettings();
 
       // Check whether the gas control module is installed for this product and add to list
-      if (session.Instrument.InstrumentType.ProductId == 3020 && _extraInstrumentSettings.IsGasControlModuleInstalled)
+      if (session.Instrument.InstrumentType.ProductId == 3020 && extraInstrumentSettings.IsGasControlModuleInstalled)
       {
         // Int32.MinValue marks an unset level. The value is stored in tenths of a percent, so 50
         // prints as "5.00 %".
-        if (_extraInstrumentSettings.GasControlOxygenLevel != Int32.MinValue)
+        if (extraInstrumentSettings.GasControlOxygenLevel != Int32.MinValue)
         {
-          AddData("InstrumentTargetO2", String.Format("{0} %", (_extraInstrumentSettings.GasControlOxygenLevel / 10.0).ToString("F2")), 0, 0, "");
+          AddData("InstrumentTargetO2", String.Format("{0} %", (extraInstrumentSettings.GasControlOxygenLevel / 10.0).ToString("F2")), 0, 0, "");
         }
 
-        if (_extraInstrumentSettings.GasControlCarbonDioxideLevel != Int32.MinValue)
+        if (extraInstrumentSettings.GasControlCarbonDioxideLevel != Int32.MinValue)
         {
-          AddData("InstrumentTargetCO2", String.Format("{0} %", (_extraInstrumentSettings.GasControlCarbonDioxideLevel / 10.0).ToString("F2")), 0, 0, "");
+          AddData("InstrumentTargetCO2", String.Format("{0} %", (extraInstrumentSettings.GasControlCarbonDioxideLevel / 10.0).ToString("F2")), 0, 0, "");
         }
       }
 
       // Add the instrument serial number to the list
-      AddData("InstrumentSerialNumber", session.Instrument.SerialNumber, tab2, 0, "");
+      AddData("InstrumentSerialNumber", session.Instrument.SerialNumber, extraTab, 0, "");
 
       // check if protocol is empty
       if (!string.IsNullOrWhiteSpace(session.Instrument.CommProtocol))
@@ -157,11 +156,11 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
           {
             // Add serial number to list
             case "converterSerial":
-              AddData("EthernetConverterSerialNumber", attribute.Value, tab2, 0, "");
+              AddData("EthernetConverterSerialNumber", attribute.Value, extraTab, 0, "");
               break;
             // Add firmware version to list
             case "converterVersion":
-              AddData("EthernetConverterFirmwareVersion", attribute.Value, tab2, 0, "");
+              AddData("EthernetConverterFirmwareVersion", attribute.Value, extraTab, 0, "");
               break;
           }
         }
@@ -177,14 +176,14 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
       AddData(String.Empty, "", 0, 0, "");
       // Module rows are indented one level deeper than the general instrument rows. This is undone
       // after the product-specific rows.
-      tab2++;
+      extraTab++;
 
       // Add the modules to the list
       foreach (InstrumentModule module in session.Instrument.InstrumentModules.OrderByDescending(x => x.MeasurementMethods))
       {
         // Filters are written before each module's own rows. This happens whatever the measurement
         // method is and whether the module has a serial number.
-        WriteFilters(tab2, module);
+        WriteFilters(extraTab, module);
         MeasurementMethods measurementMethod = module.MeasurementMethods;
 
         // Check if the measurement method is not none and the serial number is not empty
@@ -194,21 +193,21 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
           if (module.PlateCarrier != null)
           {
             // Add plate carrier name and type
-            AddData("PlateCarrierName", module.PlateCarrier.Name, tab2, 0, "");
-            AddData("PlateCarrierType", module.PlateCarrier.Type.ToString(), tab2, 0, "");
+            AddData("PlateCarrierName", module.PlateCarrier.Name, extraTab, 0, "");
+            AddData("PlateCarrierType", module.PlateCarrier.Type.ToString(), extraTab, 0, "");
           }
           else
           {
             // Add the module name and the serial number
-            AddData("ModuleName", module.GetModuleDisplayName(false, session.Instrument.InstrumentType.ProductId), tab2, 0, "");
-            AddData("ModuleSerialNumber", module.SerialNumber, tab2, 0, "");
+            AddData("ModuleName", module.GetModuleDisplayName(false, session.Instrument.InstrumentType.ProductId), extraTab, 0, "");
+            AddData("ModuleSerialNumber", module.SerialNumber, extraTab, 0, "");
           }
 
           // Check if the module description is not empty
           if (!String.IsNullOrEmpty(module.Description))
           {
             // Add the module description
-            AddData("ModuleDescription", module.Description, tab2, 0, "");
+            AddData("ModuleDescription", module.Description, extraTab, 0, "");
           }
 
           // Add the serial number of the submodules
@@ -218,8 +217,8 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
             AddData(String.Empty, "", 0, 0, "");
 
             // Add the module name and the serial number
-            AddData("ModuleName", subModule.GetModuleDisplayName(false, session.Instrument.InstrumentType.ProductId), tab2, 0, "");
-            AddData("ModuleSerialNumber", subModule.SerialNumber, tab2, 0, "");
+            AddData("ModuleName", subModule.GetModuleDisplayName(false, session.Instrument.InstrumentType.ProductId), extraTab, 0, "");
+            AddData("ModuleSerialNumber", subModule.SerialNumber, extraTab, 0, "");
           }
         }
         else
@@ -240,8 +239,8 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
           if (module.InstrumentModuleType == InstrumentModuleType.MeasurementModule && module.PlateAdapter != null)
           {
             // Add the plate adapter name and number
-            AddData("PlateAdapterName", module.PlateAdapter.Name, tab2, 0, "");
-            AddData("PlateAdapterNumber", module.PlateAdapter.Number.ToString(), tab2, 0, "");
+            AddData("PlateAdapterName", module.PlateAdapter.Name, extraTab, 0, "");
+            AddData("PlateAdapterNumber", module.PlateAdapter.Number.ToString(), extraTab, 0, "");
 
             // Add new line
             AddData(String.Empty, "", 0, 0, "");
@@ -251,14 +250,14 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
 
       // Add the information whether this instrument contain a fluidics module or not to the report
       AddData(InstrumentModuleType.FluidicsModule.ToString(),
-        (session.Instrument.InstrumentModules.FirstOrDefault(x => x.InstrumentModuleType == InstrumentModuleType.FluidicsModule) != null ? "Yes" : "No"), tab2, 0, "");
+        (session.Instrument.InstrumentModules.FirstOrDefault(x => x.InstrumentModuleType == InstrumentModuleType.FluidicsModule) != null ? "Yes" : "No"), extraTab, 0, "");
 
       // Special condition for a single product
       if (session.Instrument.InstrumentType.ProductId == 3020)
       {
         // Add the information whether this instrument contain a spectro module or not to the report
         AddData(InstrumentModuleType.SpectroModule.ToString(),
-          (session.Instrument.InstrumentModules.FirstOrDefault(x => x.InstrumentModuleType == InstrumentModuleType.SpectroModule) != null ? "Yes" : "No"), tab2, 0, "");
+          (session.Instrument.InstrumentModules.FirstOrDefault(x => x.InstrumentModuleType == InstrumentModuleType.SpectroModule) != null ? "Yes" : "No"), extraTab, 0, "");
       }
 
       // These products get no optics or dispenser rows. Products 374 and 392 get the dispenser row
@@ -274,10 +273,10 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
             session.Instrument.InstrumentType.ProductId != 392)
         {
           // Add the information whether this instrument contain a top optics module or not to the report
-          AddData("TopOptics", (addedTopModule ? "Yes" : "No"), tab2, 0, "");
+          AddData("TopOptics", (addedTopModule ? "Yes" : "No"), extraTab, 0, "");
 
           // Add the information whether this instrument contain a bottom optics module or not to the report
-          AddData("BottomOptics", (addedBottomModule ? "Yes" : "No"), tab2, 0, "");
+          AddData("BottomOptics", (addedBottomModule ? "Yes" : "No"), extraTab, 0, "");
         }
 
         // Add the information whether this instrument contain a dispenser or not to the report
@@ -298,12 +297,12 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
               instrumentLine = String.Format("{0} {1}", instrumentLine, dispenser.Dispenser.Value);
             }
 
-            AddData(InstrumentModuleType.Dispenser.ToString(), "Yes", tab2, 0, instrumentLine);
+            AddData(InstrumentModuleType.Dispenser.ToString(), "Yes", extraTab, 0, instrumentLine);
           }
         }
         else
         {
-          AddData(InstrumentModuleType.Dispenser.ToString(), "No", tab2, 0, "");
+          AddData(InstrumentModuleType.Dispenser.ToString(), "No", extraTab, 0, "");
         }
       }
 
@@ -314,11 +313,11 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
       {
         // Add the information whether this instrument contain a dual scan dichroic optics module or not to the report
         AddData(InstrumentModuleType.DualScanDichroicsModule.ToString(),
-          (session.Instrument.InstrumentModules.FirstOrDefault(x => x.InstrumentModuleType == InstrumentModuleType.DualScanDichroicsModule) != null ? "Yes" : "No"), tab2, 0, "");
+          (session.Instrument.InstrumentModules.FirstOrDefault(x => x.InstrumentModuleType == InstrumentModuleType.DualScanDichroicsModule) != null ? "Yes" : "No"), extraTab, 0, "");
       }
 
       // This restores the module indent from before the module loop.
-      tab2--;
+      extraTab--;
 
       // Substract 1 from the tab to show the details in the instrument section area.
       _tab--;
@@ -327,7 +326,7 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
       return _generalInfo;
     }
 
-    private static void WriteFilters(int tab2, InstrumentModule module)
+    private static void WriteFilters(int extraTab, InstrumentModule module)
     {
       // Filter is stored in FilterPair
       if (module.FilterPairContainers.Count > 0)
@@ -336,69 +335,69 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
         // emission position. Pairs with excitation 0 (luminometric) follow in a second pass.
         foreach (FilterPair pair in module.FilterPairContainers.First().FilterPairs.Where(x => x.ExcitationPosition != 0).OrderBy(x => x.ExcitationPosition).ThenBy(x => x.EmissionPosition))
         {
-          WriteFilterPair(tab2, pair);
+          WriteFilterPair(extraTab, pair);
         }
 
         foreach (FilterPair pair in module.FilterPairContainers.First().FilterPairs.Where(x => x.ExcitationPosition == 0).OrderBy(x => x.ExcitationPosition).ThenBy(x => x.EmissionPosition))
         {
-          WriteFilterPair(tab2, pair);
+          WriteFilterPair(extraTab, pair);
         }
       }
       else if (module.FilterContainers.Count > 0)
       {
         // Only the first filter container is listed, ordered by position.
-        WriteFilter(tab2, module.FilterContainers.First().Filters.OrderBy(x => x.Position).ToList());
+        WriteFilter(extraTab, module.FilterContainers.First().Filters.OrderBy(x => x.Position).ToList());
       }
     }
 
-    private static void WriteFilter(int tab2, List<Filter> filters)
+    private static void WriteFilter(int extraTab, List<Filter> filters)
     {
       foreach (Filter filter in filters)
       {
         // Add the filter name, position, wavelength and installation date to the list
         AddData("Filter", "", 0, 0, "");
-        AddData("Name", filter.Name, tab2, 0, "");
-        AddData("Position", filter.Position.ToString(), tab2, 0, "");
-	      AddData("Wavelength", filter.Wavelength.ToString(), tab2, 0, "");
-	      AddData("Bandwidth", filter.Bandwidth.ToString(), tab2, 0, "");
-        AddData("InstallationDate", filter.InstallationDate.ToString("G"), tab2, 0, "");
+        AddData("Name", filter.Name, extraTab, 0, "");
+        AddData("Position", filter.Position.ToString(), extraTab, 0, "");
+	      AddData("Wavelength", filter.Wavelength.ToString(), extraTab, 0, "");
+	      AddData("Bandwidth", filter.Bandwidth.ToString(), extraTab, 0, "");
+        AddData("InstallationDate", filter.InstallationDate.ToString("G"), extraTab, 0, "");
 
         // Add new line
         AddData(String.Empty, "", 0, 0, "");
       }
     }
 
-    private static void WriteFilterPair(int tab2, FilterPair pair)
+    private static void WriteFilterPair(int extraTab, FilterPair pair)
     {
       // Excitation 0 marks a luminometric filter. It shows its emission values under the plain
       // Position and Wavelength keys.
       if (pair.ExcitationPosition != 0)
       {
         AddData("FilterPair", "", 0, 0, "");
-        AddData("ExcitationPosition", pair.ExcitationPosition.ToString(), tab2, 0, "");
-        AddData("ExcitationWavelength", pair.ExcitationWavelength.ToString(), tab2, 0, "");
-        AddData("EmissionPosition", pair.EmissionPosition.ToString(), tab2, 0, "");
-        AddData("EmissionWavelength", pair.EmissionWavelength.ToString(), tab2, 0, "");
+        AddData("ExcitationPosition", pair.ExcitationPosition.ToString(), extraTab, 0, "");
+        AddData("ExcitationWavelength", pair.ExcitationWavelength.ToString(), extraTab, 0, "");
+        AddData("EmissionPosition", pair.EmissionPosition.ToString(), extraTab, 0, "");
+        AddData("EmissionWavelength", pair.EmissionWavelength.ToString(), extraTab, 0, "");
       }
       else
       {
         AddData("LuminometricFilter", "", 0, 0, "");
-        AddData("Position", pair.EmissionPosition.ToString(), tab2, 0, "");
-        AddData("Wavelength", pair.EmissionWavelength.ToString(), tab2, 0, "");
+        AddData("Position", pair.EmissionPosition.ToString(), extraTab, 0, "");
+        AddData("Wavelength", pair.EmissionWavelength.ToString(), extraTab, 0, "");
       }
 
       // The same check again picks the trailing rows: two scaling factors and a validation date
       // for pairs, and one factor and an installation date otherwise.
       if (pair.ExcitationPosition != 0)
       {
-        AddData("ScalingFactorNormal", pair.ScalingFactorNormal.ToString(), tab2, 0, "");
-        AddData("ScalingFactorSmall", pair.ScalingFactorSmall.ToString(), tab2, 0, "");
-        AddData("ValidationDateTime", pair.InstallationDate.ToString("G"), tab2, 0, "");
+        AddData("ScalingFactorNormal", pair.ScalingFactorNormal.ToString(), extraTab, 0, "");
+        AddData("ScalingFactorSmall", pair.ScalingFactorSmall.ToString(), extraTab, 0, "");
+        AddData("ValidationDateTime", pair.InstallationDate.ToString("G"), extraTab, 0, "");
       }
       else
       {
-        AddData("ScalingFactor", pair.ScalingFactorNormal.ToString(), tab2, 0, "");
-        AddData("InstallationDate", pair.InstallationDate.ToString("G"), tab2, 0, "");
+        AddData("ScalingFactor", pair.ScalingFactorNormal.ToString(), extraTab, 0, "");
+        AddData("InstallationDate", pair.InstallationDate.ToString("G"), extraTab, 0, "");
       }
 
       // Add new line
@@ -458,7 +457,7 @@ namespace Brimerel.MIP.Reader.Reporting.Instrument
       Tuple<int, int> tabs = new Tuple<int, int>(_tab + value1TabAdds, _tab + _valueTab + value2TabAdds);
 
       // Set into the dictionary.
-      _generalInfo[(UInt16)Convert.ToUInt16(_generalInfo.Count)] = new Tuple<Tuple<String, String>, Tuple<int, int>>(values, tabs);
+      _generalInfo[Convert.ToUInt16(_generalInfo.Count)] = new Tuple<Tuple<String, String>, Tuple<int, int>>(values, tabs);
     }
 
     /// <summary>

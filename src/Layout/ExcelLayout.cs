@@ -45,8 +45,8 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
                     var cellCol = well.WellLocationX + cuvetOffset;
                     // Each well row spans CELLHEIGHT sheet rows, so WellLocationY 2 starts 6 rows
                     // below cellRow + 1.
-                    var cellTab = (well.WellLocationY * CELLHEIGHT) + cellRow + 1;
-                    DrawWell(sheet, well, cellCol, cellTab, true);
+                    var wellRow = (well.WellLocationY * CELLHEIGHT) + cellRow + 1;
+                    DrawWell(sheet, well, cellCol, wellRow, true);
                     // The wrap happens after the tenth, twentieth and so on cuvette has been
                     // drawn, so the next one starts a new band.
                     if (plateIndex > 0 && (plateIndex + 1) % MAXCUVETTESROW == 0)
@@ -88,17 +88,17 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
                         {
                             // The three rows per well are merged into one letter label, lined up
                             // with the well's three text rows.
-                            var cellTab = startHorz + (cellUp * 3) + 1;
-                            sheet[cellTab, 0].Value = ROWLET[cellUp].ToString();
-                            sheet.MergedCells.Add(new XLCellRange(cellTab, cellTab + 2, 0, 0));
-                            sheet[cellTab, 0].Style = cellStyle;
+                            var labelRow = startHorz + (cellUp * CELLHEIGHT) + 1;
+                            sheet[labelRow, 0].Value = ROWLET[cellUp].ToString();
+                            sheet.MergedCells.Add(new XLCellRange(labelRow, labelRow + 2, 0, 0));
+                            sheet[labelRow, 0].Style = cellStyle;
                         }
                     }
                     else
                     {
                         for (var cellUp = 0; cellUp < plates[plateIndex].PlateTemplate.WellCountY; cellUp++)
                         {
-                            var cellTab = startHorz + (cellUp * 3) + 1;
+                            var labelRow = startHorz + (cellUp * CELLHEIGHT) + 1;
                             string rowName;
                             if (cellUp < ROWLET.Length)
                             {
@@ -111,9 +111,9 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
                                 rowName = $"{ROWLET[0]}{ROWLET[cellUp - ROWLET.Length]}";
                             }
 
-                            sheet[cellTab, 0].Value = rowName;
-                            sheet.MergedCells.Add(new XLCellRange(cellTab, cellTab + 2, 0, 0));
-                            sheet[cellTab, 0].Style = cellStyle;
+                            sheet[labelRow, 0].Value = rowName;
+                            sheet.MergedCells.Add(new XLCellRange(labelRow, labelRow + 2, 0, 0));
+                            sheet[labelRow, 0].Style = cellStyle;
                         }
                     }
 

@@ -249,13 +249,13 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
             }
 
             // Header for rows
-            if (wellYCount < "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Length && !_bigLayout)
+            if (wellYCount < ExportHelper.ALPHABETS.Length && !_bigLayout)
             {
                 for (var i = 0; i < wellYCount; i++)
                 {
                     // The label sits on the middle one of the CELLHEIGHT rows of its well row.
                     int actualRow = rowStart + (i * CELLHEIGHT) + 1;
-                    table.Cells[actualRow, 0].Text = "ABCDEFGHIJKLMNOPQRSTUVWXYZ"[i].ToString();
+                    table.Cells[actualRow, 0].Text = ExportHelper.ALPHABETS[i].ToString();
                     table.Cells[actualRow, 0].Style.TextAlignHorz = AlignHorzEnum.Center;
                     SetFontSize(table, TextType.Coordinate, actualRow, 0);
                 }
@@ -271,47 +271,47 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
                             // Lower quarters continue lettering from wellYCount, so with 16 rows
                             // per quarter the first label is Q, and labels past Z become A
                             // followed by a letter (AA, AB and so on).
-                            int actualRow = rowStart + (i * CELLHEIGHT) + 1;
+                            int lowerLabelRow = rowStart + (i * CELLHEIGHT) + 1;
 
-                            string iteration = string.Empty;
+                            string lowerRowLabel = string.Empty;
 
 
-                            if (i + wellYCount < "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Length)
+                            if (i + wellYCount < ExportHelper.ALPHABETS.Length)
                             {
-                                iteration = string.Format("{0}", "ABCDEFGHIJKLMNOPQRSTUVWXYZ"[i + wellYCount]);
+                                lowerRowLabel = string.Format("{0}", ExportHelper.ALPHABETS[i + wellYCount]);
                             }
                             else
                             {
-                                iteration = string.Format("{0}{1}", "ABCDEFGHIJKLMNOPQRSTUVWXYZ"[0],
-                                "ABCDEFGHIJKLMNOPQRSTUVWXYZ"[i - "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Length + wellYCount]);
+                                lowerRowLabel = string.Format("{0}{1}", ExportHelper.ALPHABETS[0],
+                                ExportHelper.ALPHABETS[i - ExportHelper.ALPHABETS.Length + wellYCount]);
                             }
 
-                            table.Cells[actualRow, 0].Text = iteration; 
-                            table.Cells[actualRow, 0].Style.TextAlignHorz = AlignHorzEnum.Center;
-                            SetFontSize(table, TextType.Coordinate, actualRow, 0);
+                            table.Cells[lowerLabelRow, 0].Text = lowerRowLabel; 
+                            table.Cells[lowerLabelRow, 0].Style.TextAlignHorz = AlignHorzEnum.Center;
+                            SetFontSize(table, TextType.Coordinate, lowerLabelRow, 0);
 
                             continue;
                         }
 
                     } 
 
-                    int actualRow1 = rowStart + (i * CELLHEIGHT) + 1;
-                    string iteration1 = string.Empty;
+                    int labelRow = rowStart + (i * CELLHEIGHT) + 1;
+                    string rowLabel = string.Empty;
 
-                    if (i < "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Length)
+                    if (i < ExportHelper.ALPHABETS.Length)
                     {
-                        iteration1 = string.Format("{0}", "ABCDEFGHIJKLMNOPQRSTUVWXYZ"[i]);
+                        rowLabel = string.Format("{0}", ExportHelper.ALPHABETS[i]);
                     }
                     else
                     {
-                        iteration1 = string.Format("{0}{1}", "ABCDEFGHIJKLMNOPQRSTUVWXYZ"[0],
-                            "ABCDEFGHIJKLMNOPQRSTUVWXYZ"[i - "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Length]);
+                        rowLabel = string.Format("{0}{1}", ExportHelper.ALPHABETS[0],
+                            ExportHelper.ALPHABETS[i - ExportHelper.ALPHABETS.Length]);
                     }
 
 
-                    table.Cells[actualRow1, 0].Text = iteration1;
-                    table.Cells[actualRow1, 0].Style.TextAlignHorz = AlignHorzEnum.Center;
-                    SetFontSize(table, TextType.Coordinate, actualRow1, 0);
+                    table.Cells[labelRow, 0].Text = rowLabel;
+                    table.Cells[labelRow, 0].Style.TextAlignHorz = AlignHorzEnum.Center;
+                    SetFontSize(table, TextType.Coordinate, labelRow, 0);
                 }
             }
 
@@ -404,19 +404,19 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
         }
 
         /// <summary>
-        /// Builds one page of cuvettes; plateIndex here is the page number, and slots after the
+        /// Builds one page of cuvettes; slots after the
         /// last plate are still drawn but hidden so every page keeps the same grid.
         /// </summary>
         private static RenderTable ProcessCuvettes(
             Unit tableHeight,
             List<Plate> plates,
-            int plateIndex)
+            int pageIndex)
         {
             RenderTable table = new RenderTable();
 
             table.Height = tableHeight;
 
-            int plateCounter = PAGECUVETTEROWS * MAXCUVETTESROW * plateIndex;
+            int plateCounter = PAGECUVETTEROWS * MAXCUVETTESROW * pageIndex;
             // The number of cuvettes on this page: all remaining plates, capped at one full page.
             int left = plates.Count - plateCounter < PAGECUVETTEROWS * MAXCUVETTESROW ? plates.Count - plateCounter : PAGECUVETTEROWS * MAXCUVETTESROW;
 
@@ -427,16 +427,16 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
 
             for (int counter = 0; counter < maxCuvettes; counter++)
             {
-                int iteration = counter + plateIndex * MAXCUVETTESROW * PAGECUVETTEROWS;
+                int plateIndex = counter + pageIndex * MAXCUVETTESROW * PAGECUVETTEROWS;
                 Well well;
 
                 if (counter < left)
                 {
                     visible = true;
                     // The plate name goes under the cuvette, past its CUVETTEHEIGHT body rows.
-                    table.Cells[row + CUVETTEHEIGHT + 2, col].Text = plates[iteration].Name;
+                    table.Cells[row + CUVETTEHEIGHT + 2, col].Text = plates[plateIndex].Name;
                     
-                    well = plates[iteration].Wells[0];
+                    well = plates[plateIndex].Wells[0];
                 }
                 else
                 {
@@ -490,7 +490,7 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
                 }
 
                 // Rated
-                string _ratedDilutionText = string.Empty;
+                string dilutionText = string.Empty;
 
                 switch (well.GetFirstSample().SampleType)
                 {
@@ -498,13 +498,13 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
                         {
                             // G29 prints the decimal without trailing zeros, so a dilution of
                             // 10.00 becomes 1:10.
-                            _ratedDilutionText = string.Format("1:{0}", well.GetFirstSample().Dilution.ToString("G29"));
+                            dilutionText = string.Format("1:{0}", well.GetFirstSample().Dilution.ToString("G29"));
                             break;
                         }
                     case SampleType.NonDiluted:
                     case SampleType.WorkingStandard:
                         {
-                            _ratedDilutionText = string.Format("{0} {1}",
+                            dilutionText = string.Format("{0} {1}",
                                 well.GetFirstSample().Concentration.ToString("G29"),
                                 well.GetFirstSample().Unit);
                             break;
@@ -527,7 +527,7 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
                         table.Cells[cellRow + 2, cellTab].Text = ExportHelper.Truncate(samples, maxWidth);
                         // In cuvettes the dilution or concentration line gets half the usual
                         // width.
-                        table.Cells[cellRow + 3, cellTab].Text = ExportHelper.Truncate(_ratedDilutionText, maxWidth / 2);
+                        table.Cells[cellRow + 3, cellTab].Text = ExportHelper.Truncate(dilutionText, maxWidth / 2);
                         SetStyle(table, cellRow, cellTab, well.GetFirstSample().SampleType);
                     }
                     else
@@ -544,7 +544,7 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
 
                     table.Cells[cellRow, cellTab].Text = ExportHelper.Truncate(well.Replicate.Name, maxWidth);
                     table.Cells[cellRow + 1, cellTab].Text = ExportHelper.Truncate(samples, maxWidth);
-                    table.Cells[cellRow + 2, cellTab].Text = ExportHelper.Truncate(_ratedDilutionText, maxWidth);
+                    table.Cells[cellRow + 2, cellTab].Text = ExportHelper.Truncate(dilutionText, maxWidth);
 
                     SetStyle(table, cellRow, cellTab, well.GetFirstSample().SampleType);
                 }

@@ -42,17 +42,17 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
                 {
                 // Plates with at least 26 rows, one per letter A to Z, are flagged as big plates.
                 // This changes how the well header is written.
-                bool isVerticalOrientation;
+                bool isBigPlate;
 
                 // initialize plate frame with own settings
-                if (plates[0].PlateTemplate.WellCountY < "ABCDEFGHIJKLMNOPQRSTUVWXYZ".Length)
+                if (plates[0].PlateTemplate.WellCountY < ExportHelper.ALPHABETS.Length)
                 {
                     // set orientation to default
-                    isVerticalOrientation = false;
+                    isBigPlate = false;
                 }
                 else
                 {
-                    isVerticalOrientation = true;
+                    isBigPlate = true;
                 }
 
                 // there should not be empty plates
@@ -73,22 +73,22 @@ namespace Brimerel.MIP.Reader.Reporting.Layout
                         // special case the wells are organized not in rows for cuvette plates
                         // the information is in the row loop so we do not need to loop again
                         Well w = plates[i].Wells[0];
-                        WriteWell(writer, w, w.WellLocationY, plates[i].PlateTemplate.WellCountY, isVerticalOrientation, true);
+                        WriteWell(writer, w, w.WellLocationY, plates[i].PlateTemplate.WellCountY, isBigPlate, true);
                         }
 
                     else
                         {
                         // The second OrderBy replaces the first as the primary key, so wells are
                         // sorted by row and then by column within each row.
-                        List<Well> wellOrderSerialDilution = plates[i].Wells.OrderBy(x => x.WellLocationX).OrderBy(x => x.WellLocationY).ToList();
+                        List<Well> orderedWells = plates[i].Wells.OrderBy(x => x.WellLocationX).OrderBy(x => x.WellLocationY).ToList();
 
                         // we have to add data to multiple children and have to write
                         // the start here
                         writer.WriteStartElement("Wells");
 
-                        foreach (Well well in wellOrderSerialDilution)
+                        foreach (Well well in orderedWells)
                             {
-                            WriteWell(writer, well, well.WellLocationY, plates[i].PlateTemplate.WellCountY, isVerticalOrientation);
+                            WriteWell(writer, well, well.WellLocationY, plates[i].PlateTemplate.WellCountY, isBigPlate);
                             }
 
                         // close well element

@@ -340,10 +340,10 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
         /// <param name="value">The giving value</param>
         /// <param name="keyTabAdds">If keyTab increase is required send this value.</param>
         /// <param name="valueTabAdds">If valueTab increase is required send this value</param>
-        /// <param name="param">Flag to set multivalue entry.</param>
+        /// <param name="isMultiValue">Flag to set multivalue entry.</param>
         /// <param name="type">The type of the current step to add data for.</param>
         private static void AddData(string key, string value = "", int keyTabAdds = 0, int valueTabAdds = 0,
-            bool param = false, StepType type = StepType.Unknown)
+            bool isMultiValue = false, StepType type = StepType.Unknown)
         {
             // The key column is _tab + keyTabAdds and the value column is _tab + _valueTab +
             // valueTabAdds. For example, with _tab 4, tab size 3 and keyTabAdds 1, the key goes to
@@ -353,7 +353,7 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
             // The sequence number is the current row count, so keys grow 0, 1, 2 and keep
             // insertion order. Convert.ToUInt16 throws OverflowException once the count passes
             // 65535. The bool flag marks rows that belong to a multi-value list.
-            var id = new Tuple<int, bool>(Convert.ToUInt16(_protocolData.Count), param);
+            var id = new Tuple<int, bool>(Convert.ToUInt16(_protocolData.Count), isMultiValue);
 
             // The row count never repeats within a run, so each write adds a new entry.
             _protocolData[new Tuple<Tuple<int, bool>, StepType>(id, type)] = new Tuple<Tuple<string, string>, Tuple<int, int>>(keyValueData, tabData);
@@ -447,70 +447,70 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
             // Because LINQ sorting is stable, the X order survives inside each row, giving
             // row-major order: first by Y, then by X. First() is the top-left well and Last() is
             // the bottom-right well.
-            var orderWLListX =
+            var orderedWellLocations =
                 step.WellLocations.OrderBy(x => x.Coordinate.X)
                     .OrderBy(y => y.Coordinate.Y)
                     .ToList();
-            var areaComplete = false;
-            var topLeger = orderWLListX.First().Coordinate;
-            var buttomLeger = orderWLListX.Last().Coordinate;
+            var areaIncomplete = false;
+            var topLeft = orderedWellLocations.First().Coordinate;
+            var bottomRight = orderedWellLocations.Last().Coordinate;
             // This is the size of the box spanned by the first and last wells. For example, B2 to
             // C4 gives 3 columns by 2 rows, which is 6 wells.
-            var columnLength = (buttomLeger.X - topLeger.X) + 1;
-            var rowLength = (buttomLeger.Y - topLeger.Y) + 1;
+            var columnLength = (bottomRight.X - topLeft.X) + 1;
+            var rowLength = (bottomRight.Y - topLeft.Y) + 1;
             // The flag is set when the well count differs from the box size, meaning the selection
-            // is not a full rectangle. The flag name suggests the opposite of what it holds.
-            if ((columnLength*rowLength) != orderWLListX.Count)
+            // is not a full rectangle.
+            if ((columnLength*rowLength) != orderedWellLocations.Count)
             {
-                areaComplete = true;
+                areaIncomplete = true;
             }
 
             AddData(_translations ? Reporting.AreaStepCoordinateSelection : "Selection",
-                orderWLListX.Count.ToString(), 0, 0, true);
+                orderedWellLocations.Count.ToString(), 0, 0, true);
 
             // A full rectangle is written as one range such as "B2-C4". Any other selection lists
             // every well on its own row.
-            if (!areaComplete)
+            if (!areaIncomplete)
             {
                 // Row letters come from the row index, and the column number is the 0-based X plus
                 // 1. When a plate has fewer rows than the alphabet, one letter is enough.
                 if (step.WellLocations[0].Plate.PlateTemplate.WellCountY < AdjacentLetters.Length)
                 {
-                    area = string.Format("{0}{1}-{2}{3}", AdjacentLetters[orderWLListX.First().Coordinate.Y],
-                        orderWLListX.First().Coordinate.X + 1,
-                        AdjacentLetters[orderWLListX.Last().Coordinate.Y], orderWLListX.Last().Coordinate.X + 1);
+                    area = string.Format("{0}{1}-{2}{3}", AdjacentLetters[orderedWellLocations.First().Coordinate.Y],
+                        orderedWellLocations.First().Coordinate.X + 1,
+                        AdjacentLetters[orderedWellLocations.Last().Coordinate.Y], orderedWellLocations.Last().Coordinate.X + 1);
                 }
                 else
                 {
-                    var upLegerFirst = string.Empty;
+                    var firstRowLabel = string.Empty;
 
                     // On larger plates, a row index past Z uses two letters starting with A. For
                     // example, Y=27 gives "AB". The code handles at most two letters.
-                    if (orderWLListX.First().Coordinate.Y < AdjacentLetters.Length)
+                    if (orderedWellLocations.First().Coordinate.Y < AdjacentLetters.Length)
                     {
-                        upLegerFirst = string.Format("{0}", AdjacentLetters[orderWLListX.First().Coordinate.Y]);
+                        firstRowLabel = string.Format("{0}", AdjacentLetters[orderedWellLocations.First().Coordinate.Y]);
                     }
                     else
                     {
-                        upLegerFirst = string.Format("{0}{1}", AdjacentLetters[0],
-                            AdjacentLetters[orderWLListX.First().Coordinate.Y - AdjacentLetters.Length]);
+                        firstRowLabel = string.Format("{0}{1}", AdjacentLetters[0],
+                            AdjacentLetters[orderedWellLocations.First().Coordinate.Y - AdjacentLetters.Length]);
                     }
 
-                    var lowLegerLast = string.Empty;
+                    var lastRowLabel = string.Empty;
 
-                    if (orderWLListX.Last().Coordinate.Y < AdjacentLetters.Length)
+                    if (orderedWellLocations.Last().Coordinate.Y < AdjacentLetters.Length)
                     {
-                        lowLegerLast = string.Format("{0}", AdjacentLetters[orderWLListX.Last().Coordinate.Y]);
+                        lastRowLabel = string.Format("{0}", AdjacentLetters[orderedWellLocations.Last().Coordinate.Y]);
                     }
                     else
                     {
-                        lowLegerLast = string.Format("{0}{1}", AdjacentLetters[0],
-                            AdjacentLetters[orderWLListX.Last().Coordinate.Y - AdjacentLetters.Length]);
+                        lastRowLabel = string.Format("{0}{1}", AdjacentLetters[0],
+                            AdjacentLetters[orderedWellLocations.Last().Coordinate.Y - AdjacentLetters.Length]);
                     }
 
-                    area = string.Format("{0}{1}-{2}{3}", upLegerFirst,
-                        orderWLListX.First().Coordinate.X + 1,
-                        lowLegerLast, orderWLListX.Last().Coordinate.X + 1);
+                    area = string.Format("{0}{1}-{2}{3}", firstRowLabel,
+                        orderedWellLocations.First().Coordinate.X + 1,
+                        lastRowLabel, orderedWellLocations.Last().Coordinate.X + 1);
                 }
 
                 // The range row is indented one level and flagged as multi-value, like the
@@ -523,7 +523,7 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                 // row-major order.
                 if (step.WellLocations[0].Plate.PlateTemplate.WellCountY < AdjacentLetters.Length)
                 {
-                    foreach (var wellLocation in orderWLListX)
+                    foreach (var wellLocation in orderedWellLocations)
                     {
                         AddData(_translations ? Reporting.AreaStepCoordinate : "Coordinate",
                             string.Format("{0}{1}", AdjacentLetters[wellLocation.Coordinate.Y],
@@ -532,7 +532,7 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                 }
                 else
                 {
-                    foreach (var wellLocation in orderWLListX)
+                    foreach (var wellLocation in orderedWellLocations)
                     {
                         if (wellLocation.Coordinate.Y < AdjacentLetters.Length)
                         {

@@ -35,7 +35,7 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
             table.Width = Unit.Auto;
             table.ColumnSizingMode = TableSizingModeEnum.Auto;
             // Row 1 holds the section title, spread across five columns. Row 0 is left unused.
-            table.Cells[currentRow, currentCol].Style.FontSize = 12;
+            table.Cells[currentRow, currentCol].Style.FontSize = ExportHelper.MAINTITLEFONTSIZE;
             table.Cells[currentRow, currentCol].SpanCols = 5;
             table.Cells[currentRow, currentCol].Text = Resources.Reader_Domain.ReportTreeViewProtocolSectionNode;
             table.Cells[currentRow + 1, currentCol].Text = " ";
@@ -55,7 +55,7 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                 // without a name get a blank placeholder cell in column 0.
                 if (protocol.Value.Item2.Item1 % 3 == 0 && !string.IsNullOrEmpty(protocol.Value.Item1.Item1))
                     {
-                    table.Cells[currentRow, protocol.Value.Item2.Item1].Style.FontSize = 11;
+                    table.Cells[currentRow, protocol.Value.Item2.Item1].Style.FontSize = ExportHelper.TITLEFONTSIZE;
                     }
 
                 else if (string.IsNullOrEmpty(protocol.Value.Item1.Item1))
@@ -67,7 +67,7 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                 // The two leading spaces set the value apart from its name in the column given by
                 // the second index.
                 table.Cells[currentRow, protocol.Value.Item2.Item2].Text = string.Format("  {0}", protocol.Value.Item1.Item2);
-                table.Cells[currentRow, protocol.Value.Item2.Item2].Style.FontSize = 8;
+                table.Cells[currentRow, protocol.Value.Item2.Item2].Style.FontSize = ExportHelper.FONTSIZE;
                 }
 
             currentRow++;
@@ -87,7 +87,7 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                     object resImage = ExportHelper.GetStepIcon(protocol.Key.Item2);
 
                     table.Cells[currentRow, currentCol].Image = (Image)resImage;
-                    table.Cells[currentRow, currentCol + 1].Style.FontSize = 11;
+                    table.Cells[currentRow, currentCol + 1].Style.FontSize = ExportHelper.TITLEFONTSIZE;
                     table.Cells[currentRow, currentCol + 1].SpanCols = 5;
                     table.Cells[currentRow, currentCol + 1].Text = protocol.Value.Item1.Item1;
                     }
@@ -104,13 +104,13 @@ namespace Brimerel.MIP.Reader.Reporting.Protocol
                     {
                     // insert two lines if row is too long
                     table.Cells[currentRow, currentCol].Text = ExportHelper.TruncateWithBreaks(protocol.Value.Item1.Item1, 19, false, false);
-                    table.Cells[currentRow, currentCol].Style.FontSize = 8;
+                    table.Cells[currentRow, currentCol].Style.FontSize = ExportHelper.FONTSIZE;
                     }
 
                 // WriteElement/Attribute
                 table.Cells[currentRow, protocol.Value.Item2.Item2].SpanCols = 5;
                 table.Cells[currentRow, protocol.Value.Item2.Item2].Text = string.Format("  {0}", ExportHelper.TruncateWithBreaks(protocol.Value.Item1.Item2, 19, false, true));
-                table.Cells[currentRow, protocol.Value.Item2.Item2].Style.FontSize = 8;
+                table.Cells[currentRow, protocol.Value.Item2.Item2].Style.FontSize = ExportHelper.FONTSIZE;
                 }
 
             // pre night current cell

@@ -30,7 +30,6 @@ namespace Brimerel.MIP.Reader.Reporting.RunLog
             IList<ExecutionLog> runLog, ISessionService platformSessionService)
         {
             _sessionInfo.Clear();
-            var renderTable = new C1.C1Preview.RenderTable();
             AddData("RunLog", Reader_Domain.ReportTreeViewLogSectionNode);
             // An empty title and empty Time make AddData turn this into the "Title" column header
             // row.
@@ -93,7 +92,7 @@ namespace Brimerel.MIP.Reader.Reporting.RunLog
                 translation1 = value1;
             }
 
-            _sessionInfo[Convert.ToInt32(_sessionInfo.Count)] = new Tuple<string, LogData>(translation1, logData);
+            _sessionInfo[_sessionInfo.Count] = new Tuple<string, LogData>(translation1, logData);
         }
         #endregion
 

@@ -68,7 +68,7 @@ namespace Brimerel.MIP.Reader.Reporting.RunLog
                 if (!string.IsNullOrEmpty(kv.Value.Item1) && kv.Value.Item1.CompareTo("Title") != 0)
                 {
                     renderTable.Cells[cellRow, 0].Text = kv.Value.Item1;
-                    renderTable.Cells[cellRow, 0].Style.FontSize = 12;
+                    renderTable.Cells[cellRow, 0].Style.FontSize = ExportHelper.MAINTITLEFONTSIZE;
                     cellRow++;
                     // Adds a blank row after the section title; the loop's increment then moves
                     // past it.
@@ -82,7 +82,7 @@ namespace Brimerel.MIP.Reader.Reporting.RunLog
                     renderTable.Cells[cellRow, 4].Text = ExportHelper.TruncateWithBreaks($"  {kv.Value.Item2.Message}", wrap, false, true);
                     for (int i = 1; i <= 4; i++)
                     {
-                        renderTable.Cells[cellRow, i].Style.FontSize = 11;
+                        renderTable.Cells[cellRow, i].Style.FontSize = ExportHelper.TITLEFONTSIZE;
                     }
                 }
                 else
@@ -92,7 +92,7 @@ namespace Brimerel.MIP.Reader.Reporting.RunLog
                     renderTable.Cells[cellRow, 4].Text = ExportHelper.TruncateWithBreaks($"   {kv.Value.Item2.Message}", wrap, false, true);
                     for (int i = 1; i <= 4; i++)
                     {
-                        renderTable.Cells[cellRow, i].Style.FontSize = 8;
+                        renderTable.Cells[cellRow, i].Style.FontSize = ExportHelper.FONTSIZE;
                     }
                 }
                 cellRow++;

@@ -38,8 +38,7 @@ namespace Brimerel.MIP.Reader.Reporting.Session
             // Cleared on every call, so a dictionary returned earlier is emptied by the next call.
             _sessionInfo.Clear();
             _tab = 0;
-            var renderTable = new C1.C1Preview.RenderTable();
-            var localeNames = new StringBuilder();
+            var softwareVersion = new StringBuilder();
 
             AddData("SessionInformation", string.Empty, 0, 0, Reader_Domain.ReportTreeViewSessionSectionNode);
             // An empty entry gives a blank line under the section heading.
@@ -68,17 +67,17 @@ namespace Brimerel.MIP.Reader.Reporting.Session
             // Strips digits, dots and commas from the application name, then collapses the double
             // space left behind.
             string applicationName = Regex.Replace(uiData.ApplicationName, "[0-9.,]", string.Empty).Replace("  ", " ");
-            localeNames.Append(applicationName);
-            localeNames.Append(" ");
+            softwareVersion.Append(applicationName);
+            softwareVersion.Append(" ");
             if (ExportHelper.IsDde)
             {
-                localeNames.Append(Reporting.ApplicationVersionDDE);
+                softwareVersion.Append(Reporting.ApplicationVersionDDE);
             }
             else
             {
-                localeNames.Append(Reporting.ApplicationVersionRE);
+                softwareVersion.Append(Reporting.ApplicationVersionRE);
             }
-            localeNames.Append(", ver. ");
+            softwareVersion.Append(", ver. ");
             var appVersion = "N/A";
             // A run session shows the version it ran with, or "N/A" if none was stored; an unrun
             // session shows the current application version.
@@ -93,8 +92,8 @@ namespace Brimerel.MIP.Reader.Reporting.Session
             {
                 appVersion = uiData.ApplicationVersion;  // If sesion version is empthy us the appsetting version
             }
-            localeNames.Append(appVersion);
-            AddData("SoftwareVersion", localeNames.ToString());
+            softwareVersion.Append(appVersion);
+            AddData("SoftwareVersion", softwareVersion.ToString());
             if (session.ExecutionStart.HasValue)
             {
                 // Stored time is converted to local time and printed in the culture's general

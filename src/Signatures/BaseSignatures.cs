@@ -111,7 +111,7 @@ namespace Brimerel.MIP.Reader.Reporting.Signatures
       int value1TabAdds = 0, int value2TabAdds = 0, string anotherTranslation = "")
     {
       string lineInformation = value1;
-      System.Tuple<string, string> infoList;
+      System.Tuple<string, string> labelAndValue;
 
       // In untranslated XML output, ExportedBy is written under the key SignedBy.
       if (value1.CompareTo("ExportedBy") == 0 && !_translations)
@@ -141,32 +141,32 @@ namespace Brimerel.MIP.Reader.Reporting.Signatures
         // translations are on.
         if (_translations && value2.CompareTo("True") == 0)
         {
-          infoList = new System.Tuple<string, string>(lineInformation, Reporting.AuditTrailPass);
+          labelAndValue = new System.Tuple<string, string>(lineInformation, Reporting.AuditTrailPass);
         }
         else if (_translations && value2.CompareTo("False") == 0)
         {
-          infoList = new System.Tuple<string, string>(lineInformation, Reporting.AuditTrailFail);
+          labelAndValue = new System.Tuple<string, string>(lineInformation, Reporting.AuditTrailFail);
         }
         else if (_translations && value2.CompareTo("Reviewed") == 0)
         {
-          infoList = new System.Tuple<string, string>(lineInformation, Reporting.SignaturesReviewed);
+          labelAndValue = new System.Tuple<string, string>(lineInformation, Reporting.SignaturesReviewed);
         }
         else if (_translations && value2.CompareTo("Approved") == 0)
         {
-          infoList = new System.Tuple<string, string>(lineInformation, Reporting.SignaturesApproved);
+          labelAndValue = new System.Tuple<string, string>(lineInformation, Reporting.SignaturesApproved);
         }
         else
         {
-          infoList = new System.Tuple<string, string>(lineInformation, value2);
+          labelAndValue = new System.Tuple<string, string>(lineInformation, value2);
         }
 
         // The value column is the label column plus the tab size; for example, with _tab 1 and a
         // tab size of 3, the label sits at column 1 and the value at column 4.
-        System.Tuple<int, int> orderList = new System.Tuple<int, int>(_tab + value1TabAdds, _tab + _valueTab + value2TabAdds);
+        System.Tuple<int, int> tabs = new System.Tuple<int, int>(_tab + value1TabAdds, _tab + _valueTab + value2TabAdds);
 
         // The key is the current count, so keys run 0, 1, 2 in the order entries are added, and
         // the exporters rely on that order.
-        _sessionSignaturesInfo[Convert.ToUInt16(_sessionSignaturesInfo.Count)] = new System.Tuple<System.Tuple<string, string>, System.Tuple<int, int>>(infoList, orderList);
+        _sessionSignaturesInfo[Convert.ToUInt16(_sessionSignaturesInfo.Count)] = new System.Tuple<System.Tuple<string, string>, System.Tuple<int, int>>(labelAndValue, tabs);
       }
     }
   }

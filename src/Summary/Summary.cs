@@ -39,7 +39,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
             if (Table != null)
             {
-                Table.Cells[_row, _col].Style.FontSize = 12;
+                Table.Cells[_row, _col].Style.FontSize = ExportHelper.MAINTITLEFONTSIZE;
             }
 
             // Add Results header
@@ -129,10 +129,10 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
                         foreach (SummaryItem item in step.Items)
                         {         
-                            var sum = item as StandardCurveSummaryItem;                            
+                            var stdCurveItem = item as StandardCurveSummaryItem;                            
                             // A step whose first item is a standard curve must contain only
                             // StandardCurveSummaryItem entries. Any other item throws here.
-                            if (sum == null)
+                            if (stdCurveItem == null)
                             {
                                 throw new Exception("Cannot find std curve summary item");
                             }
@@ -141,7 +141,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
                             SummaryStdCurve summaryStdCurve = new SummaryStdCurve(_target);
                             var curveDetails = new List<Tuple<Guid, string>>();
-                            foreach (var data in ((ICurveFitCalculation)sum.StandardCurve).StandardRows)
+                            foreach (var data in stdCurveItem.StandardCurve.StandardRows)
                             {
                                   string curveXUnit = ExportHelper.GetCurveXUnit(data.Value);
                                   curveDetails.Add(new Tuple<Guid, string>(data.Key, curveXUnit));
@@ -149,7 +149,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
                             // InsertCurveGraph returns the row at which it finished, and the table
                             // is written after the graph.
-                            _row = summaryStdCurve.InsertCurveGraph(_row, _col, sum, curveDetails);
+                            _row = summaryStdCurve.InsertCurveGraph(_row, _col, stdCurveItem, curveDetails);
                             // This adds one spacer row below the standard-curve graph. The
                             // dose-response branch does not add one.
                             _row++;
@@ -192,7 +192,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                             SummaryDoseCurve summaryDoseCurve = new SummaryDoseCurve(_target);
 
                             var curveDetails = new List<Tuple<Guid, string>>();
-                            foreach (var data in ((ICurveFitCalculation)dr.DoseResponse).StandardRows)
+                            foreach (var data in dr.DoseResponse.StandardRows)
                             {
                                   string curveXUnit = ExportHelper.GetCurveXUnit(data.Value);
                                   curveDetails.Add(new Tuple<Guid, string>(data.Key, curveXUnit));
@@ -274,8 +274,8 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                     }
 
                     //formatting and style data
-                    bool isBackColor = keyValuePair.Value.Style.BackgroundColor != null ? true : false;
-                    bool isFontColor = keyValuePair.Value.Style.ForegroundColor != null ? true : false; ;
+                    bool isBackColor = keyValuePair.Value.Style.BackgroundColor != null;
+                    bool isFontColor = keyValuePair.Value.Style.ForegroundColor != null;
                     // With no background set, the colour is transparent white (alpha 0). With no
                     // foreground set, the font is opaque black. IsBackColor and IsFontColor record
                     // whether a colour was actually given.

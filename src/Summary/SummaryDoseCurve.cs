@@ -60,19 +60,18 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                 // each legend entry the same colour as its chart series.
                 foreach (var sampleGroup in Calculation.FitGroups.OrderBy(x => x.Name))
                 {
-                    var fg = new SampleGroup();
-                    foreach (var graph1 in Calculation.GraphData)
+                    foreach (var graphEntry in Calculation.GraphData)
                     {
-                        if (graph1.Key.Equals(sampleGroup.Id))
+                        if (graphEntry.Key.Equals(sampleGroup.Id))
                         {
-                            var dseries = new StyleData
+                            var groupStyle = new StyleData
                             {
                                 IsFontColor = true,
                                 FontColor = GroupColors[colorIndex % GroupColors.Count].Color
                             };
                             // The group name is written in its series colour, so the text list
                             // acts as the chart legend.
-                            WriteSummaryExport(row, col, sampleGroup.Name, new Color(), false, 0, dseries);
+                            WriteSummaryExport(row, col, sampleGroup.Name, new Color(), false, 0, groupStyle);
                             colorIndex++;
                             row++;
                         }
@@ -105,8 +104,8 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                     // Blank spacer rows and the "where" labels go in column 0, whatever col is.
                     WriteSummaryExport(row, 0, " ");
                     row++;
-                    var sampleEquationString = cfValue.Value.GenericEquationString;
-                    WriteSummaryExport(row, col, sampleEquationString);
+                    var genericEquationString = cfValue.Value.GenericEquationString;
+                    WriteSummaryExport(row, col, genericEquationString);
                     row++;
                     WriteSummaryExport(row, 0, Reporting.GenericFormulaWhere);
                     row++;
@@ -161,18 +160,17 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                 int colorIndex = 0;
                 foreach (SampleGroup sampleGroup in Calculation.FitGroups.OrderBy(x => x.Name))
                 {
-                    var fg = new SampleGroup();
-                    foreach (var graph1 in Calculation.GraphData)
+                    foreach (var graphEntry in Calculation.GraphData)
                     {
-                        if (graph1.Key.Equals(sampleGroup.Id))
+                        if (graphEntry.Key.Equals(sampleGroup.Id))
                         {
-                            var dseries = new StyleData
+                            var groupStyle = new StyleData
                             {
                                 IsFontColor = true,
                                 FontColor = GroupColors[colorIndex % GroupColors.Count].Color
                             };
                             // Each group name is drawn in its series colour, matching the chart.
-                            ra.Children.Add(new RenderText(sampleGroup.Name, new Font("arial", 10, System.Drawing.FontStyle.Regular), dseries.FontColor));
+                            ra.Children.Add(new RenderText(sampleGroup.Name, new Font("arial", 10, System.Drawing.FontStyle.Regular), groupStyle.FontColor));
                             colorIndex++;
                         }
                     }
@@ -245,13 +243,11 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
             }
             foreach (var sampleGroup in Calculation.FitGroups.OrderBy(x => x.Name).ToList())
             {
-                var fg = new SampleGroup();
-                foreach (var graph1 in Calculation.GraphData)
+                foreach (var graphEntry in Calculation.GraphData)
                 {
-                    if (graph1.Key.Equals(sampleGroup.Id))
+                    if (graphEntry.Key.Equals(sampleGroup.Id))
                     {
-                        fg = sampleGroup;
-                        var interPolatePoints = ToPointList(graph1.Value.InterpolationCurve);
+                        var interPolatePoints = ToPointList(graphEntry.Value.InterpolationCurve);
                         // The series helpers take the value (Y) array before the argument (X)
                         // array.
                         Series lineSeries = CreateDxSeriesLine(
@@ -260,12 +256,12 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                             interPolatePoints.Select(x => x.X).ToArray(),
                             false, 1,
                             LineType.InterPolate,
-                            fg.Name);
+                            sampleGroup.Name);
                         dxDiagram2D.Series.Add(lineSeries);
 
                         // First() requires a standard-row entry for every group that has graph
                         // data. Only valid rows that are not saturated or disabled are plotted.
-                        var validRows = Calculation.StandardRows.Where(x => x.Key == graph1.Key).Select(x => x.Value).First().Where(x => x.RowType == CurveFitRowType.Valid
+                        var validRows = Calculation.StandardRows.Where(x => x.Key == graphEntry.Key).Select(x => x.Value).First().Where(x => x.RowType == CurveFitRowType.Valid
                                                                                                             && !x.Saturated && !x.Disabled).ToList();
 
                         var pathToPoint = new List<Point>();
@@ -288,7 +284,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                         var edValues = ((Calculations.DoseResponse)Calculation).EDValues.OrderBy(x => x.Value).ToList();
 
                         var fitPath = new List<Point>();
-                        foreach (var row in ((Calculations.DoseResponse)Calculation).TargetRows.Where(x => x.Key == graph1.Key))
+                        foreach (var row in ((Calculations.DoseResponse)Calculation).TargetRows.Where(x => x.Key == graphEntry.Key))
                         {
                             foreach (var item in edValues)
                             {

@@ -63,7 +63,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
             Table.Cells[_row, 0].Text = Reporting.ResultsSummary;
 
 
-            Table.Cells[_row, 0].Style.FontSize = 12;
+            Table.Cells[_row, 0].Style.FontSize = ExportHelper.MAINTITLEFONTSIZE;
             _row++;
             WriteSummaryExport(_row++, 0, " ");
             // if any data to write
@@ -194,7 +194,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
                                 SummaryStdCurve stdCurve = new SummaryStdCurve(null);
                                 List<Tuple<Guid, string>> unitList = new List<Tuple<Guid, string>>();
-                                foreach (var detailRow in ((ICurveFitCalculation)sci.StandardCurve).StandardRows)
+                                foreach (var detailRow in sci.StandardCurve.StandardRows)
                                 {
                                     string curveXUnit = ExportHelper.GetCurveXUnit(detailRow.Value);
                                     unitList.Add(new Tuple<Guid, string>(detailRow.Key, curveXUnit));
@@ -243,7 +243,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
                                 SummaryDoseCurve doseCurve = new SummaryDoseCurve(null);
                                 List<Tuple<Guid, string>> unitList = new List<Tuple<Guid, string>>();
-                                foreach (var detailRow in ((ICurveFitCalculation)dosi.DoseResponse).StandardRows)
+                                foreach (var detailRow in dosi.DoseResponse.StandardRows)
                                 {
                                     string curveXUnit = ExportHelper.GetCurveXUnit(detailRow.Value);
                                     unitList.Add(new Tuple<Guid, string>(detailRow.Key, curveXUnit));
@@ -313,8 +313,8 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                             break;
                         }
                     }
-                    var iBGSet = dataCell.Value.Style.BackgroundColor != null;
-                    var iFGSet = dataCell.Value.Style.ForegroundColor != null;
+                    var isBackColorSet = dataCell.Value.Style.BackgroundColor != null;
+                    var isFontColorSet = dataCell.Value.Style.ForegroundColor != null;
                     // An unset background falls back to fully transparent white (alpha 0), so the
                     // cell shows the table background; IsBackColor still records whether a colour
                     // was given.
@@ -328,9 +328,9 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                         {
                             Disabled = dataCell.Value.Style.Strikethrough,
                             Extrapolated = dataCell.Value.Style.Italic,
-                            IsBackColor = iBGSet,
+                            IsBackColor = isBackColorSet,
                             BackColor = bcColor,
-                            IsFontColor = iFGSet,
+                            IsFontColor = isFontColorSet,
                             FontColor = fcColor
                         };
 
@@ -359,7 +359,7 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
             _row = _col = 0;
             if (setHeaderStyle)
             {
-                Table.Cells[_row, _col].Style.FontSize = 12;
+                Table.Cells[_row, _col].Style.FontSize = ExportHelper.MAINTITLEFONTSIZE;
             }
         }
 

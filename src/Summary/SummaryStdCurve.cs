@@ -36,10 +36,10 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
 
             // With no unit entry for the group, Initialize is skipped and the axis titles set
             // earlier stay in place.
-            var param = unit.Where(x => x.Item1 == item.SampleGroupId).FirstOrDefault();
-            if (param != null)
+            var groupUnit = unit.Where(x => x.Item1 == item.SampleGroupId).FirstOrDefault();
+            if (groupUnit != null)
             {
-                Initialize(param.Item2, Reporting.Concentration, Reporting.Signal, "");
+                Initialize(groupUnit.Item2, Reporting.Concentration, Reporting.Signal, "");
             }
 
             var curveFitStep = item.StandardCurve.Step as StandardCurveStep;
@@ -124,10 +124,10 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
             var calculation = item.StandardCurve as StandardCurve;
             Calculation = calculation;
 
-            var param = unit.Where(x => x.Item1 == item.SampleGroupId).FirstOrDefault();
-            if (param != null)
+            var groupUnit = unit.Where(x => x.Item1 == item.SampleGroupId).FirstOrDefault();
+            if (groupUnit != null)
             {
-                Initialize(param.Item2, Reporting.Concentration, Reporting.Signal, "");
+                Initialize(groupUnit.Item2, Reporting.Concentration, Reporting.Signal, "");
             }
 
 

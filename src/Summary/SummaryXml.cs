@@ -305,13 +305,13 @@ namespace Brimerel.MIP.Reader.Reporting.Summary
                                     // The dictionary copy gives each matching row its own snapshot
                                     // while its cells are written as Ed elements.
                                     foreach (
-                                        var group in
+                                        var groupRow in
                                             item.Rows.SelectMany(row => row, (row, pair) => new { row, pair })
                                                 .Where(d => d.pair.Key.Equals(ColumnType.Group.ToString()))
                                                 .Where(d => d.pair.Value.DisplayData.Equals(grp))
                                                 .Select(d => d.row.ToDictionary(x => x.Key, x => x.Value)).ToList())
                                     {
-                                        foreach (var pair in group)
+                                        foreach (var pair in groupRow)
                                         {
                                             if (pair.Key.Equals(ColumnType.Group.ToString()))
                                                 continue;
