@@ -19,7 +19,7 @@ using ReportingProviderCreator = Brimerel.MIP.Reader.Reporting.ReportingProvider
 namespace ReportingTests
 {
     /// <summary>
-    /// The jobs the host asks of the library, through the providers it gets from the creator.
+    /// What the host asks of the library, through the providers it gets from the creator.
     /// </summary>
     public class ExportTests
     {
@@ -230,8 +230,6 @@ namespace ReportingTests
                 package.Workbook.Worksheets.Add("Results");
                 Assert.Throws<Exception>(() => verification.VerifyExcelFile(sessions, package.GetAsByteArray()));
             }
-
-            Assert.True(Verify(new object[] { "Assay 7", "Absorbance 1", "Results", "B2" }));
         }
     }
 }

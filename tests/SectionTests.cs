@@ -163,7 +163,7 @@ namespace ReportingTests
         [Fact]
         public void DispenseShowsItsReadingOnlyInsideAKineticLoop()
         {
-            var outside = session.Protocol.AddChild(new DispenseStep { Name = "Dispense 2", Dispenser = 2, MeasurementIteration = 4 });
+            session.Protocol.AddChild(new DispenseStep { Name = "Dispense 2", Dispenser = 2, MeasurementIteration = 4 });
             var xml = Render.Xml(writer => XmlProtocol.CreateProtocolExport(session, writer));
 
             Assert.Equal("3", xml.SelectSingleNode("//ProtocolStep[@name='Dispense 1']/DispenseAtReading").InnerText);

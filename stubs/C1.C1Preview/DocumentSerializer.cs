@@ -276,7 +276,7 @@ namespace C1.C1Preview
             var style = cell.Style;
             var hasFontSize = r.ReadBoolean();
             var fontSize = r.ReadSingle();
-            style.FontSizeIfSet = hasFontSize ? fontSize : (float?)null;
+            style.FontSizeIfSet = hasFontSize ? fontSize : null;
             style.FontBold = r.ReadBoolean();
             style.FontItalic = r.ReadBoolean();
             style.FontStrikeout = r.ReadBoolean();

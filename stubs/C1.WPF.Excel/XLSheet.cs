@@ -2,6 +2,7 @@
 // a worksheet of cells addressed by zero-based row and column.
 using System;
 using System.Collections.Generic;
+using OfficeOpenXml;
 
 namespace C1.WPF.Excel
 {
@@ -12,8 +13,8 @@ namespace C1.WPF.Excel
     public class XLSheet
     {
         /// <summary>Excel's limits: 1,048,576 rows and 16,384 columns.</summary>
-        internal const int MaxRows = 1048576;
-        internal const int MaxColumns = 16384;
+        internal const int MaxRows = ExcelPackage.MaxRows;
+        internal const int MaxColumns = ExcelPackage.MaxColumns;
 
         private readonly Dictionary<long, XLCell> cells = new Dictionary<long, XLCell>();
         private readonly List<XLCellRange> mergedCells = new List<XLCellRange>();

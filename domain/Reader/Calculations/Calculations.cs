@@ -66,10 +66,7 @@ namespace Brimerel.MIP.Reader.Calculations
     {
         public GraphCalculationData Data { get; set; } = new GraphCalculationData();
     }
-}
 
-namespace Brimerel.MIP.Reader.Calculations
-{
     /// <summary>
     /// Counts the values of each category of a classification.
     /// </summary>

@@ -123,10 +123,7 @@ namespace Brimerel.MIP.Reader.Calculations
         /// </summary>
         public List<EDValue> EDValues { get; set; } = new List<EDValue>();
     }
-}
 
-namespace Brimerel.MIP.Reader.Calculations
-{
     /// <summary>
     /// An effective dose level, in percent of the response range.
     /// </summary>

@@ -60,7 +60,7 @@ namespace Brimerel.MIP.Reader.Domain
         /// </summary>
         public static int GetWellDiameterPointCount(this Session session, Guid stepId)
         {
-            Step step = (Step)session.GetProtocolStep(stepId) ?? session.GetResultStep(stepId);
+            Step step = session.GetProtocolStep(stepId) ?? session.GetResultStep(stepId);
             var measurement = step?.GetAncestorOrSelf<MeasurementStep>();
             return measurement == null ? 0 : measurement.WellPoints.Select(x => x.X).Distinct().Count();
         }

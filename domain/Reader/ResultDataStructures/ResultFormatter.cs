@@ -51,8 +51,7 @@ namespace Brimerel.MIP.Reader.ResultDataStructures
         /// </summary>
         public static int CountDecimalDigits(this string value, int numberFormat = 0)
         {
-            double number;
-            if (string.IsNullOrEmpty(value) || !double.TryParse(value, NumberStyles.Any, CultureInfo.CurrentCulture, out number))
+            if (string.IsNullOrEmpty(value) || !double.TryParse(value, NumberStyles.Any, CultureInfo.CurrentCulture, out _))
             {
                 return numberFormat;
             }

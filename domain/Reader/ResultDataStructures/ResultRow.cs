@@ -166,10 +166,7 @@ namespace Brimerel.MIP.Reader.ResultDataStructures
     {
         public double? Transmittance { get; set; }
     }
-}
 
-namespace Brimerel.MIP.Reader.ResultDataStructures
-{
     /// <summary>
     /// The outcome of one quality control rule for one sample (Tag).
     /// </summary>
