@@ -165,11 +165,11 @@ namespace Brimerel.MIP.Reader.Reporting
         {
             doc.Save(ms);
             var content = ms.ToArray();
-            var doc2 = new C1.C1Preview.C1PrintDocument();
+            var reloaded = new C1.C1Preview.C1PrintDocument();
             ms = new MemoryStream(content);
-            doc2.Load(ms);
+            reloaded.Load(ms);
 
-            return doc2;
+            return reloaded;
         }
 
         /// <summary>
