@@ -175,15 +175,19 @@ namespace ReportingTests
             Assert.Empty(creator.Create<ITxtProvider>().GetSessionsAsByteArray(null, sessions, null, HostSession.Signatures(), service));
         }
 
-        private bool Verify(params object[][] rows)
+        private static byte[] Template(params object[][] rows)
         {
             using (var package = new ExcelPackage())
             {
-                var metadata = package.Workbook.Worksheets.Add("EB4B52EA-E629-4529");
-                package.Workbook.Worksheets.Add("Results");
-                metadata.Cells["A1"].LoadFromArrays(rows);
-                return creator.Create<IExcelVerificationProvider>().VerifyExcelFile(sessions, package.GetAsByteArray());
+                package.Workbook.Worksheets.Add("EB4B52EA-E629-4529").Cells["A1"].LoadFromArrays(rows);
+                package.Workbook.Worksheets.Add("Results").Cells["B2"].Value = "Template text";
+                return package.GetAsByteArray();
             }
+        }
+
+        private bool Verify(params object[][] rows)
+        {
+            return creator.Create<IExcelVerificationProvider>().VerifyExcelFile(sessions, Template(rows));
         }
 
         [Fact]
@@ -208,16 +212,12 @@ namespace ReportingTests
         {
             var tree = new Brimerel.MIP.Reader.ResultDataStructures.ResultTree();
             tree.Children.Add(new Brimerel.MIP.Reader.ResultDataStructures.ResultTreeNode { Step = sessions[0].Protocol.Steps.OfType<PhotometricFilterMeasurementStep>().Single() });
-            using (var package = new ExcelPackage())
-            {
-                package.Workbook.Worksheets.Add("EB4B52EA-E629-4529").Cells["A1"].LoadFromArrays(new[] { new object[] { "Assay 7", "Pause 1", "Results", "B2" } });
-                package.Workbook.Worksheets.Add("Results").Cells["B2"].Value = "Template text";
-                byte[] filled = creator.Create<IExcelVerificationProvider>().ExportResults(sessions, tree, HostSession.UiData(), package.GetAsByteArray(), false);
+            byte[] filled = creator.Create<IExcelVerificationProvider>().ExportResults(sessions, tree, HostSession.UiData(),
+                Template(new object[] { "Assay 7", "Pause 1", "Results", "B2" }), false);
 
-                using (var result = new ExcelPackage(new MemoryStream(filled)))
-                {
-                    Assert.Equal("Template text", result.Workbook.Worksheets["Results"].Cells["B2"].Text);
-                }
+            using (var result = new ExcelPackage(new MemoryStream(filled)))
+            {
+                Assert.Equal("Template text", result.Workbook.Worksheets["Results"].Cells["B2"].Text);
             }
         }
 
